@@ -166,9 +166,8 @@ namespace ExpressNotify
 								// add unprocessed notification to list
 								AddNotificationItem ( notification );
 								
-								// Walks the native array one element at a time. ToInt32 assumes
-								// addresses fit in 32 bits.
-								psz	= new IntPtr ( psz.ToInt32() + Marshal.SizeOf ( typeof(DS_NOTIFICATION) ) );
+								// Walks the native array one element at a time.
+								psz	= new IntPtr ( psz.ToInt64() + Marshal.SizeOf ( typeof(DS_NOTIFICATION) ) );
 							}
 						}
 						// free memory

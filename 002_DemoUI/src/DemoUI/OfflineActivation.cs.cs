@@ -183,9 +183,8 @@ namespace DemoUI
 				return;
 			}
 			// keycodes points to an array of pointers to UTF-16 strings, and only the first entry
-			// is exported. Pointers are read as 4-byte ints, which is the layout of a 32-bit
-			// process.
-			string keyCode = Marshal.PtrToStringUni((IntPtr)(*((int *)licenseKeycode.keycodes)));
+			// is exported. Pointers are read at the process's pointer size.
+			string keyCode = Marshal.PtrToStringUni(*((IntPtr *)licenseKeycode.keycodes));
 
 			saveFileDialog.FileName = "License.dat";
 			saveFileDialog.Filter = "License Files (*.dat)|*.dat|All (*.*)|*.*";
@@ -242,24 +241,24 @@ namespace DemoUI
 		{
 			DsApiStructure.TLicenseEx_ProductKeycode licenseKeycode = new DsApiStructure.TLicenseEx_ProductKeycode();
 			GlobalCaller.g_apiCaller.getLicenseEx(ref licenseKeycode);
-			// There are count entries, each a pointer to a UTF-16 string, stored 4 bytes apart.
+			// There are count entries, each a pointer to a UTF-16 string, stored IntPtr.Size bytes apart.
 			string[] oldKeyCodeList = new string[licenseKeycode.count];
-			int keyCodePtr = (int)licenseKeycode.keycodes;
-			int keyAddress = *((int *)keyCodePtr);
+			long keyCodePtr = (long)licenseKeycode.keycodes;
+			IntPtr keyAddress = *((IntPtr *)keyCodePtr);
 
 			for(int i = 0; i < licenseKeycode.count; ++i)
 			{
-				oldKeyCodeList[i] = Marshal.PtrToStringUni((IntPtr)keyAddress);
+				oldKeyCodeList[i] = Marshal.PtrToStringUni(keyAddress);
 				// Ordinal string equality, so every entry equal to the imported key is kept,
 				// duplicates included.
 				if(activeKeycode != oldKeyCodeList[i])
 				{
 					GlobalCaller.g_apiCaller.removeLicense(oldKeyCodeList[i]);
 				}
-				keyAddress += 4;
-				keyCodePtr += 4;
+				keyAddress += IntPtr.Size;
+				keyCodePtr += IntPtr.Size;
 				// Reads the next string pointer from the array.
-				keyAddress = Marshal.ReadInt32(new IntPtr(keyCodePtr));
+				keyAddress = Marshal.ReadIntPtr(new IntPtr(keyCodePtr));
 			}
 			GlobalCaller.g_apiCaller.freeLicenseStructure(licenseKeycode);
 		}

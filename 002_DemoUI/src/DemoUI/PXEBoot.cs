@@ -70,7 +70,7 @@ namespace DemoUI
 				NICInfo.Add(temp);
 				// The native entries are contiguous, so each step moves forward by one NIC_INFO
 				// size.
-				ptr = new IntPtr(ptr.ToInt32() + Marshal.SizeOf(temp));
+				ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(temp));
 			}
 		}
 

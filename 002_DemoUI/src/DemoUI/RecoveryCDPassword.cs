@@ -345,7 +345,7 @@ namespace DemoUI
 			for(int i=0;i<serverCOunt;i++)
 			{
 				tempServerList[i] = (DemoUI.DsApiStructure.ISServerInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr,typeof(DemoUI.DsApiStructure.ISServerInfo));
-				ptr = new IntPtr(ptr.ToInt32() + Marshal.SizeOf(tempServerList[i]));
+				ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(tempServerList[i]));
 			}
 			return tempServerList;
 		}

@@ -277,7 +277,7 @@ namespace DemoUI
 					partners[i] = (DsApiStructure.DS_DISK)Marshal.PtrToStructure(tempPtr, typeof(DsApiStructure.DS_DISK));
 					// Entries lie back to back in unmanaged memory, so the pointer advances by one
 					// DS_DISK size per step.
-					tempPtr = new IntPtr(tempPtr.ToInt32() + Marshal.SizeOf(partners[i]));
+					tempPtr = new IntPtr(tempPtr.ToInt64() + Marshal.SizeOf(partners[i]));
 				}
 			}
 			else

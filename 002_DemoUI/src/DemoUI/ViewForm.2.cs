@@ -162,7 +162,7 @@ namespace DemoUI
 				// gives an empty array.
 				mirrorConfig[i] = (DsApiStructure.DS_MIRRORCONFIG) Marshal.PtrToStructure(ip,typeof(DsApiStructure.DS_MIRRORCONFIG));
 
-				ip = new IntPtr(ip.ToInt32() + Marshal.SizeOf(mirrorConfig[i]));
+				ip = new IntPtr(ip.ToInt64() + Marshal.SizeOf(mirrorConfig[i]));
 			}
 
 			return mirrorConfig;
@@ -196,7 +196,7 @@ namespace DemoUI
 				{
 					diskListResult[i] = (DsApiStructure.DS_DISK) Marshal.PtrToStructure(ip,typeof(DsApiStructure.DS_DISK));
 
-					ip = new IntPtr(ip.ToInt32() + Marshal.SizeOf(diskListResult[i]));
+					ip = new IntPtr(ip.ToInt64() + Marshal.SizeOf(diskListResult[i]));
 					// When several disks match, the last name read is the one returned.
 					diskName = diskListResult[i].diskName;
 				}
@@ -362,7 +362,7 @@ namespace DemoUI
 			for (int i = 0; i < diskList.nCount; i++)
 			{
 				diskArray[i] = (DsApiStructure.DS_DISK) Marshal.PtrToStructure(ip,typeof(DsApiStructure.DS_DISK));
-				ip = new IntPtr(ip.ToInt32() + Marshal.SizeOf(diskArray[i]));
+				ip = new IntPtr(ip.ToInt64() + Marshal.SizeOf(diskArray[i]));
 				this.protectedDisks[index] = diskArray[i];
 			}
 			return diskArray;
@@ -414,7 +414,7 @@ namespace DemoUI
 					{
 						disks[i] = (DsApiStructure.DS_DISK) Marshal.PtrToStructure(ip,typeof(DsApiStructure.DS_DISK));
 
-						ip = new IntPtr(ip.ToInt32() + Marshal.SizeOf(disks[i]));
+						ip = new IntPtr(ip.ToInt64() + Marshal.SizeOf(disks[i]));
 					}
 
 					// Only the first returned disk supplies the server and storage names.

@@ -537,8 +537,7 @@ namespace DemoUI
 			for (int i=0; i< snapshotlist.nCount; i++)
 			{		
 				// The native list is a contiguous array, so each element is read in turn and the
-				// pointer is advanced by the managed struct size. ToInt32 limits this walk to
-				// 32-bit addresses.
+				// pointer is advanced by the managed struct size.
 				tempSnapshot[i] = (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(temptPtr, typeof(DsApiStructure.DS_SNAPSHOT));
 				if ((tempSnapshot[i].timeview != IntPtr.Zero) && (tempSnapshot[i].snapshotKey.snapshotTime > this.m_selectedSnapShot.snapshotKey.snapshotTime))
 				{
@@ -549,7 +548,7 @@ namespace DemoUI
 				
 				}
 
-				temptPtr = new IntPtr(temptPtr.ToInt32() + Marshal.SizeOf(tempSnapshot[i]));
+				temptPtr = new IntPtr(temptPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[i]));
 			}
 			this.freeSnapshotList(snapshotlist);
 			return false;
@@ -652,7 +651,7 @@ namespace DemoUI
 						}
 
 					}
-					temptPtr = new IntPtr(temptPtr.ToInt32() + Marshal.SizeOf(tempSnapshot[k]));
+					temptPtr = new IntPtr(temptPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[k]));
 				}
 
 				freeSnapshotList(snapshotlist);
@@ -721,7 +720,7 @@ namespace DemoUI
 				
 				}
 
-				temptPtr = new IntPtr(temptPtr.ToInt32() + Marshal.SizeOf(tempSnapshot[i]));
+				temptPtr = new IntPtr(temptPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[i]));
 			}
 			this.freeSnapshotList(snapshotlist);
 			return false;

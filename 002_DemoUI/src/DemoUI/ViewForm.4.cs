@@ -64,7 +64,7 @@ namespace DemoUI
                     latestSnapShot = snapShots[i];
                 }
 
-                listTraver = new IntPtr(listTraver.ToInt32() + Marshal.SizeOf(snapShots[i]));
+                listTraver = new IntPtr(listTraver.ToInt64() + Marshal.SizeOf(snapShots[i]));
             }
 
             // The native list is released only after every record has been copied into managed
@@ -443,7 +443,7 @@ namespace DemoUI
                 }
 
                 // This walks the packed native array in the same way as getLatestSnapshot.
-                listTraver = new IntPtr(listTraver.ToInt32() + Marshal.SizeOf(snapShots[i]));
+                listTraver = new IntPtr(listTraver.ToInt64() + Marshal.SizeOf(snapShots[i]));
             }
 
             currentSnapShots = snapShots;

@@ -412,9 +412,8 @@ namespace DemoUI
 								mountedCount++;
 							}
 							// The pointer advances by the managed size of one DS_SNAPSHOT on each
-							// pass, so that size must match the native element stride. ToInt32
-							// limits the address to 32 bits.
-							pSnapshot = new IntPtr((pSnapshot.ToInt32() + Marshal.SizeOf(snapshots[i])));
+							// pass, so that size must match the native element stride.
+							pSnapshot = new IntPtr((pSnapshot.ToInt64() + Marshal.SizeOf(snapshots[i])));
 						}
 						// The native list is released only on the success path; the loop has
 						// finished copying every element before this call.
@@ -509,7 +508,7 @@ namespace DemoUI
 				{
 					enterOK = true;
 				}
-				pDiskInfo = new IntPtr((pDiskInfo.ToInt32() + Marshal.SizeOf(disks[i]))); 
+				pDiskInfo = new IntPtr((pDiskInfo.ToInt64() + Marshal.SizeOf(disks[i]))); 
 			}
 			//当有EISA类型分区时进行提示,注意打开资源管理器成功时不再弹出
 			if(enterOK && !isSuccess)
@@ -613,7 +612,7 @@ namespace DemoUI
 						conflictions[i] = (DS_CONFLICTPARTITION)Marshal.PtrToStructure(pconfliction, typeof(DS_CONFLICTPARTITION));
 						conflictionDlg.setConflictBox("Disk " + conflictions[i].diskNo + 
 								" Partition " + conflictions[i].diskKey.nPartitionNo);
-						pconfliction = new IntPtr((pconfliction.ToInt32() + Marshal.SizeOf(conflictions[i]))); 
+						pconfliction = new IntPtr((pconfliction.ToInt64() + Marshal.SizeOf(conflictions[i]))); 
 					}
 					conflictionDlg.ShowDialog();
 					// The rollback goes ahead only if the user confirms the conflict list.

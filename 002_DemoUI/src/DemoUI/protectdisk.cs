@@ -1596,7 +1596,7 @@ namespace DemoUI
 			for (int i = 0; i < len; i++)
 			{	
 				serverInfo[i] = (ISServerInfo) Marshal.PtrToStructure(list, typeof(ISServerInfo));
-				list= new IntPtr(list.ToInt32() + Marshal.SizeOf(serverInfo[i]));
+				list= new IntPtr(list.ToInt64() + Marshal.SizeOf(serverInfo[i]));
 			}
 			return serverInfo;
 		}
@@ -1729,7 +1729,7 @@ namespace DemoUI
 						ourDisks[ourDiskCount] = disksFromDiskList[i];
 						ourDiskCount++;
 					}
-					diskListPtr = new IntPtr(diskListPtr.ToInt32() + Marshal.SizeOf(disksFromDiskList[i]));
+					diskListPtr = new IntPtr(diskListPtr.ToInt64() + Marshal.SizeOf(disksFromDiskList[i]));
 			}
 			DS_DISK[] lisForIP = new DS_DISK[ourDiskCount];
 			for (int j = 0; j < ourDiskCount; j++)
@@ -1894,7 +1894,7 @@ namespace DemoUI
 					isAllcateSuccessfully = true;
 					break;
 				}
-				ptr1 = new IntPtr(ptr1.ToInt32() + Marshal.SizeOf(disktemp[i]));
+				ptr1 = new IntPtr(ptr1.ToInt64() + Marshal.SizeOf(disktemp[i]));
 			}
 			Marshal.FreeHGlobal(diskKeyPtr);
 			// The structs were copied out with PtrToStructure before the native list is freed.
@@ -1994,7 +1994,7 @@ namespace DemoUI
 						hasMirrorDisk = true;
 					}
 				}
-				ptr1 = new IntPtr(ptr1.ToInt32() + Marshal.SizeOf(disktemp[i]));
+				ptr1 = new IntPtr(ptr1.ToInt64() + Marshal.SizeOf(disktemp[i]));
 			}
 			
 			Marshal.FreeHGlobal(diskKeyPtr);
