@@ -1341,6 +1341,7 @@ void AL_stFini(StringTable *t)
 uint8_t AL_stIsLangSupported(StringTable *t, const wch *lang)
 {
 	char l[32], file[PATH_LEN];
+	if (!t) return 0;
 	to_utf8(lang, l, sizeof l);
 	table_file(t, l, file);
 	return *l && access(file, R_OK) == 0;
@@ -1349,6 +1350,7 @@ uint8_t AL_stIsLangSupported(StringTable *t, const wch *lang)
 int AL_stSetLang(StringTable *t, const wch *lang)
 {
 	char l[32], file[PATH_LEN], line[2048];
+	if (!t) return 0;
 	to_utf8(lang, l, sizeof l);
 	table_file(t, l, file);
 	FILE *f = fopen(file, "r");
@@ -1488,10 +1490,12 @@ static MonoMethod *event_method(const char *name)
 static void *event_watch(void *arg)
 {
 	NamedEvent *e = arg;
-	mono_thread_attach(mono_get_root_domain());
 	while (e->handle) {
 		if (access(e->mark, F_OK) == 0) {
+			/* Attached only while it calls in, so that it never holds the runtime open. */
+			MonoThread *thread = mono_thread_attach(mono_get_root_domain());
 			mono_runtime_invoke(event_method("Set"), mono_gchandle_get_target(e->gch), NULL, NULL);
+			mono_thread_detach(thread);
 			unlink(e->mark);
 		}
 		usleep(200000);
