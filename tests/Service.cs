@@ -65,6 +65,7 @@ namespace Tests
 			para.mirrorConfig.maxSnapshots = 4;
 			para.mirrorConfig.schedule.type = DS_ENUM_SCHEDULETYPE.DS_SCHEDULE_EXACT_DAYS;
 			para.mirrorConfig.schedule.periodDays = 1;
+			para.mirrorConfig.schedule.periodHours = 2;
 			para.mirrorConfig.schedule.actionTime = 2 * 3600;
 			para.mirrorConfig.initSyncTime = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
 			Assert.Equal(0, api.enableMirrorDisk(ref para));
