@@ -187,5 +187,60 @@ namespace Tests
 			time = (int)(local.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
 			Assert.Equal("7/4/2023 12:07", Call(form, "getSanpshotTimeString", time));
 		}
+
+		public static void ChoosesAnotherDisk()
+		{
+			ViewForm form = Start();
+			ComboBox combo = Field<ComboBox>(form, "protectedDiskCombo");
+			Console.WriteLine("first=" + combo.Text + " " + Text(form, "sizeText"));
+			combo.SelectedIndex = 1;
+			Call(form, "protectedDiskCombo_SelectionChangeCommitted", combo, EventArgs.Empty);
+			Console.WriteLine("second=" + combo.Text + " " + Text(form, "sizeText") + " " + Text(form, "StorageIDLabel"));
+			form.Close();
+		}
+
+		[Fact]
+		public void ChoosingAnotherDiskSwitchesThePanels()
+		{
+			using (Service service = new Service())
+			{
+				service.Protect(GlobalCaller.g_apiCaller, "PhysicalDrive0", 1, 83884032);
+				string output = Run(service, "ChoosesAnotherDisk", true);
+				Assert.Contains("first=Disk 0 Partition 1 (C:) 40.0GB", output);
+				Assert.Contains("second=Disk 1 Partition 1 (D:) 20.0GB 101", output);
+			}
+		}
+
+		public static void EveryDialogOpens()
+		{
+			GlobalCaller.g_config.loadConfig(Application.StartupPath);
+			GlobalCaller.g_language.initSTHandle(Path.Combine(Application.StartupPath, "Languages"), GlobalCaller.g_config.ProductName, "txt");
+			GlobalCaller.g_language.setLanguage("en-US");
+			GlobalCaller.g_apiCaller.connect();
+			using (MessageBoxes boxes = new MessageBoxes(DialogResult.OK))
+			{
+				Form[] dialogs = { new AboutBox(), new AddStorageForm(), new EnableProgressBar(), new OfflineActivation(), new RecoveryCDPassword("StorageServer1"),
+					new RemoteBootDlg(), new RestoreConfliction(), new RestoreForm(), new RestoreStatus(), new protectdisk(Application.StartupPath), new License() };
+				foreach (Form dialog in dialogs)
+				{
+					dialog.Show();
+					Application.DoEvents();
+					Console.WriteLine(dialog.GetType().Name + "=" + dialog.Visible + " " + dialog.Text);
+					dialog.Close();
+				}
+			}
+		}
+
+		[Fact]
+		public void EveryDialogOpensTest()
+		{
+			using (Service service = new Service())
+			{
+				string output = Run(service, "EveryDialogOpens", false);
+				foreach (string name in new string[] { "AboutBox", "AddStorageForm", "EnableProgressBar", "OfflineActivation", "RecoveryCDPassword",
+					"RemoteBootDlg", "RestoreConfliction", "RestoreForm", "RestoreStatus", "protectdisk", "License" })
+					Assert.Contains(name + "=True", output);
+			}
+		}
 	}
 }
