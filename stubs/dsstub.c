@@ -583,7 +583,7 @@ int dsGetDiskInfo(void *h, int filter, const DSKEY_DISK *key, unsigned level, in
 		else if (m) fill_mirror(&out[n++], m, 1);
 	} else if (filter == 2) {
 		for (int i = 0; i < S.nmirrors; i++)
-			if (!mirror_in_use(&S.mirrors[i])) fill_mirror(&out[n++], &S.mirrors[i], 1);
+			if (!mirror_in_use(&S.mirrors[i])) fill_mirror(&out[n++], &S.mirrors[i], 0);
 	} else {
 		for (int i = 0; i < S.ndisks; i++)
 			if (filter == 1 || S.disks[i].part == 0) fill_local(&out[n++], &S.disks[i]);

@@ -18,6 +18,9 @@ namespace Tests
 		[STAThread]
 		public static int Main(string[] args)
 		{
+			StreamWriter output = new StreamWriter(Console.OpenStandardOutput());
+			output.AutoFlush = true;
+			Console.SetOut(output);
 			MethodInfo scenario = typeof(Child).Assembly.GetType(args[0]).GetMethod(args[1]);
 			scenario.Invoke(null, null);
 			return 0;

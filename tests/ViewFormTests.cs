@@ -38,7 +38,7 @@ namespace Tests
 		/// Runs a scenario of the main window in a child process with FirstLaunch off, on a
 		/// service that protects one disk when protect is set.
 		/// </summary>
-		public static string Run(Service service, string scenario, bool protect)
+		public static string Run(Service service, string scenario, bool protect, Type type = null)
 		{
 			if (protect)
 				service.Protect(GlobalCaller.g_apiCaller, "PhysicalDrive1", 1, 41940992);
@@ -47,7 +47,7 @@ namespace Tests
 			new LoadingConfig().closeXMLFile(Child.Bin);
 			try
 			{
-				return Child.Run(typeof(ViewFormTests), scenario);
+				return Child.Run(type ?? typeof(ViewFormTests), scenario);
 			}
 			finally
 			{

@@ -46,11 +46,15 @@ namespace DemoUI
 			}
 			isCanPXEboot();
 
-			// The first launch opens the protect-a-disk wizard, which turns FirstLaunch off.
+			// The first launch opens the protect-a-disk wizard; once it closes FirstLaunch is off.
 			if (firstLaunch)
 			{
 				firstLaunch = false;
-				BeginInvoke(new EventHandler(protectedButton_Click), new object[] { this, EventArgs.Empty });
+				BeginInvoke(new MethodInvoker(delegate
+				{
+					protectedButton_Click(this, EventArgs.Empty);
+					GlobalCaller.g_config.closeXMLFile(Application.StartupPath);
+				}));
 			}
 		}
 

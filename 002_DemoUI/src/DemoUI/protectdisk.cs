@@ -927,7 +927,7 @@ namespace DemoUI
 					{
 						dateTime.CustomFormat = "HH:mm";
 					}
-					dateTime.Text = System.DateTime.Now.ToString();
+					dateTime.Value = System.DateTime.Now;
 					dateTime.Enabled=true;
 					// Entering this page forward resets the time to now and the day to Daily.
 					// Going back uses updateBackWardPanel, which keeps the user's choices.
