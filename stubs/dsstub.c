@@ -949,8 +949,15 @@ int dsGetBootProperties(void *h, BOOT_PROPERTIES *prop)
 {
 	SERVICE(h);
 	begin();
-	prop->isRemoteBoot = S.pxeClient && S.pxeServer;
-	to_wch(prop->isRemoteBoot ? S.sysId : "", prop->bootDiskId, NAME_LEN);
+	DSKEY_DISK key;
+	Policy *p;
+	memset(&key, 0, sizeof key);
+	to_wch(S.sysId, key.diskID, NAME_LEN);
+	if (!(p = find_policy(&key))) { key.nPartitionNo = S.sysPart; p = find_policy(&key); }
+	/* Remote boot runs from the backup disk of the system disk's policy. */
+	prop->isRemoteBoot = S.pxeClient && S.pxeServer && p;
+	if (prop->isRemoteBoot) memcpy(prop->bootDiskId, p->cfg.mirrorKey.diskID, sizeof prop->bootDiskId);
+	else to_wch("", prop->bootDiskId, NAME_LEN);
 	return end(OK, 0);
 }
 

@@ -88,10 +88,11 @@ namespace Tests
 					Next(wizard);
 					Next(wizard);
 					string conf = Path.Combine(Path.GetTempPath(), "wrong-account.conf");
-					File.WriteAllText(conf, File.ReadAllText(Path.Combine(Application.StartupPath, "stubs", "dsstub.conf")).Replace("account backupuser", "account otheruser"));
+					File.WriteAllText(conf, File.ReadAllText(Environment.GetEnvironmentVariable("DSSTUB_CONF")).Replace("account backupuser", "account otheruser"));
+					string good = Environment.GetEnvironmentVariable("DSSTUB_CONF");
 					Environment.SetEnvironmentVariable("DSSTUB_CONF", conf);
 					AddServer(wizard, "127.0.0.1");
-					Environment.SetEnvironmentVariable("DSSTUB_CONF", null);
+					Environment.SetEnvironmentVariable("DSSTUB_CONF", good);
 					AddServer(wizard, "127.0.0.1");
 					Next(wizard);
 					ViewFormTests.Field<ComboBox>(wizard, "dayCombo").SelectedIndex = 0;

@@ -31,11 +31,19 @@ namespace Tests
 			Directory.CreateDirectory(State);
 			Environment.SetEnvironmentVariable("DSSTUB_STATE", State);
 			Environment.SetEnvironmentVariable("DSSTUB_SECONDS", "2");
+			// Disk 1 is mounted on a folder of the test's own, holding one file.
+			string disk = Path.Combine(State, "disk1");
+			Directory.CreateDirectory(disk);
+			File.WriteAllText(Path.Combine(disk, "report.txt"), "data");
+			string conf = Path.Combine(State, "dsstub.conf");
+			File.WriteAllText(conf, File.ReadAllText(Path.Combine(Child.Bin, "stubs", "dsstub.conf")).Replace(" /tmp ", " " + disk + " "));
+			Environment.SetEnvironmentVariable("DSSTUB_CONF", conf);
 		}
 
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("DSSTUB_SECONDS", null);
+			Environment.SetEnvironmentVariable("DSSTUB_CONF", null);
 			GlobalCaller.g_apiCaller.Dispose();
 			Monitor.Exit(Lock);
 		}
@@ -117,7 +125,11 @@ namespace Tests
 					foreach (Control c in form.Controls)
 						if (c is Label || c.GetType().Name.Contains("Label")) Texts.Add(c.Text);
 					Texts.Add(GetText(form));
-					form.DialogResult = answer;
+					// A box without the answer's button gets its OK.
+					DialogResult result = DialogResult.OK;
+					foreach (Control c in form.Controls)
+						if (c is Button && c.Text.Replace("&", "") == answer.ToString()) result = answer;
+					form.DialogResult = result;
 					break;
 				}
 			};

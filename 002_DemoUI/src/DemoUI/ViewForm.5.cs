@@ -305,7 +305,8 @@ namespace DemoUI
 					return;
 				}
 				// 开一个线程来查看时间点
-				Thread viewThread = new Thread(new ThreadStart(this.explorBackupView));
+				DSKEY_SNAPSHOT viewKey = m_selectedSnapShot.snapshotKey;
+				Thread viewThread = new Thread(delegate() { this.explorBackupView(viewKey); });
 				viewThread.Start();
 				this.Cursor = Cursors.Default;
 			}
@@ -435,7 +436,7 @@ namespace DemoUI
 		/// <summary>
 		/// 本地查看具体的恢复点的数据
 		/// </summary>
-		private void explorBackupView()
+		private void explorBackupView(DSKEY_SNAPSHOT snapshotkey)
 		{
 			//循环1分钟知道挂接成功，否则超时退出
 			bool result = false;
@@ -443,7 +444,6 @@ namespace DemoUI
 			long startTime = Environment.TickCount;
 			//当前系统时间
 			long currentTime = Environment.TickCount;
-			DSKEY_SNAPSHOT snapshotkey = this.m_selectedSnapShot.snapshotKey;
 			DS_DISKLIST diskList = new DS_DISKLIST();
 			string strOutputMsg = "";
 			// Polls getTimeViewDisk until it succeeds. The two specific codes are treated as "not
