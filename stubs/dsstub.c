@@ -928,9 +928,16 @@ int dsRestorePrimary(void *h, const DSKEY_DISK *primary, int type, const DSKEY_D
 
 int dsRebootMachine(void *h)
 {
+	long now = time(NULL);
 	SERVICE(h);
 	begin();
 	S.reboots++;
+	/* The restart completes the restores and rollbacks that have finished copying. */
+	for (int i = 0; i < S.npolicies; i++)
+		if ((S.policies[i].state == ST_RESTORING || S.policies[i].state == ST_ROLLBACKING) && now >= S.policies[i].start + activity_seconds()) {
+			S.policies[i].state = ST_WAITNEXT;
+			S.policies[i].lastRun = now;
+		}
 	return end(OK, 1);
 }
 
