@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DemoUI.DsApiStructure;
 
@@ -325,19 +326,27 @@ namespace DemoUI
 		{
 			if (remoteProp.isRemoteBoot == 0)
 			{
-				string storageName = "";
-				string serverName = "";
-				DS_MIRRORCONFIG current = m_currentCongif;
-				int index = 0;
-				if (diskInComboList(getRemoteBootDiskKey(), ref index))
-				{
-					m_currentCongif = configMirrors[index];
-					getBackupServerName(ref serverName, ref storageName);
-					m_currentCongif = current;
-				}
-				getSystemPolicyVID(storageName);
-				systemPolicyServerName = serverName;
 				RemoteBootDlg remoteBootDlg = new RemoteBootDlg();
+				DSKEY_DISK bootKey = getRemoteBootDiskKey();
+				int index = 0;
+				if (diskInComboList(bootKey, ref index))
+				{
+					// The storage VID and server come from the system policy's backup disk.
+					IntPtr keyPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSKEY_DISK)));
+					Marshal.StructureToPtr(configMirrors[index].mirrorKey, keyPtr, false);
+					DS_DISKLIST diskList = new DS_DISKLIST();
+					if (GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY, keyPtr,
+						(uint)(DS_ENUM_INFO_LEVEL.DS_INFO_BASIC | DS_ENUM_INFO_LEVEL.DS_INFO_PROPERTY), 0, ref diskList) == 0 && diskList.nCount > 0)
+					{
+						DS_DISK mirror = getMirrorServerName(diskList);
+						getSystemPolicyVID(mirror.diskProp.diskName);
+						systemPolicyServerName = mirror.svrProp.serverName;
+						GlobalCaller.g_apiCaller.freeDiskList(diskList, (uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
+					}
+					Marshal.FreeHGlobal(keyPtr);
+					remoteBootDlg.RebootKey = bootKey;
+					remoteBootDlg.MirrorKey = configMirrors[index].mirrorKey;
+				}
 				remoteBootDlg.setMirrordiskInfo(systemPolicyVID, systemPolicyServerName);
 				remoteBootDlg.ShowDialog(this);
 				remoteBootDlg.Dispose();
