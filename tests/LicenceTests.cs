@@ -10,21 +10,32 @@ namespace Tests
 {
 	public class LicenceTests
 	{
+		private static object Private(FileDialog dialog, string name)
+		{
+			return typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+		}
+
 		/// <summary>
-		/// Answers the next file dialog shown by the given FileDialog with a file name.
+		/// Answers the next file dialog shown by the given FileDialog with a file name, or
+		/// cancels it when the name is null.
 		/// </summary>
-		private static void AnswerFileDialog(FileDialog dialog, string fileName)
+		public static void AnswerFileDialog(FileDialog dialog, string fileName)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 200;
 			timer.Tick += delegate
 			{
-				Form shown = (Form)typeof(FileDialog).GetField("form", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+				Form shown = (Form)Private(dialog, "form");
 				if (shown == null || !shown.Visible)
 					return;
 				timer.Stop();
-				((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = fileName;
-				((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+				if (fileName == null)
+				{
+					((Button)Private(dialog, "cancelButton")).PerformClick();
+					return;
+				}
+				((ComboBox)Private(dialog, "fileNameComboBox")).Text = fileName;
+				((Button)Private(dialog, "openSaveButton")).PerformClick();
 			};
 			timer.Start();
 		}

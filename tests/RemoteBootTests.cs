@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using DemoUI;
 using DemoUI.DsApiStructure;
@@ -10,36 +9,6 @@ namespace Tests
 {
 	public class RemoteBootTests
 	{
-		private static object Private(object o, Type type, string name)
-		{
-			return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		/// <summary>
-		/// Answers the main window's X-ray save dialog with a file name, or cancels it.
-		/// </summary>
-		private static void AnswerSaveDialog(ViewForm form, string fileName)
-		{
-			SaveFileDialog dialog = ViewFormTests.Field<SaveFileDialog>(form, "saveXrayFile");
-			Timer timer = new Timer();
-			timer.Interval = 200;
-			timer.Tick += delegate
-			{
-				Form shown = (Form)Private(dialog, typeof(FileDialog), "form");
-				if (shown == null || !shown.Visible)
-					return;
-				timer.Stop();
-				if (fileName == null)
-				{
-					((Button)Private(dialog, typeof(FileDialog), "cancelButton")).PerformClick();
-					return;
-				}
-				((ComboBox)Private(dialog, typeof(FileDialog), "fileNameComboBox")).Text = fileName;
-				((Button)Private(dialog, typeof(FileDialog), "openSaveButton")).PerformClick();
-			};
-			timer.Start();
-		}
-
 		/// <summary>
 		/// The Action menu's remote boot, repair connection and X-ray, on a computer whose system
 		/// disk is protected.
@@ -83,10 +52,10 @@ namespace Tests
 				Console.WriteLine("repaired=" + ViewFormTests.Text(form, "statusLabel"));
 
 				string xray = Path.Combine(Environment.GetEnvironmentVariable("DSSTUB_STATE"), "xray.txt");
-				AnswerSaveDialog(form, null);
+				LicenceTests.AnswerFileDialog(ViewFormTests.Field<SaveFileDialog>(form, "saveXrayFile"), null);
 				ViewFormTests.Call(form, "takXrayMenu_Click", form, EventArgs.Empty);
 				Console.WriteLine("cancelled=" + File.Exists(xray));
-				AnswerSaveDialog(form, xray);
+				LicenceTests.AnswerFileDialog(ViewFormTests.Field<SaveFileDialog>(form, "saveXrayFile"), xray);
 				ViewFormTests.Call(form, "takXrayMenu_Click", form, EventArgs.Empty);
 				Console.WriteLine("xray=" + File.ReadAllText(xray).Replace('\n', '~'));
 				Console.WriteLine("boxes=" + string.Join("|", boxes.Texts.ToArray()));
