@@ -184,6 +184,17 @@ namespace Tests
 				form.Show();
 				Console.WriteLine("running=" + DsApiWrapper.dsIsServiceRunning());
 				Console.WriteLine("exitItem=" + ((MenuItem)typeof(MainForm).GetField("m_exitItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text);
+				Invoke(form, "NotifyIcon_DoubleClick", form, EventArgs.Empty);
+				int main = 0;
+				Service.WaitFor(delegate
+				{
+					foreach (string dir in Directory.GetDirectories("/proc"))
+						try { if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("WELROREL.exe")) main = int.Parse(Path.GetFileName(dir)); } catch (Exception) { }
+					return main != 0;
+				}, 10);
+				Console.WriteLine("mainStarted=" + (main != 0));
+				if (main != 0)
+					System.Diagnostics.Process.GetProcessById(main).Kill();
 				Invoke(form, "ExitItem_Click", form, EventArgs.Empty);
 				Console.WriteLine("afterNo=" + form.IsDisposed + " " + string.Join("|", boxes.Texts.ToArray()));
 			}
@@ -217,6 +228,7 @@ namespace Tests
 				string output = Child.Run(typeof(NotifyTests), "AgentTrayAndExit");
 				Assert.Contains("running=True", output);
 				Assert.Contains("exitItem=Exit Client Backup and Recovery Agent", output);
+				Assert.Contains("mainStarted=True", output);
 				Assert.Contains("afterNo=False Do you want to exit the notification agent?", output);
 				Assert.Contains("afterYes=True", output);
 				Assert.Contains("released=True", output);
