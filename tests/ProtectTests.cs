@@ -73,7 +73,7 @@ namespace Tests
 		public static void ProtectsADisk()
 		{
 			ViewForm main = ViewFormTests.Start();
-			using (MessageBoxes boxes = new MessageBoxes(DialogResult.OK))
+			using (MessageBoxes boxes = new MessageBoxes(DialogResult.Yes))
 			{
 				OnForm<protectdisk>(delegate(protectdisk wizard)
 				{
@@ -93,6 +93,9 @@ namespace Tests
 					Environment.SetEnvironmentVariable("DSSTUB_CONF", conf);
 					AddServer(wizard, "127.0.0.1");
 					Environment.SetEnvironmentVariable("DSSTUB_CONF", good);
+					AddServer(wizard, "127.0.0.1");
+					ViewFormTests.Call(wizard, "removeButton_Click", wizard, EventArgs.Empty);
+					Console.WriteLine("removed=" + ViewFormTests.Field<ListView>(wizard, "backupListView").Items.Count);
 					AddServer(wizard, "127.0.0.1");
 					Next(wizard);
 					ViewFormTests.Field<ComboBox>(wizard, "dayCombo").SelectedIndex = 0;
@@ -128,9 +131,9 @@ namespace Tests
 			using (Service service = new Service())
 			{
 				string output = ViewFormTests.Run(service, "ProtectsADisk", false, typeof(ProtectTests));
-				Assert.Contains("disks=4\npage=DISK_SELECTION_PAGE\npage=BACKUP_LOCATION_PAGE\npage=BACKUP_LOCATION_PAGE\nservers=0\nservers=1\npage=BACKUP_SCHEDULE_PAGE\npage=RECOVERY_PAGE\npage=RECOVERY_PAGE\npage=SUMMARY_PAGE\n", output);
+				Assert.Contains("disks=4\npage=DISK_SELECTION_PAGE\npage=BACKUP_LOCATION_PAGE\npage=BACKUP_LOCATION_PAGE\nservers=0\nservers=1\nremoved=0\nservers=1\npage=BACKUP_SCHEDULE_PAGE\npage=RECOVERY_PAGE\npage=RECOVERY_PAGE\npage=SUMMARY_PAGE\n", output);
 				Assert.Contains("boxes=Please select a disk to protect.|The storage server could not be found at that address.|Please select a storage server."
-					+ "|The storage server refused the user name or password.|The two passwords are not the same.", output);
+					+ "|The storage server refused the user name or password.|Do you want to remove this storage server?|The two passwords are not the same.", output);
 				Assert.Contains("summary=", output);
 				Assert.Contains("combo=Disk 1 Partition 1 (D:) activity=Backing up", output);
 				Assert.Contains("policies=1", output);
