@@ -952,15 +952,22 @@ int dsGetSystemInfo(void *h, SAFESYSTEMINFO *info)
 	return end(OK, 0);
 }
 
-int dsGetBootProperties(void *h, BOOT_PROPERTIES *prop)
+/* The policy that protects the system disk, whole or its system partition. */
+static Policy *system_policy(void)
 {
-	SERVICE(h);
-	begin();
 	DSKEY_DISK key;
 	Policy *p;
 	memset(&key, 0, sizeof key);
 	to_wch(S.sysId, key.diskID, NAME_LEN);
 	if (!(p = find_policy(&key))) { key.nPartitionNo = S.sysPart; p = find_policy(&key); }
+	return p;
+}
+
+int dsGetBootProperties(void *h, BOOT_PROPERTIES *prop)
+{
+	SERVICE(h);
+	begin();
+	Policy *p = system_policy();
 	/* Remote boot runs from the backup disk of the system disk's policy. */
 	prop->isRemoteBoot = S.pxeClient && S.pxeServer && p;
 	if (prop->isRemoteBoot) memcpy(prop->bootDiskId, p->cfg.mirrorKey.diskID, sizeof prop->bootDiskId);
@@ -971,14 +978,9 @@ int dsGetBootProperties(void *h, BOOT_PROPERTIES *prop)
 /* 0: can remote boot be enabled (a policy protects the system disk), 1: is it enabled */
 int dsPXEState(void *h, int query)
 {
-	DSKEY_DISK key;
 	if (!h || !service_running()) return 0;
 	begin();
-	memset(&key, 0, sizeof key);
-	to_wch(S.sysId, key.diskID, NAME_LEN);
-	int result = query ? S.pxeClient : find_policy(&key) != NULL;
-	if (!query && !result) { key.nPartitionNo = S.sysPart; result = find_policy(&key) != NULL; }
-	return end(result, 0);
+	return end(query ? S.pxeClient : system_policy() != NULL, 0);
 }
 
 int dsEnablePXEBoot(void *h, const uint8_t *mac, int reconfig)

@@ -26,6 +26,27 @@ namespace Tests
 			return 0;
 		}
 
+		/// <summary>
+		/// The ids of the running processes whose command line names the program, lowest first.
+		/// </summary>
+		public static System.Collections.Generic.List<int> Processes(string program)
+		{
+			System.Collections.Generic.List<int> found = new System.Collections.Generic.List<int>();
+			foreach (string dir in Directory.GetDirectories("/proc"))
+			{
+				try
+				{
+					if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains(program))
+						found.Add(int.Parse(Path.GetFileName(dir)));
+				}
+				catch (Exception)
+				{
+				}
+			}
+			found.Sort();
+			return found;
+		}
+
 		public static string Run(Type type, string scenario)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "Tests.exe") + "\" " + type.FullName + " " + scenario);

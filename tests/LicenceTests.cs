@@ -42,20 +42,7 @@ namespace Tests
 
 		private static System.Collections.Generic.List<int> Agents()
 		{
-			System.Collections.Generic.List<int> agents = new System.Collections.Generic.List<int>();
-			foreach (string dir in Directory.GetDirectories("/proc"))
-			{
-				try
-				{
-					if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("ExpressNotify.exe"))
-						agents.Add(int.Parse(Path.GetFileName(dir)));
-				}
-				catch (Exception)
-				{
-				}
-			}
-			agents.Sort();
-			return agents;
+			return Child.Processes("ExpressNotify.exe");
 		}
 
 		/// <summary>

@@ -185,15 +185,9 @@ namespace Tests
 				Console.WriteLine("running=" + DsApiWrapper.dsIsServiceRunning());
 				Console.WriteLine("exitItem=" + ((MenuItem)typeof(MainForm).GetField("m_exitItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text);
 				Invoke(form, "NotifyIcon_DoubleClick", form, EventArgs.Empty);
-				int main = 0;
-				Service.WaitFor(delegate
-				{
-					foreach (string dir in Directory.GetDirectories("/proc"))
-						try { if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains("WELROREL.exe")) main = int.Parse(Path.GetFileName(dir)); } catch (Exception) { }
-					return main != 0;
-				}, 10);
-				Console.WriteLine("mainStarted=" + (main != 0));
-				if (main != 0)
+				bool started = Service.WaitFor(delegate { return Child.Processes("WELROREL.exe").Count > 0; }, 10);
+				Console.WriteLine("mainStarted=" + started);
+				foreach (int main in Child.Processes("WELROREL.exe"))
 					System.Diagnostics.Process.GetProcessById(main).Kill();
 				Invoke(form, "ExitItem_Click", form, EventArgs.Empty);
 				Console.WriteLine("afterNo=" + form.IsDisposed + " " + string.Join("|", boxes.Texts.ToArray()));
