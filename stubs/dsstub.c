@@ -263,12 +263,14 @@ static void begin(void)
 		Policy *p = &S.policies[S.npolicies];
 		Snap *sp = &S.snaps[S.nsnaps];
 		char hex[4096], mac[16];
+		int off = 0;
 		line[strcspn(line, "\r\n")] = 0;
 		if (sscanf(line, "lang %31s", S.lang) == 1) ;
 		else if (sscanf(line, "sn %u", &S.sn) == 1) ;
 		else if (sscanf(line, "reboots %d", &S.reboots) == 1) ;
-		else if (sscanf(line, "server %63s %63s %d %d %63s", sv->addr, sv->name, &sv->flag, &sv->protocol, sv->pwd) == 5 && S.nservers < 16) {
-			if (!strcmp(sv->pwd, "-")) sv->pwd[0] = 0;
+		/* The recovery password is the rest of the line, spaces included. */
+		else if (sscanf(line, "server %63s %63s %d %d%n", sv->addr, sv->name, &sv->flag, &sv->protocol, &off) == 4 && line[off] == ' ' && S.nservers < 16) {
+			snprintf(sv->pwd, sizeof sv->pwd, "%s", strcmp(line + off + 1, "-") ? line + off + 1 : "");
 			S.nservers++;
 		} else if (sscanf(line, "mirror %63s %d %lld", m->server, &m->vid, &m->sectors) == 3 && S.nmirrors < MAXN)
 			S.nmirrors++;
@@ -566,6 +568,22 @@ static int mirror_in_use(const Mirror *m)
 	return 0;
 }
 
+/* A policy covers its disk or partition, the partitions of a protected whole disk, and the
+   whole disk of a protected partition. */
+static int disk_covered(const Disk *d)
+{
+	for (int i = 0; i < S.npolicies; i++) {
+		char pid[NAME_LEN];
+		int part = S.policies[i].cfg.diskKey.nPartitionNo;
+		policy_id(&S.policies[i], pid);
+		if (!strcmp(pid, d->id) && (part == d->part || part == 0 || d->part == 0)) return 1;
+	}
+	return 0;
+}
+
+/* Filters: 0 the disk of the key, 1 the disks and partitions no policy covers, 2 the unused
+   backup disks at least as large as the key's disk, 3 the restore targets of the key's kind
+   (whole disks for a whole disk, partitions for a partition). */
 int dsGetDiskInfo(void *h, int filter, const DSKEY_DISK *key, unsigned level, int force, DS_LIST *list)
 {
 	(void)level; (void)force;
@@ -573,20 +591,21 @@ int dsGetDiskInfo(void *h, int filter, const DSKEY_DISK *key, unsigned level, in
 	begin();
 	DS_DISK *out = calloc(MAXN * 2, sizeof(DS_DISK));
 	int n = 0;
+	char id[NAME_LEN] = "";
+	if (key) to_utf8(key->diskID, id, sizeof id);
+	Disk *d = key ? find_disk(id, key->nPartitionNo) : NULL;
 	if (filter == 0) {
-		char id[NAME_LEN];
-		if (!key) { free(out); return end(2, 0); }
-		to_utf8(key->diskID, id, sizeof id);
-		Disk *d = find_disk(id, key->nPartitionNo);
 		Mirror *m = find_mirror(id);
+		if (!key) { free(out); return end(2, 0); }
 		if (d) fill_local(&out[n++], d);
 		else if (m) fill_mirror(&out[n++], m, 1);
 	} else if (filter == 2) {
 		for (int i = 0; i < S.nmirrors; i++)
-			if (!mirror_in_use(&S.mirrors[i])) fill_mirror(&out[n++], &S.mirrors[i], 0);
+			if (!mirror_in_use(&S.mirrors[i]) && (!d || S.mirrors[i].sectors >= d->sectors)) fill_mirror(&out[n++], &S.mirrors[i], 0);
 	} else {
 		for (int i = 0; i < S.ndisks; i++)
-			if (filter == 1 || S.disks[i].part == 0) fill_local(&out[n++], &S.disks[i]);
+			if (filter == 1 ? !disk_covered(&S.disks[i]) : (S.disks[i].part == 0) == (!key || key->nPartitionNo == 0))
+				fill_local(&out[n++], &S.disks[i]);
 	}
 	list->nCount = n;
 	list->list = out;
@@ -1251,7 +1270,7 @@ int imaSetRecoveryPwd(const wch *server, const wch *password)
 	Server *s = known_server(n);
 	if (!s) return end(I_SERVER_NOT_FOUND, 0);
 	to_utf8(password, s->pwd, sizeof s->pwd);
-	if (!*s->pwd || strchr(s->pwd, ' ')) { s->pwd[0] = 0; return end(I_INVALID_PARAM, 0); }
+	if (!*s->pwd) return end(I_INVALID_PARAM, 0);
 	return end(OK, 1);
 }
 

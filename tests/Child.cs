@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Windows.Forms;
+using DemoUI;
 using Xunit;
 
 namespace Tests
@@ -27,40 +28,66 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The ids of the running processes whose command line names the program, lowest first.
+		/// The ids of this process's children whose command line names the program: what the
+		/// code under test started, and nothing else on the machine.
 		/// </summary>
-		public static System.Collections.Generic.List<int> Processes(string program)
+		public static List<int> Children(string program)
 		{
-			System.Collections.Generic.List<int> found = new System.Collections.Generic.List<int>();
+			List<int> found = new List<int>();
+			string parent = "PPid:\t" + Process.GetCurrentProcess().Id + "\n";
 			foreach (string dir in Directory.GetDirectories("/proc"))
 			{
 				try
 				{
-					if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains(program))
+					if (File.ReadAllText(Path.Combine(dir, "status")).Contains(parent) && File.ReadAllText(Path.Combine(dir, "cmdline")).Contains(program))
 						found.Add(int.Parse(Path.GetFileName(dir)));
 				}
 				catch (Exception)
 				{
 				}
 			}
-			found.Sort();
 			return found;
 		}
 
-		public static string Run(Type type, string scenario)
+		/// <summary>
+		/// Ends the child by its id unless it has already ended within the given time.
+		/// </summary>
+		public static void End(Process process, int milliseconds)
 		{
+			if (!process.WaitForExit(milliseconds))
+				process.Kill();
+			process.WaitForExit();
+		}
+
+		/// <summary>
+		/// Runs the scenario with the main window's first launch on or off; the programs' resource
+		/// file is put back afterwards.
+		/// </summary>
+		public static string Run(Type type, string scenario, bool firstLaunch = false)
+		{
+			string resource = Path.Combine(Bin, "resource.xml");
+			string saved = File.ReadAllText(resource);
+			if (!firstLaunch)
+				new LoadingConfig().closeXMLFile(Bin);
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "Tests.exe") + "\" " + type.FullName + " " + scenario);
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
-			using (Process process = Process.Start(info))
+			try
 			{
-				string output = process.StandardOutput.ReadToEnd();
-				string error = process.StandardError.ReadToEnd();
-				Assert.True(process.WaitForExit(120000), "scenario timed out");
-				Assert.True(process.ExitCode == 0, output + error);
-				return output;
+				using (Process process = Process.Start(info))
+				{
+					System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
+					System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+					End(process, 150000);
+					Assert.True(process.ExitCode == 0, output.Result + error.Result);
+					return output.Result;
+				}
+			}
+			finally
+			{
+				File.WriteAllText(resource, saved);
 			}
 		}
 	}

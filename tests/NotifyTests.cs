@@ -1,68 +1,257 @@
 using System;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using DemoUI;
+using DemoUI.Controls;
 using DemoUI.DsApiStructure;
 using ExpressNotify;
 using Xunit;
 
 namespace Tests
 {
+	/// <summary>
+	/// The tray agent, started through its own Main.
+	/// </summary>
 	public class NotifyTests
 	{
-		private static long Now { get { return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds; } }
+		private static string State { get { return Environment.GetEnvironmentVariable("DSSTUB_STATE"); } }
 
-		private static void Queue(string state, uint sn, uint type, string text)
+		private static void Queue(uint sn, uint type, string text)
 		{
-			File.AppendAllText(Path.Combine(state, "notifications.txt"), sn + " " + type + " " + Now + " " + text + "\n");
+			long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+			File.AppendAllText(Path.Combine(State, "notifications.txt"), sn + " " + type + " " + now + " " + text + "\n");
 		}
 
-		private static DS_NOTIFICATION Next(NotificationThread thread)
+		/// <summary>
+		/// What another process does to close the agent: SetEvent on its named event.
+		/// </summary>
+		private static void AskToClose()
 		{
-			DS_NOTIFICATION n = new DS_NOTIFICATION();
-			Assert.True(Service.WaitFor(delegate { return thread.RemoveNotificationItem(ref n) > 0; }, 10));
-			return n;
+			File.WriteAllText(Path.Combine(State, "event-DS_Express_Notification_Event.set"), "");
+		}
+
+		/// <summary>
+		/// Runs the agent's Main in this process and calls started once its form has loaded.
+		/// </summary>
+		private static void RunAgent(Action<MainForm> started)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is MainForm && Ui.Field<NotifyIcon>(form, "m_notifyIcon") != null)
+					{
+						timer.Stop();
+						started((MainForm)form);
+						return;
+					}
+				}
+			};
+			timer.Start();
+			typeof(MainForm).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+			timer.Dispose();
+		}
+
+		/// <summary>
+		/// A first agent started as a user starts it, then a second start in this process, then
+		/// an agent that runs with its window hidden and its tray icon shown.
+		/// </summary>
+		public static void AgentStarts()
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Child.Bin, "ExpressNotify.exe") + "\"");
+			info.UseShellExecute = false;
+			Process first = Process.Start(info);
+			Service.WaitFor(delegate { return File.Exists(Path.Combine(State, "event-DS_Express_Notification_Event.lock")); }, 30);
+			Service.Pause(2);
+			using (MessageBoxes boxes = new MessageBoxes(DialogResult.OK))
+			{
+				RunAgent(delegate { Console.WriteLine("second=started"); });
+				Console.WriteLine("refused=" + boxes);
+			}
+			AskToClose();
+			Console.WriteLine("firstClosed=" + first.WaitForExit(20000));
+			Child.End(first, 0);
+			RunAgent(delegate(MainForm form)
+			{
+				Service.Pause(1);
+				NotifyIcon icon = Ui.Field<NotifyIcon>(form, "m_notifyIcon");
+				Console.WriteLine("hidden=" + !form.Visible + " tray=" + icon.Visible + " " + icon.Text);
+				AskToClose();
+			});
+			Console.WriteLine("closed=True");
 		}
 
 		[Fact]
-		public void QueuedNotificationsArriveInOrder()
+		public void AgentStartsHiddenAndRefusesASecondStart()
 		{
 			using (Service service = new Service())
 			{
-				NotificationThread thread = new NotificationThread();
-				thread.TimerElapse = 200;
-				thread.ListenNotification();
-				Queue(service.State, 1, 0x00020001, "Backup of disk 0 failed.");
-				Queue(service.State, 2, 0x00000004, "Backup of disk 1 finished.");
-				DS_NOTIFICATION first = Next(thread), second = Next(thread);
-				thread.Shutdown();
-				Assert.Equal("Backup of disk 0 failed.", first.pszNotification);
-				Assert.True(new NotificationType(first.type).IsErrorMsg());
-				Assert.True(new NotificationType(first.type).IsNotifyBackupFail());
-				Assert.Equal("Backup of disk 1 finished.", second.pszNotification);
-				Assert.True(new NotificationType(second.type).IsInformationMsg());
+				string output = Child.Run(typeof(NotifyTests), "AgentStarts");
+				Assert.DoesNotContain("second=started", output);
+				Assert.Contains("refused=Client Backup and Recovery Agent is already running.\n", output);
+				Assert.Contains("firstClosed=True", output);
+				Assert.Contains("hidden=True tray=True Client Backup and Recovery Agent\nclosed=True", output);
 			}
 		}
 
+		private static string Look(NotifyForm form)
+		{
+			Bitmap image = (Bitmap)Ui.Field<PictureBox>(form, "iconBox").Image;
+			string[] names = { "error", "warning", "information" };
+			Icon[] icons = { SystemIcons.Error, SystemIcons.Warning, SystemIcons.Information };
+			for (int i = 0; i < icons.Length && image != null; i++)
+			{
+				Bitmap icon = icons[i].ToBitmap();
+				bool same = icon.Size == image.Size;
+				for (int x = 0; same && x < icon.Width; x++)
+					for (int y = 0; same && y < icon.Height; y++)
+						same = icon.GetPixel(x, y) == image.GetPixel(x, y);
+				if (same)
+					return names[i];
+			}
+			return "none";
+		}
+
+		public static void AgentPopsUpNotifications()
+		{
+			RunAgent(delegate
+			{
+				Queue(1, 0x00020001, "Backup of Disk 0 failed.");
+				Queue(2, 0x00010002, "The backup disk of Disk 1 is offline.");
+				Queue(3, 0x00000004, "Backup of Disk 1 finished.");
+				System.Collections.Generic.List<Form> seen = new System.Collections.Generic.List<Form>();
+				Service.WaitFor(delegate
+				{
+					foreach (Form form in Application.OpenForms)
+					{
+						NotifyForm popup = form as NotifyForm;
+						if (popup != null && popup.Visible && !seen.Contains(popup))
+						{
+							seen.Add(popup);
+							Console.WriteLine("popup=" + popup.Text + "|" + popup.Notification + "|" + Look(popup));
+						}
+					}
+					return seen.Count == 3;
+				}, 40);
+				AskToClose();
+			});
+		}
+
 		[Fact]
-		public void ListenerKeepsRetryingWhileTheServiceIsDown()
+		public void AgentPopsUpQueuedNotifications()
+		{
+			using (Service service = new Service())
+			{
+				string output = Child.Run(typeof(NotifyTests), "AgentPopsUpNotifications");
+				Assert.Contains("popup=WELROREL Notification|Backup of Disk 0 failed.|error\n"
+					+ "popup=WELROREL Notification|The backup disk of Disk 1 is offline.|warning\n"
+					+ "popup=WELROREL Notification|Backup of Disk 1 finished.|information\n", output);
+			}
+		}
+
+		public static void AgentFollowsLanguage()
+		{
+			RunAgent(delegate(MainForm form)
+			{
+				MenuItem exit = Ui.Field<MenuItem>(form, "m_exitItem");
+				string before = exit.Text;
+				DsApiCaller api = new DsApiCaller();
+				api.connect();
+				api.setServiceLanguage("de-DE");
+				Service.WaitFor(delegate { return exit.Text != before; }, 20);
+				Console.WriteLine("before=" + before + " after=" + exit.Text + " current=" + Messages.getCurrentLanguage());
+				AskToClose();
+			});
+		}
+
+		[Fact]
+		public void AgentFollowsTheServiceLanguage()
+		{
+			string german = Path.Combine(Child.Bin, "Languages", "WELROREL Notification_de-DE.txt");
+			using (Service service = new Service())
+			{
+				File.WriteAllText(german, "ExitText={0} beenden\n");
+				try
+				{
+					string output = Child.Run(typeof(NotifyTests), "AgentFollowsLanguage");
+					Assert.Contains("before=Exit Client Backup and Recovery Agent after=Client Backup and Recovery Agent beenden current=de-DE", output);
+				}
+				finally
+				{
+					File.Delete(german);
+				}
+			}
+		}
+
+		public static void AgentDoubleClick()
+		{
+			RunAgent(delegate(MainForm form)
+			{
+				Ui.Click(form, "NotifyIcon_DoubleClick");
+				Console.WriteLine("started=" + Service.WaitFor(delegate { return Child.Children("WELROREL.exe").Count == 1; }, 15));
+				foreach (int id in Child.Children("WELROREL.exe"))
+					Process.GetProcessById(id).Kill();
+				AskToClose();
+			});
+		}
+
+		[Fact]
+		public void AgentDoubleClickStartsTheMainProgram()
+		{
+			using (Service service = new Service())
+				Assert.Contains("started=True", Child.Run(typeof(NotifyTests), "AgentDoubleClick"));
+		}
+
+		public static void AgentExit()
+		{
+			RunAgent(delegate(MainForm form)
+			{
+				using (MessageBoxes boxes = new MessageBoxes(DialogResult.No))
+				{
+					Ui.Click(form, "ExitItem_Click");
+					Console.WriteLine("afterNo=" + form.IsDisposed + " " + boxes);
+				}
+				using (MessageBoxes boxes = new MessageBoxes(DialogResult.Yes))
+				{
+					Ui.Click(form, "ExitItem_Click");
+					Console.WriteLine("afterYes=" + form.IsDisposed);
+				}
+			});
+			Console.WriteLine("exited=True");
+		}
+
+		[Fact]
+		public void AgentExitAsksFirst()
+		{
+			using (Service service = new Service())
+			{
+				string output = Child.Run(typeof(NotifyTests), "AgentExit");
+				Assert.Contains("afterNo=False Do you want to exit the notification agent?\nafterYes=True\nexited=True", output);
+			}
+		}
+
+		public static void AgentWithStoppedService()
+		{
+			RunAgent(delegate
+			{
+				Console.WriteLine("running=" + DsApiWrapper.dsIsServiceRunning());
+				AskToClose();
+			});
+		}
+
+		[Fact]
+		public void AgentStartsTheStoppedService()
 		{
 			using (Service service = new Service())
 			{
 				service.Stop();
-				NotificationThread thread = new NotificationThread();
-				thread.TimerElapse = 200;
-				thread.ListenNotification();
-				Queue(service.State, 1, 0x00000004, "Waiting for the service.");
-				Thread.Sleep(1000);
-				DS_NOTIFICATION n = new DS_NOTIFICATION();
-				Assert.Equal(0, thread.RemoveNotificationItem(ref n));
-				DsApiWrapper.dsStartService();
-				Assert.Equal("Waiting for the service.", Next(thread).pszNotification);
-				thread.Shutdown();
+				Assert.Contains("running=True", Child.Run(typeof(NotifyTests), "AgentWithStoppedService"));
 			}
 		}
 
@@ -78,155 +267,23 @@ namespace Tests
 			Assert.False(both.IsInformationMsg());
 		}
 
-		private static IntPtr CreateEvent(string name)
-		{
-			MethodInfo create = typeof(MainForm).GetMethod("CreateEvent", BindingFlags.NonPublic | BindingFlags.Static);
-			return (IntPtr)create.Invoke(null, new object[] { IntPtr.Zero, true, false, name });
-		}
-
 		[Fact]
-		public void NamedEventAllowsOneInstanceAndCanBeSetFromOutside()
-		{
-			using (Service service = new Service())
-			{
-				IntPtr first = CreateEvent("Test_Event");
-				Assert.NotEqual(183, Marshal.GetLastWin32Error());
-				CreateEvent("Test_Event");
-				Assert.Equal(183, Marshal.GetLastWin32Error());
-
-				ManualResetEvent managed = new ManualResetEvent(false);
-				managed.Handle = first;
-				Assert.False(managed.WaitOne(0, false));
-				// What SetEvent leaves for the process that holds the event.
-				File.WriteAllText(Path.Combine(service.State, "event-Test_Event.set"), "");
-				Assert.True(Service.WaitFor(delegate { return managed.WaitOne(0, false); }, 5));
-
-				MethodInfo close = typeof(MainForm).GetMethod("CloseHandle", BindingFlags.NonPublic | BindingFlags.Static);
-				close.Invoke(null, new object[] { first });
-				IntPtr again = CreateEvent("Test_Event");
-				Assert.NotEqual(183, Marshal.GetLastWin32Error());
-				close.Invoke(null, new object[] { again });
-			}
-		}
-
-		public static void AgentStartsAndFollowsTheServiceLanguage()
-		{
-			Messages.InitializeApplication();
-			LoadingConfig config = new LoadingConfig();
-			config.loadConfig(Application.StartupPath);
-			Messages.intialLanguageHandle();
-			Messages.setLanguage(config.SaveLanguage);
-			Console.WriteLine("welrorel=" + Messages.IsWELROREL());
-			Console.WriteLine("instance=" + Messages.INSTANCE_ALREADY_EXISTED);
-			Console.WriteLine("title=" + Messages.NotificationTitle);
-
-			int reloaded = 0;
-			NotificationThread thread = new NotificationThread();
-			thread.TimerElapse = 200;
-			thread.m_reloadUIText = delegate { reloaded++; };
-			new DsApiCaller().setServiceLanguage("de-DE");
-			thread.ListenNotification();
-			Service.WaitFor(delegate { return reloaded > 0; }, 10);
-			thread.Shutdown();
-			string lang = "";
-			new DsApiCaller().getServiceLanguage(ref lang);
-			Console.WriteLine("current=" + Messages.getCurrentLanguage());
-			Console.WriteLine("exit=" + Messages.getLocalString("ExitText"));
-			Console.WriteLine("service=" + lang);
-		}
-
-		[Fact]
-		public void AgentStartsAndFollowsTheServiceLanguageTest()
-		{
-			string german = Path.Combine(Child.Bin, "Languages", "WELROREL Notification_de-DE.txt");
-			using (Service service = new Service())
-			{
-				File.WriteAllText(german, "ExitText={0} beenden\n");
-				try
-				{
-					string output = Child.Run(typeof(NotifyTests), "AgentStartsAndFollowsTheServiceLanguage");
-					Assert.Contains("welrorel=True", output);
-					Assert.Contains("instance=Client Backup and Recovery Agent is already running.", output);
-					Assert.Contains("title=WELROREL Notification", output);
-					Assert.Contains("current=de-DE", output);
-					Assert.Contains("exit={0} beenden", output);
-					Assert.Contains("service=de-DE", output);
-				}
-				finally
-				{
-					File.Delete(german);
-				}
-			}
-		}
-			private static object Invoke(object target, string name, params object[] args)
-		{
-			return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-		}
-
-		/// <summary>
-		/// The agent as Main starts it: the named event, the hidden form with its tray icon, the
-		/// Exit item answered No then Yes, and a second agent closed by setting the event.
-		/// </summary>
-		public static void AgentTrayAndExit()
-		{
-			Messages.InitializeApplication();
-			Messages.intialLanguageHandle();
-			Messages.setLanguage("en-US");
-			IntPtr handle = CreateEvent("DS_Express_Notification_Event");
-			ManualResetEvent managed = new ManualResetEvent(false);
-			managed.Handle = handle;
-			typeof(MainForm).GetField("m_listenEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, handle);
-			typeof(MainForm).GetField("m_listenEventManaged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, managed);
-
-			MainForm form = new MainForm();
-			using (MessageBoxes boxes = new MessageBoxes(DialogResult.No))
-			{
-				form.Show();
-				Console.WriteLine("running=" + DsApiWrapper.dsIsServiceRunning());
-				Console.WriteLine("exitItem=" + ((MenuItem)typeof(MainForm).GetField("m_exitItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Text);
-				Invoke(form, "NotifyIcon_DoubleClick", form, EventArgs.Empty);
-				bool started = Service.WaitFor(delegate { return Child.Processes("WELROREL.exe").Count > 0; }, 10);
-				Console.WriteLine("mainStarted=" + started);
-				foreach (int main in Child.Processes("WELROREL.exe"))
-					System.Diagnostics.Process.GetProcessById(main).Kill();
-				Invoke(form, "ExitItem_Click", form, EventArgs.Empty);
-				Console.WriteLine("afterNo=" + form.IsDisposed + " " + string.Join("|", boxes.Texts.ToArray()));
-			}
-			using (MessageBoxes boxes = new MessageBoxes(DialogResult.Yes))
-			{
-				Invoke(form, "ExitItem_Click", form, EventArgs.Empty);
-				Service.WaitFor(delegate { return form.IsDisposed; }, 5);
-				Console.WriteLine("afterYes=" + form.IsDisposed);
-			}
-			handle = CreateEvent("DS_Express_Notification_Event");
-			Console.WriteLine("released=" + (Marshal.GetLastWin32Error() != 183));
-
-			managed = new ManualResetEvent(false);
-			managed.Handle = handle;
-			typeof(MainForm).GetField("m_listenEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, handle);
-			typeof(MainForm).GetField("m_listenEventManaged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, managed);
-			form = new MainForm();
-			form.Show();
-			File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("DSSTUB_STATE"), "event-DS_Express_Notification_Event.set"), "");
-			Console.WriteLine("closedByEvent=" + Service.WaitFor(delegate { return form.IsDisposed; }, 6));
-			if (!form.IsDisposed)
-				form.Dispose();
-		}
-
-		[Fact]
-		public void AgentTrayAndExitTest()
+		public void ListenerKeepsRetryingWhileTheServiceIsDown()
 		{
 			using (Service service = new Service())
 			{
 				service.Stop();
-				string output = Child.Run(typeof(NotifyTests), "AgentTrayAndExit");
-				Assert.Contains("running=True", output);
-				Assert.Contains("exitItem=Exit Client Backup and Recovery Agent", output);
-				Assert.Contains("mainStarted=True", output);
-				Assert.Contains("afterNo=False Do you want to exit the notification agent?", output);
-				Assert.Contains("afterYes=True", output);
-				Assert.Contains("released=True", output);
-				Assert.Contains("closedByEvent=True", output);
+				NotificationThread thread = new NotificationThread();
+				thread.TimerElapse = 200;
+				thread.ListenNotification();
+				Queue(1, 0x00000004, "Waiting for the service.");
+				Thread.Sleep(1000);
+				DS_NOTIFICATION n = new DS_NOTIFICATION();
+				Assert.Equal(0, thread.RemoveNotificationItem(ref n));
+				DsApiWrapper.dsStartService();
+				Assert.True(Service.WaitFor(delegate { return thread.RemoveNotificationItem(ref n) > 0; }, 10));
+				thread.Shutdown();
+				Assert.Equal("Waiting for the service.", n.pszNotification);
 			}
 		}
 	}

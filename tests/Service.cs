@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DemoUI;
@@ -10,7 +11,8 @@ namespace Tests
 {
 	/// <summary>
 	/// Gives every test a fresh state folder of the stand-in service and the registry key an
-	/// installer would make; tests that share the service run one at a time.
+	/// installer would make, and connects the test's own API caller; tests that share the service
+	/// run one at a time.
 	/// </summary>
 	public class Service : IDisposable
 	{
@@ -24,13 +26,13 @@ namespace Tests
 			Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MicroSoft\Windows\CurrentVersion\Run").Close();
 		}
 
-		public Service()
+		public Service(int seconds = 2)
 		{
 			Monitor.Enter(Lock);
 			State = Path.Combine(Path.GetTempPath(), "dsstub-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(State);
 			Environment.SetEnvironmentVariable("DSSTUB_STATE", State);
-			Environment.SetEnvironmentVariable("DSSTUB_SECONDS", "2");
+			Environment.SetEnvironmentVariable("DSSTUB_SECONDS", seconds.ToString());
 			// Disk 1 is mounted on a folder of the test's own, holding one file.
 			string disk = Path.Combine(State, "disk1");
 			Directory.CreateDirectory(disk);
@@ -38,6 +40,7 @@ namespace Tests
 			string conf = Path.Combine(State, "dsstub.conf");
 			File.WriteAllText(conf, File.ReadAllText(Path.Combine(Child.Bin, "stubs", "dsstub.conf")).Replace(" /tmp ", " " + disk + " "));
 			Environment.SetEnvironmentVariable("DSSTUB_CONF", conf);
+			GlobalCaller.g_apiCaller.connect();
 		}
 
 		public void Dispose()
@@ -62,8 +65,9 @@ namespace Tests
 		/// Protects a disk the way the wizard does: log in to the storage server, allocate a
 		/// backup disk of the disk's size, enable the policy with a daily schedule.
 		/// </summary>
-		public DS_MIRRORCONFIG Protect(DsApiCaller api, string id, int partition, long sectors)
+		public DS_MIRRORCONFIG Protect(string id, int partition, long sectors)
 		{
+			DsApiCaller api = GlobalCaller.g_apiCaller;
 			Assert.Equal(0, api.loginServer("127.0.0.1", 11576, "backupuser", "<BACKUP_PASSWORD>", 0, "", ""));
 			int vid = 0;
 			Assert.Equal(0, api.allocDisk("127.0.0.1", 11576, "", "", (int)sectors, ref vid));
@@ -80,12 +84,24 @@ namespace Tests
 			return para.mirrorConfig;
 		}
 
-		public static DS_MIRRORSTAT Stat(DsApiCaller api, DSKEY_DISK key)
+		/// <summary>
+		/// The data disk D: protected and its initial backup done, with one restore point.
+		/// </summary>
+		public DSKEY_DISK ProtectData()
+		{
+			DSKEY_DISK key = Protect("PhysicalDrive1", 1, 41940992).diskKey;
+			Assert.True(WaitFor(delegate { return Stat(key).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
+			return key;
+		}
+
+		public static DS_MIRRORSTAT Stat(DSKEY_DISK key)
 		{
 			DS_MIRRORSTAT stat = new DS_MIRRORSTAT();
-			Assert.Equal(0, api.getMirrorStat(key, ref stat));
+			Assert.Equal(0, GlobalCaller.g_apiCaller.getMirrorStat(key, ref stat));
 			return stat;
 		}
+
+		public string StateText { get { return File.ReadAllText(Path.Combine(State, "state.txt")); } }
 
 		/// <summary>
 		/// Pumps the UI until the condition holds or the time is up.
@@ -101,6 +117,113 @@ namespace Tests
 				Thread.Sleep(50);
 			}
 			return true;
+		}
+
+		public static void Pause(int seconds) { WaitFor(delegate { return false; }, seconds); }
+	}
+
+	/// <summary>
+	/// Reaches the forms' private controls and handlers, and answers the dialogs they open.
+	/// </summary>
+	public static class Ui
+	{
+		private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+		public static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, Any).GetValue(o);
+		}
+
+		public static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, Any).Invoke(o, args);
+		}
+
+		/// <summary>
+		/// Calls an event handler of the form as its control does.
+		/// </summary>
+		public static void Click(object o, string handler) { Call(o, handler, o, EventArgs.Empty); }
+
+		public static string Text(object o, string name) { return Field<Control>(o, name).Text; }
+
+		/// <summary>
+		/// Starts the main window as Main does and returns it loaded.
+		/// </summary>
+		public static ViewForm Start()
+		{
+			ViewForm form = new ViewForm();
+			form.Show();
+			Application.DoEvents();
+			return form;
+		}
+
+		public static bool Activity(ViewForm form, string text, int seconds = 25)
+		{
+			return Service.WaitFor(delegate { return Text(form, "activityLabel").StartsWith(text); }, seconds);
+		}
+
+		/// <summary>
+		/// Picks a protected disk in the main window's list as the user does.
+		/// </summary>
+		public static void Choose(ViewForm form, string disk)
+		{
+			ComboBox combo = Field<ComboBox>(form, "protectedDiskCombo");
+			combo.SelectedIndex = combo.Items.IndexOf(disk);
+			Call(form, "protectedDiskCombo_SelectionChangeCommitted", combo, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Runs the action on the first visible form of type T that opens while it is active.
+		/// </summary>
+		public static void OnForm<T>(Action<T> action) where T : Form
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 150;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is T && form.Visible)
+					{
+						timer.Stop();
+						try
+						{
+							action((T)form);
+						}
+						catch (Exception e)
+						{
+							Console.WriteLine("exception=" + e);
+						}
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		/// <summary>
+		/// Answers the next file dialog shown by the given FileDialog with a file name, or
+		/// cancels it when the name is null.
+		/// </summary>
+		public static void AnswerFileDialog(FileDialog dialog, string fileName)
+		{
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate
+			{
+				Form shown = Field<Form>(dialog, "form");
+				if (shown == null || !shown.Visible)
+					return;
+				timer.Stop();
+				if (fileName == null)
+				{
+					Field<Button>(dialog, "cancelButton").PerformClick();
+					return;
+				}
+				Field<ComboBox>(dialog, "fileNameComboBox").Text = fileName;
+				Field<Button>(dialog, "openSaveButton").PerformClick();
+			};
+			timer.Start();
 		}
 	}
 
@@ -122,9 +245,8 @@ namespace Tests
 				{
 					if (form.GetType().Name != "MessageBoxForm" || !form.Visible)
 						continue;
-					foreach (Control c in form.Controls)
-						if (c is Label || c.GetType().Name.Contains("Label")) Texts.Add(c.Text);
-					Texts.Add(GetText(form));
+					FieldInfo field = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					Texts.Add(field == null ? form.Text : (string)field.GetValue(form));
 					// A box without the answer's button gets its OK.
 					DialogResult result = DialogResult.OK;
 					foreach (Control c in form.Controls)
@@ -136,11 +258,7 @@ namespace Tests
 			timer.Start();
 		}
 
-		private static string GetText(Form form)
-		{
-			System.Reflection.FieldInfo field = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			return field == null ? form.Text : (string)field.GetValue(form);
-		}
+		public override string ToString() { return string.Join("|", Texts.ToArray()); }
 
 		public void Dispose()
 		{

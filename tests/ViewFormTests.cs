@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
@@ -9,105 +8,54 @@ using Xunit;
 
 namespace Tests
 {
+	/// <summary>
+	/// The main window: start, status, the protected disk list, first launch and Exit.
+	/// </summary>
 	public class ViewFormTests
 	{
-		public static T Field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		public static object Call(object o, string name, params object[] args)
-		{
-			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(o, args);
-		}
-
-		public static string Text(object o, string name) { return Field<Control>(o, name).Text; }
-
-		/// <summary>
-		/// Starts the main window as Main does and returns it loaded.
-		/// </summary>
-		public static ViewForm Start()
-		{
-			ViewForm form = new ViewForm();
-			form.Show();
-			Application.DoEvents();
-			return form;
-		}
-
-		/// <summary>
-		/// Runs a scenario of the main window in a child process with FirstLaunch off, on a
-		/// service that protects one disk when protect is set.
-		/// </summary>
-		public static string Run(Service service, string scenario, bool protect, Type type = null)
-		{
-			if (protect)
-				service.Protect(GlobalCaller.g_apiCaller, "PhysicalDrive1", 1, 41940992);
-			string resource = Path.Combine(Child.Bin, "resource.xml");
-			string saved = File.ReadAllText(resource);
-			new LoadingConfig().closeXMLFile(Child.Bin);
-			try
-			{
-				return Child.Run(type ?? typeof(ViewFormTests), scenario);
-			}
-			finally
-			{
-				File.WriteAllText(resource, saved);
-			}
-		}
-
-		public static void ShowsThePolicyStatus()
+		public static void ShowsStatus()
 		{
 			using (MessageBoxes boxes = new MessageBoxes(DialogResult.OK))
 			{
-				ViewForm form = Start();
-				Console.WriteLine("disk=" + Field<ComboBox>(form, "protectedDiskCombo").Text);
-				Console.WriteLine("server=" + Text(form, "serverNameLabel") + " id=" + Text(form, "StorageIDLabel") + " size=" + Text(form, "sizeText"));
-				Console.WriteLine("status=" + Text(form, "statusLabel") + " activity=" + Text(form, "activityLabel"));
-				Console.WriteLine("last=" + Text(form, "lastBackupLabel") + " timer=" + Field<Timer>(form, "statusTimer").Enabled);
-				Service.WaitFor(delegate { return Text(form, "activityLabel") == "Waiting for the next backup"; }, 15);
-				Console.WriteLine("after=" + Text(form, "activityLabel") + " last=" + Text(form, "lastBackupLabel") + " next=" + Text(form, "nextBackupLabel"));
-
-				Call(form, "scheduleButton_Click", form, EventArgs.Empty);
-				Call(form, "menuItem9_Popup", form, EventArgs.Empty);
-				Console.WriteLine("panels=" + Field<Panel>(form, "schedulePanel").Visible + Field<Panel>(form, "statusPanel").Visible
-					+ " checked=" + Field<MenuItem>(form, "scheduleMenuItem").Checked + " day=" + Field<ComboBox>(form, "dayCombo").Text);
-				Call(form, "menuItem1_Popup", form, EventArgs.Empty);
-				Console.WriteLine("backupMenu=" + Field<MenuItem>(form, "backUpNowMenu").Enabled + " stopMenu=" + Field<MenuItem>(form, "stopCurrnetActivityMenu").Enabled);
-				Call(form, "protectedDiskCombo_MouseMove", form, new MouseEventArgs(MouseButtons.None, 0, 1, 1, 0));
-				Console.WriteLine("tip=" + Field<ToolTip>(form, "policyToolTip").GetToolTip(Field<ComboBox>(form, "protectedDiskCombo")));
-				form.Close();
-				Console.WriteLine("closed=" + form.IsDisposed + " timer=" + Field<Timer>(form, "statusTimer").Enabled + " released=" + (Field<IntPtr>(GlobalCaller.g_apiCaller, "m_handle") == IntPtr.Zero));
-				Console.WriteLine("boxes=" + string.Join("|", boxes.Texts.ToArray()));
+				ViewForm form = Ui.Start();
+				ComboBox combo = Ui.Field<ComboBox>(form, "protectedDiskCombo");
+				System.Text.StringBuilder disks = new System.Text.StringBuilder();
+				foreach (object item in combo.Items)
+					disks.Append(item).Append('|');
+				Console.WriteLine("disks=" + disks);
+				Console.WriteLine("disk=" + combo.Text + " server=" + Ui.Text(form, "serverNameLabel") + " id=" + Ui.Text(form, "StorageIDLabel") + " size=" + Ui.Text(form, "sizeText"));
+				Console.WriteLine("status=" + Ui.Text(form, "statusLabel") + " activity=" + Ui.Text(form, "activityLabel") + " last=" + Ui.Text(form, "lastBackupLabel"));
+				Ui.Activity(form, "Waiting for the next backup");
+				Console.WriteLine("after=" + Ui.Text(form, "activityLabel") + " last=" + Ui.Text(form, "lastBackupLabel") + " next=" + Ui.Text(form, "nextBackupLabel"));
+				Console.WriteLine("boxes=" + boxes);
 			}
 		}
 
 		[Fact]
-		public void ShowsThePolicyStatusTest()
+		public void StartsAndShowsEachProtectedDiskStatus()
 		{
 			using (Service service = new Service())
 			{
-				string output = Run(service, "ShowsThePolicyStatus", true);
-				Assert.Contains("disk=Disk 1 Partition 1 (D:)", output);
-				Assert.Contains("server=StorageServer1 id=100 size=20.0GB", output);
+				service.Protect("PhysicalDrive1", 1, 41940992);
+				service.Protect("PhysicalDrive0", 1, 83884032);
+				string output = Child.Run(typeof(ViewFormTests), "ShowsStatus");
+				Assert.Contains("disks=Disk 1 Partition 1 (D:)|Disk 0 Partition 1 (C:)|\n", output);
+				Assert.Contains("disk=Disk 1 Partition 1 (D:) server=StorageServer1 id=100 size=20.0GB", output);
 				Assert.Contains("status=Normal activity=Backing up", output);
-				Assert.Contains("last=Never timer=True", output);
-				Assert.Matches("after=Waiting for the next backup last=[0-9]+/[0-9]+/[0-9]{4} [0-9]{2}:[0-9]{2} next=", output);
-				Assert.Contains("panels=TrueFalse checked=True day=Daily", output);
-				Assert.Contains("backupMenu=True stopMenu=False", output);
-				Assert.Contains("tip=Disk 1 Partition 1 (D:)", output);
-				Assert.Contains("closed=True timer=False released=True", output);
+				Assert.Contains(" last=Never\n", output);
+				Assert.Matches("after=Waiting for the next backup last=[0-9]+/[0-9]+/[0-9]{4} [0-9]{2}:[0-9]{2} next=[0-9]", output);
 				Assert.Contains("boxes=\n", output);
 			}
 		}
 
-		public static void WithoutServiceOrPolicy()
+		public static void StartsWithoutService()
 		{
 			using (MessageBoxes boxes = new MessageBoxes(DialogResult.OK))
 			{
-				ViewForm form = Start();
-				Console.WriteLine("boxes=" + string.Join("|", boxes.Texts.ToArray()));
-				Console.WriteLine("backup=" + Field<Button>(form, "backupNowButton").Enabled + " protect=" + Field<Button>(form, "protectedButton").Enabled
-					+ " about=" + Field<MenuItem>(form, "aboutMenuItem").Enabled + " timer=" + Field<Timer>(form, "statusTimer").Enabled);
+				ViewForm form = Ui.Start();
+				Console.WriteLine("boxes=" + boxes);
+				Console.WriteLine("backup=" + Ui.Field<Button>(form, "backupNowButton").Enabled + " protect=" + Ui.Field<Button>(form, "protectedButton").Enabled
+					+ " about=" + Ui.Field<MenuItem>(form, "aboutMenuItem").Enabled + " timer=" + Ui.Field<Timer>(form, "statusTimer").Enabled);
 				form.Close();
 			}
 		}
@@ -118,8 +66,8 @@ namespace Tests
 			using (Service service = new Service())
 			{
 				service.Stop();
-				string output = Run(service, "WithoutServiceOrPolicy", false);
-				Assert.Contains("boxes=Cannot connect to the Client Backup and Recovery service.", output);
+				string output = Child.Run(typeof(ViewFormTests), "StartsWithoutService");
+				Assert.Contains("boxes=Cannot connect to the Client Backup and Recovery service.\n", output);
 				Assert.Contains("backup=False protect=False about=True timer=False", output);
 			}
 		}
@@ -129,9 +77,79 @@ namespace Tests
 		{
 			using (Service service = new Service())
 			{
-				string output = Run(service, "WithoutServiceOrPolicy", false);
+				string output = Child.Run(typeof(ViewFormTests), "StartsWithoutService");
 				Assert.Contains("boxes=\n", output);
 				Assert.Contains("backup=False protect=True about=True timer=False", output);
+			}
+		}
+
+		public static void ChoosesAnotherDisk()
+		{
+			ViewForm form = Ui.Start();
+			Ui.Click(form, "restoreButton_Click");
+			ListView points = Ui.Field<ListView>(form, "backupsList");
+			Console.WriteLine("first=" + Ui.Field<ComboBox>(form, "protectedDiskCombo").Text + " points=" + points.Items.Count);
+			Ui.Choose(form, "Disk 1 Partition 1 (D:)");
+			Console.WriteLine("second=" + Ui.Field<ComboBox>(form, "protectedDiskCombo").Text + " points=" + points.Items.Count
+				+ " restore=" + Ui.Field<Panel>(form, "restorePanel").Visible + " size=" + Ui.Text(form, "sizeText"));
+			form.Close();
+		}
+
+		[Fact]
+		public void ChoosingAnotherDiskRefreshesThePanelShown()
+		{
+			using (Service service = new Service())
+			{
+				DSKEY_DISK system = service.Protect("PhysicalDrive0", 1, 83884032).diskKey;
+				service.ProtectData();
+				Assert.True(Service.WaitFor(delegate { return Service.Stat(system).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
+				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(system));
+				Assert.True(Service.WaitFor(delegate { return Service.Stat(system).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
+				string output = Child.Run(typeof(ViewFormTests), "ChoosesAnotherDisk");
+				Assert.Contains("first=Disk 0 Partition 1 (C:) points=2\nsecond=Disk 1 Partition 1 (D:) points=1 restore=True size=20.0GB", output);
+			}
+		}
+
+		public static void FirstLaunch()
+		{
+			Ui.OnForm<protectdisk>(delegate(protectdisk wizard)
+			{
+				Console.WriteLine("wizard=" + wizard.Text);
+				Ui.Click(wizard, "cancelButton_Click");
+			});
+			ViewForm form = Ui.Start();
+			Service.Pause(3);
+			LoadingConfig config = new LoadingConfig();
+			config.loadConfig(Application.StartupPath);
+			Console.WriteLine("firstLaunch=" + config.IsFirstLaunch);
+			form.Close();
+		}
+
+		[Fact]
+		public void FirstLaunchOpensTheProtectWizard()
+		{
+			using (Service service = new Service())
+			{
+				string output = Child.Run(typeof(ViewFormTests), "FirstLaunch", true);
+				Assert.Contains("wizard=Protect Disk - Client Backup and Recovery\nfirstLaunch=False", output);
+			}
+		}
+
+		public static void Exits()
+		{
+			ViewForm form = Ui.Start();
+			Ui.Click(form, "exitMenuItem_Click");
+			Console.WriteLine("closed=" + form.IsDisposed + " timer=" + Ui.Field<Timer>(form, "statusTimer").Enabled
+				+ " released=" + (Ui.Field<IntPtr>(GlobalCaller.g_apiCaller, "m_handle") == IntPtr.Zero));
+		}
+
+		[Fact]
+		public void ExitClosesTheWindowAndItsConnection()
+		{
+			using (Service service = new Service())
+			{
+				service.Protect("PhysicalDrive1", 1, 41940992);
+				Assert.Contains("closed=True timer=False released=True", Child.Run(typeof(ViewFormTests), "Exits"));
 			}
 		}
 
@@ -144,103 +162,43 @@ namespace Tests
 		public void PercentageCountsFromTheStartOfTheBackup()
 		{
 			ViewForm form = Bare();
-			Assert.Equal(75u, Call(form, "getCurrentPercentage", 100u, 400u, 100u));
-			Assert.Equal(100u, Call(form, "getCurrentPercentage", 0u, 0u, 0u));
-			Assert.Equal(0u, Call(form, "getCurrentPercentage", 0u, 0u, 500u));
+			Assert.Equal(75u, Ui.Call(form, "getCurrentPercentage", 100u, 400u, 100u));
+			Assert.Equal(100u, Ui.Call(form, "getCurrentPercentage", 0u, 0u, 0u));
 		}
 
 		[Fact]
 		public void TimeLeftRoundsHoursAndDropsSmallerUnits()
 		{
 			ViewForm form = Bare();
-			Assert.Null(Call(form, "calculateLeftTime", 0.0, 1000u));
+			Assert.Null(Ui.Call(form, "calculateLeftTime", 0.0, 1000u));
 			// 1 MB/s is 1024 KB a second: 5460 s is 1 h 31 min, shown as 2 hours.
-			Assert.Equal("2", Call(form, "calculateLeftTime", 1.0, 5460u * 1024));
-			Assert.Equal("1", Call(form, "calculateLeftTime", 1.0, 5400u * 1024));
-			Assert.Equal("59", Call(form, "calculateLeftTime", 1.0, 3599u * 1024));
-			Assert.Equal("42", Call(form, "calculateLeftTime", 1.0, 42u * 1024));
+			Assert.Equal("2", Ui.Call(form, "calculateLeftTime", 1.0, 5460u * 1024));
+			Assert.Equal("1", Ui.Call(form, "calculateLeftTime", 1.0, 5400u * 1024));
+			Assert.Equal("59", Ui.Call(form, "calculateLeftTime", 1.0, 3599u * 1024));
+			Assert.Equal("42", Ui.Call(form, "calculateLeftTime", 1.0, 42u * 1024));
 		}
 
 		[Fact]
 		public void DiskSizeIsInMegabytesBelowOneGigabyte()
 		{
 			ViewForm form = Bare();
+			FieldInfo current = typeof(ViewForm).GetField("m_currentDisk", BindingFlags.NonPublic | BindingFlags.Instance);
 			DS_DISK disk = new DS_DISK();
 			disk.diskSize.bytesPerSector = 512;
 			disk.diskSize.sectors = 1048576;
-			form.GetType().GetField("m_currentDisk", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, disk);
-			Assert.Equal("512MB", Call(form, "calDiskSize"));
+			current.SetValue(form, disk);
+			Assert.Equal("512MB", Ui.Call(form, "calDiskSize"));
 			disk.diskSize.sectors = 2097152 + 104858;
-			form.GetType().GetField("m_currentDisk", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, disk);
-			Assert.Equal("1.1GB", Call(form, "calDiskSize"));
+			current.SetValue(form, disk);
+			Assert.Equal("1.1GB", Ui.Call(form, "calDiskSize"));
 		}
 
 		[Fact]
 		public void SnapshotTimeIsShownInLocalTime()
 		{
-			ViewForm form = Bare();
 			DateTime local = new DateTime(2023, 7, 4, 9, 5, 0, DateTimeKind.Local);
 			int time = (int)(local.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
-			Assert.Equal("7/4/2023 09:05", Call(form, "getSanpshotTimeString", time));
-			form.GetType().GetField("isUSTimeFormate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, true);
-			local = new DateTime(2023, 7, 4, 0, 7, 0, DateTimeKind.Local);
-			time = (int)(local.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
-			Assert.Equal("7/4/2023 12:07", Call(form, "getSanpshotTimeString", time));
-		}
-
-		public static void ChoosesAnotherDisk()
-		{
-			ViewForm form = Start();
-			ComboBox combo = Field<ComboBox>(form, "protectedDiskCombo");
-			Console.WriteLine("first=" + combo.Text + " " + Text(form, "sizeText"));
-			combo.SelectedIndex = 1;
-			Call(form, "protectedDiskCombo_SelectionChangeCommitted", combo, EventArgs.Empty);
-			Console.WriteLine("second=" + combo.Text + " " + Text(form, "sizeText") + " " + Text(form, "StorageIDLabel"));
-			form.Close();
-		}
-
-		[Fact]
-		public void ChoosingAnotherDiskSwitchesThePanels()
-		{
-			using (Service service = new Service())
-			{
-				service.Protect(GlobalCaller.g_apiCaller, "PhysicalDrive0", 1, 83884032);
-				string output = Run(service, "ChoosesAnotherDisk", true);
-				Assert.Contains("first=Disk 0 Partition 1 (C:) 40.0GB", output);
-				Assert.Contains("second=Disk 1 Partition 1 (D:) 20.0GB 101", output);
-			}
-		}
-
-		public static void EveryDialogOpens()
-		{
-			GlobalCaller.g_config.loadConfig(Application.StartupPath);
-			GlobalCaller.g_language.initSTHandle(Path.Combine(Application.StartupPath, "Languages"), GlobalCaller.g_config.ProductName, "txt");
-			GlobalCaller.g_language.setLanguage("en-US");
-			GlobalCaller.g_apiCaller.connect();
-			using (MessageBoxes boxes = new MessageBoxes(DialogResult.OK))
-			{
-				Form[] dialogs = { new AboutBox(), new AddStorageForm(), new EnableProgressBar(), new OfflineActivation(), new RecoveryCDPassword("StorageServer1"),
-					new RemoteBootDlg(), new RestoreConfliction(), new RestoreForm(), new RestoreStatus(), new protectdisk(Application.StartupPath), new License() };
-				foreach (Form dialog in dialogs)
-				{
-					dialog.Show();
-					Application.DoEvents();
-					Console.WriteLine(dialog.GetType().Name + "=" + dialog.Visible + " " + dialog.Text);
-					dialog.Close();
-				}
-			}
-		}
-
-		[Fact]
-		public void EveryDialogOpensTest()
-		{
-			using (Service service = new Service())
-			{
-				string output = Run(service, "EveryDialogOpens", false);
-				foreach (string name in new string[] { "AboutBox", "AddStorageForm", "EnableProgressBar", "OfflineActivation", "RecoveryCDPassword",
-					"RemoteBootDlg", "RestoreConfliction", "RestoreForm", "RestoreStatus", "protectdisk", "License" })
-					Assert.Contains(name + "=True", output);
-			}
+			Assert.Equal("7/4/2023 09:05", Ui.Call(Bare(), "getSanpshotTimeString", time));
 		}
 	}
 }

@@ -196,6 +196,8 @@ namespace ExpressNotify
 		private void MainForm_Load(object sender, System.EventArgs e)
 		{
 			Visible		= m_bShowWindow;
+			// Application.Run shows the form after Load, so the hidden state is applied again then.
+			BeginInvoke ( new MethodInvoker ( delegate { Visible = m_bShowWindow; } ) );
 			// Starts the backup service only when it is not already running, so the notification
 			// thread has something to connect to.
 			if ( !DsApiWrapper.dsIsServiceRunning() )

@@ -6,8 +6,8 @@ using DemoUI.DsApiStructure;
 namespace DemoUI
 {
 	/// <summary>
-	/// The program's connection to the backup service. It keeps the service handle, reconnects
-	/// after Dispose, and words the error codes of the service and of the IMA library.
+	/// The program's connection to the backup service. It keeps the service handle that connect
+	/// opens, and words the error codes of the service and of the IMA library.
 	/// </summary>
 	public class DsApiCaller
 	{
@@ -55,8 +55,6 @@ namespace DemoUI
 		{
 			get
 			{
-				if (m_handle == IntPtr.Zero)
-					connect();
 				return m_handle;
 			}
 		}

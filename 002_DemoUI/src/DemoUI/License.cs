@@ -81,28 +81,9 @@ namespace DemoUI
 			}
 		}
 
-		public string KeyCode
-		{
-			get
-			{
-				return keyCodeText.Text;
-			}
-			set
-			{
-				keyCodeText.Text = value;
-			}
-		}
-
 		private void OKButton_Click(object sender, System.EventArgs e)
 		{
-			// An empty key code is refused before the licence library is asked.
-			string keyCode = keyCodeText.Text.Trim();
-			if (keyCode.Length == 0)
-			{
-				MessageBox.Show(this, GlobalCaller.g_language.getValue("InvalidKeyCode"), GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-				return;
-			}
-			int retCode = GlobalCaller.g_apiCaller.registerKeycode(keyCode);
+			int retCode = GlobalCaller.g_apiCaller.registerKeycode(keyCodeText.Text);
 			if (retCode != 0)
 			{
 				MessageBox.Show(this, GlobalCaller.g_apiCaller.formatIMAErrorMessage(retCode), GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);

@@ -137,7 +137,8 @@ namespace DemoUI
 		}
 
 		/// <summary>
-		/// Checks the result of every rollback that has left its rolling-back state.
+		/// Checks the rollbacks of the other disks that have left their rolling-back state: a
+		/// finished one asks for the restart as the selected disk does, a failed one says why.
 		/// </summary>
 		private void checkRestorePolicy()
 		{
@@ -150,6 +151,19 @@ namespace DemoUI
 					continue;
 				if (state.state != DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING || state.dirtyData == 0)
 				{
+					DS_ROLLBACKPROGRESS result = new DS_ROLLBACKPROGRESS();
+					GlobalCaller.g_apiCaller.retRollbackResult(configMirrors[i].diskKey, ref result);
+					if (result.state == DS_ENUM_ROLLBACKPROGRESS.DS_ROLL_FINISHED && !m_RestorDlgShow)
+					{
+						m_RestorDlgShow = true;
+						string message = String.Format(GlobalCaller.g_language.getValue("RestoreSuccessfullyInfo"),
+							protectedDiskCombo.Items[i].ToString(), GlobalCaller.g_config.ProductName);
+						MessageBox.Show(this, message.Replace("\\n\\n", "\n\n"), GlobalCaller.g_language.getValue("RestoreInfoTitle"), MessageBoxButtons.OK);
+						statusTimer.Stop();
+						this.Close();
+						GlobalCaller.g_apiCaller.rebootMachine();
+						return;
+					}
 					restoreHashTable[i] = false;
 					checkRollBackFail(i);
 				}
@@ -164,7 +178,6 @@ namespace DemoUI
 				return;
 			backUpNowMenu.Enabled = backupNowButton.Enabled;
 			stopCurrnetActivityMenu.Enabled = stopButton.Enabled;
-			stopAllBackupsMenu.Enabled = (configMirrors != null && configMirrors.Length > 0);
 			isCanPXEboot();
 			remoteBootMenu.Checked = (remoteProp.isRemoteBoot == 1);
 		}
@@ -397,13 +410,7 @@ namespace DemoUI
 
 		private void helpMenu_Click(object sender, System.EventArgs e)
 		{
-			string helpFile = Path.Combine(Application.StartupPath, GlobalCaller.g_config.HelpFileName);
-			if (!File.Exists(helpFile))
-			{
-				MessageBox.Show(this, new FileNotFoundException(null, helpFile).Message, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-				return;
-			}
-			DsApiWrapper.ShellExecute(this.Handle, "open", helpFile, null, null, 1);
+			DsApiWrapper.ShellExecute(this.Handle, "open", Path.Combine(Application.StartupPath, GlobalCaller.g_config.HelpFileName), null, null, 1);
 		}
 
 		private void aboutMenuItem_Click(object sender, System.EventArgs e)

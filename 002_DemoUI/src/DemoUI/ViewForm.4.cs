@@ -145,6 +145,7 @@ namespace DemoUI
             activationMenuItem.Text = GlobalCaller.g_language.getValue("OfflineMenu");
             menuItem4.Text = GlobalCaller.g_language.getValue("LicenseMenu");
             repairConnectionMenu.Text = GlobalCaller.g_language.getValue("ReconnectionMenu");
+            remoteBootMenu.Text = GlobalCaller.g_language.getValue("PXEDlgTitle");
             takXrayMenu.Text = GlobalCaller.g_language.getValue("XrayMenu");
             stopCurrnetActivityMenu.Text = GlobalCaller.g_language.getValue("StopMenu");
             backUpNowMenu.Text = GlobalCaller.g_language.getValue("BackupMenu");
