@@ -420,6 +420,13 @@ static int advance(void)
 		Policy *p = &S.policies[i];
 		char id[NAME_LEN];
 		policy_id(p, id);
+		/* The first backup starts at initSyncTime, or at the first slot of a periodic schedule. */
+		if (p->state == ST_WAITINIT && policy_online(p)) {
+			long first = p->cfg.schedule.type == 0 ? p->cfg.initSyncTime : next_schedule(&p->cfg.schedule, p->start - 1);
+			if (first && now >= first) {
+				p->state = ST_SYNCING; p->kind = 0; p->start = now; p->lastRun = now; changed = 1;
+			}
+		}
 		if (p->state == ST_SYNCING && now >= p->start + dur) {
 			p->state = ST_SNAPSHOTING; p->kind = 0; p->start = p->start + dur; changed = 1;
 		}
@@ -808,7 +815,7 @@ int dsPolicyAction(void *h, const DSKEY_DISK *key, int action)
 	switch (action) {
 	case 1:
 		if (!policy_online(p)) return end(E_MIRROR_OFFLINE, changed);
-		if (p->state != ST_WAITNEXT && p->state != ST_STOPPED) return end(E_OTHER_TASK, changed);
+		if (p->state != ST_WAITNEXT && p->state != ST_STOPPED && p->state != ST_WAITINIT) return end(E_OTHER_TASK, changed);
 		p->state = ST_SNAPSHOTING; p->kind = 4; p->start = now; p->lastRun = now;
 		return end(OK, 1);
 	case 2:
@@ -857,9 +864,9 @@ int dsEnableMirrorDisk(void *h, const DS_ENABLEMIRRORPARAM *param)
 	memset(p, 0, sizeof *p);
 	p->cfg = *cfg;
 	p->total = d->sectors / 2;
-	p->state = ST_SYNCING;
+	p->state = ST_WAITINIT;
 	p->start = p->lastRun = time(NULL);
-	notify(0, 4, "Protection of %s was enabled; the initial backup has started.", id);
+	notify(0, 4, "Protection of %s was enabled.", id);
 	return end(OK, 1);
 }
 
@@ -945,10 +952,10 @@ int dsRestorePrimary(void *h, const DSKEY_DISK *primary, int type, const DSKEY_D
 	return end(OK, 1);
 }
 
-int dsRebootMachine(void *h)
+/* The machine's restart, which needs no connection to the service. */
+int dsRebootMachine(void)
 {
 	long now = time(NULL);
-	SERVICE(h);
 	begin();
 	S.reboots++;
 	/* The restart completes the restores and rollbacks that have finished copying. */

@@ -173,6 +173,25 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// Puts an xdg-open before the PATH of this process that records what the program opens
+		/// with the desktop's opener, and returns what it recorded so far.
+		/// </summary>
+		public static string Opened()
+		{
+			string dir = Path.Combine(Environment.GetEnvironmentVariable("DSSTUB_STATE"), "opener");
+			string record = Path.Combine(dir, "opened.txt");
+			if (!Directory.Exists(dir))
+			{
+				Directory.CreateDirectory(dir);
+				File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + record + "\"\n");
+				System.Diagnostics.Process.Start("chmod", "+x \"" + Path.Combine(dir, "xdg-open") + "\"").WaitForExit();
+				Environment.SetEnvironmentVariable("PATH", dir + ":" + Environment.GetEnvironmentVariable("PATH"));
+			}
+			Service.Pause(1);
+			return File.Exists(record) ? File.ReadAllText(record) : "";
+		}
+
+		/// <summary>
 		/// Runs the action on the first visible form of type T that opens while it is active.
 		/// </summary>
 		public static void OnForm<T>(Action<T> action) where T : Form

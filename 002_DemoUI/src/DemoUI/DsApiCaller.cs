@@ -179,9 +179,11 @@ namespace DemoUI
 			return check(DsApiWrapper.dsIsRollbackFinished(handle, ref key, ref isFinished));
 		}
 
+		// Restarting the machine needs no connection: the callers close the window, and with it
+		// the connection, first.
 		public void rebootMachine()
 		{
-			check(DsApiWrapper.dsRebootMachine(handle));
+			DsApiWrapper.dsRebootMachine();
 		}
 
 		public int takeXray(string filePath)

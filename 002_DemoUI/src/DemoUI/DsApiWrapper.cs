@@ -108,7 +108,7 @@ namespace DemoUI
 		[DllImport(DSAPI, CharSet = CharSet.Unicode)]
 		public static extern int dsIsRollbackFinished(IntPtr handle, ref DSKEY_DISK key, ref int isFinished);
 		[DllImport(DSAPI, CharSet = CharSet.Unicode)]
-		public static extern int dsRebootMachine(IntPtr handle);
+		public static extern int dsRebootMachine();
 		[DllImport(DSAPI, CharSet = CharSet.Unicode)]
 		public static extern int dsGetSystemInfo(IntPtr handle, ref SafeSystemInfo info);
 		[DllImport(DSAPI, CharSet = CharSet.Unicode)]
