@@ -131,7 +131,10 @@ namespace Tests
 
 		public static T Field<T>(object o, string name)
 		{
-			return (T)o.GetType().GetField(name, Any).GetValue(o);
+			Type type = o.GetType();
+			while (type.GetField(name, Any) == null)
+				type = type.BaseType;
+			return (T)type.GetField(name, Any).GetValue(o);
 		}
 
 		public static object Call(object o, string name, params object[] args)
