@@ -602,8 +602,8 @@ int dsGetDiskInfo(void *h, int filter, const DSKEY_DISK *key, unsigned level, in
 	if (key) to_utf8(key->diskID, id, sizeof id);
 	Disk *d = key ? find_disk(id, key->nPartitionNo) : NULL;
 	if (filter == 0) {
-		Mirror *m = find_mirror(id);
 		if (!key) { free(out); return end(2, 0); }
+		Mirror *m = find_mirror(id);
 		if (d) fill_local(&out[n++], d);
 		else if (m) fill_mirror(&out[n++], m, 1);
 	} else if (filter == 2) {

@@ -28,13 +28,13 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The ids of this process's children whose command line names the program: what the
-		/// code under test started, and nothing else on the machine.
+		/// The ids of this process's children (or the given parent's) whose command line names
+		/// the program: what the code under test started, and nothing else on the machine.
 		/// </summary>
-		public static List<int> Children(string program)
+		public static List<int> Children(string program, int parentId = 0)
 		{
 			List<int> found = new List<int>();
-			string parent = "PPid:\t" + Process.GetCurrentProcess().Id + "\n";
+			string parent = "PPid:\t" + (parentId == 0 ? Process.GetCurrentProcess().Id : parentId) + "\n";
 			foreach (string dir in Directory.GetDirectories("/proc"))
 			{
 				try
@@ -50,12 +50,25 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Ends the child by its id unless it has already ended within the given time.
+		/// Ends the child, and the programs it started, by their ids unless it has already ended
+		/// within the given time.
 		/// </summary>
 		public static void End(Process process, int milliseconds)
 		{
 			if (!process.WaitForExit(milliseconds))
+			{
+				foreach (int id in Children("", process.Id))
+				{
+					try
+					{
+						Process.GetProcessById(id).Kill();
+					}
+					catch (Exception)
+					{
+					}
+				}
 				process.Kill();
+			}
 			process.WaitForExit();
 		}
 
