@@ -94,7 +94,6 @@ namespace Tests
 					System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
 					System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
 					End(process, 150000);
-					File.WriteAllText("/tmp/out-" + scenario + ".txt", output.Result + error.Result); // TEMP
 					Assert.True(process.ExitCode == 0, output.Result + error.Result);
 					return output.Result;
 				}
