@@ -12,13 +12,6 @@ namespace Tests
 	/// </summary>
 	public class RemoteBootTests
 	{
-		private static DSKEY_DISK ProtectSystem(Service service)
-		{
-			DSKEY_DISK key = service.Protect("PhysicalDrive0", 1, 83884032).diskKey;
-			Assert.True(Service.WaitFor(delegate { return Service.Stat(key).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
-			return key;
-		}
-
 		public static void EnablesAndDisables()
 		{
 			ViewForm form = Ui.Start();
@@ -52,7 +45,7 @@ namespace Tests
 		{
 			using (Service service = new Service())
 			{
-				ProtectSystem(service);
+				service.ProtectSystem();
 				string output = Child.Run(typeof(RemoteBootTests), "EnablesAndDisables");
 				Assert.Contains("menu=Remote Boot True False", output);
 				Assert.Contains("steps=Starting remote boot|Enable remote boot on the network adapter - succeeded|Enable remote boot on the storage server - succeeded|"
@@ -78,13 +71,8 @@ namespace Tests
 		{
 			using (Service service = new Service())
 			{
-				DSKEY_DISK key = ProtectSystem(service);
-				NIC_ADDRESS mac = new NIC_ADDRESS();
-				mac.mac = new byte[] { 2, 0, 0, 0, 0, 1 };
-				REMOTEBOOT_PROPERTIES prop = new REMOTEBOOT_PROPERTIES();
-				prop.address = mac;
-				Assert.Equal(0, GlobalCaller.g_apiCaller.enablePXEBoot(ref mac));
-				Assert.Equal(0, GlobalCaller.g_apiCaller.enablePXEBootOnServer(ref prop));
+				DSKEY_DISK key = service.ProtectSystem();
+				Service.EnableRemoteBoot();
 				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(key));
 				Assert.Equal(0, GlobalCaller.g_apiCaller.cancelSnapshot(key));
 				Assert.Contains("stopAll=False backup=False", Child.Run(typeof(RemoteBootTests), "OpensTheActionMenu"));

@@ -55,7 +55,7 @@ namespace Tests
 			{
 				DSKEY_DISK key = service.ProtectData();
 				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(key));
-				Assert.True(Service.WaitFor(delegate { return Service.Stat(key).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
+				Service.Idle(key);
 				string output = Child.Run(typeof(RestoreTests), "ListsPoints");
 				Assert.Matches("point=[0-9]+/[0-9]+/[0-9]{4} [0-9]{2}:[0-9]{2} No\npoint=[0-9]+/[0-9]+/[0-9]{4} [0-9]{2}:[0-9]{2} No\npanel=True", output);
 			}
@@ -200,8 +200,7 @@ namespace Tests
 		{
 			using (Service service = new Service())
 			{
-				DSKEY_DISK key = service.Protect("PhysicalDrive0", 1, 83884032).diskKey;
-				Assert.True(Service.WaitFor(delegate { return Service.Stat(key).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
+				service.ProtectSystem();
 				string output = Child.Run(typeof(RestoreTests), "RefusesTheSystemDisk");
 				Assert.Contains("state=DS_MSTATE_WAITNEXTSYNC boxes=The system disk cannot be restored while the system runs from it.\n", output);
 			}
@@ -250,14 +249,8 @@ namespace Tests
 		{
 			using (Service service = new Service())
 			{
-				DSKEY_DISK key = service.Protect("PhysicalDrive0", 1, 83884032).diskKey;
-				Assert.True(Service.WaitFor(delegate { return Service.Stat(key).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
-				NIC_ADDRESS mac = new NIC_ADDRESS();
-				mac.mac = new byte[] { 2, 0, 0, 0, 0, 1 };
-				REMOTEBOOT_PROPERTIES prop = new REMOTEBOOT_PROPERTIES();
-				prop.address = mac;
-				Assert.Equal(0, GlobalCaller.g_apiCaller.enablePXEBoot(ref mac));
-				Assert.Equal(0, GlobalCaller.g_apiCaller.enablePXEBootOnServer(ref prop));
+				service.ProtectSystem();
+				Service.EnableRemoteBoot();
 				Environment.SetEnvironmentVariable("RESTORE_TARGET", target);
 				try
 				{
@@ -343,7 +336,7 @@ namespace Tests
 				File.AppendAllText(conf, "disk PhysicalDrive2 1 2 41940992 /tmp Disk 2 Partition 1 (E:)\n");
 				service.ProtectData();
 				DSKEY_DISK key = service.Protect("PhysicalDrive2", 1, 41940992).diskKey;
-				Assert.True(Service.WaitFor(delegate { return Service.Stat(key).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
+				Service.Idle(key);
 				string output = Child.Run(typeof(RestoreTests), "RestoresAnotherDisk");
 				Assert.Contains("restored=True boxes=" + Confirm + "|"
 					+ "The disk was restored to the restore point of Disk 2 Partition 1 (E:).\n\nClient Backup and Recovery restarts the computer to finish.", output);

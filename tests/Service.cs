@@ -85,13 +85,35 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The data disk D: protected and its initial backup done, with one restore point.
+		/// Waits until the disk's backup is done and the policy waits for the next one.
 		/// </summary>
-		public DSKEY_DISK ProtectData()
+		public static DSKEY_DISK Idle(DSKEY_DISK key)
 		{
-			DSKEY_DISK key = Protect("PhysicalDrive1", 1, 41940992).diskKey;
 			Assert.True(WaitFor(delegate { return Stat(key).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
 			return key;
+		}
+
+		/// <summary>
+		/// The data disk D: protected and its initial backup done, with one restore point.
+		/// </summary>
+		public DSKEY_DISK ProtectData() { return Idle(Protect("PhysicalDrive1", 1, 41940992).diskKey); }
+
+		/// <summary>
+		/// The system partition C: protected and its initial backup done.
+		/// </summary>
+		public DSKEY_DISK ProtectSystem() { return Idle(Protect("PhysicalDrive0", 1, 83884032).diskKey); }
+
+		/// <summary>
+		/// Remote boot enabled on the storage server and on this computer, as RemoteBootDlg does.
+		/// </summary>
+		public static void EnableRemoteBoot()
+		{
+			NIC_ADDRESS mac = new NIC_ADDRESS();
+			mac.mac = new byte[] { 2, 0, 0, 0, 0, 1 };
+			REMOTEBOOT_PROPERTIES prop = new REMOTEBOOT_PROPERTIES();
+			prop.address = mac;
+			Assert.Equal(0, GlobalCaller.g_apiCaller.enablePXEBoot(ref mac));
+			Assert.Equal(0, GlobalCaller.g_apiCaller.enablePXEBootOnServer(ref prop));
 		}
 
 		public static DS_MIRRORSTAT Stat(DSKEY_DISK key)

@@ -100,11 +100,10 @@ namespace Tests
 		{
 			using (Service service = new Service())
 			{
-				DSKEY_DISK system = service.Protect("PhysicalDrive0", 1, 83884032).diskKey;
+				DSKEY_DISK system = service.ProtectSystem();
 				service.ProtectData();
-				Assert.True(Service.WaitFor(delegate { return Service.Stat(system).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
 				Assert.Equal(0, GlobalCaller.g_apiCaller.takeSnapshot(system));
-				Assert.True(Service.WaitFor(delegate { return Service.Stat(system).state == DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC; }, 20));
+				Service.Idle(system);
 				string output = Child.Run(typeof(ViewFormTests), "ChoosesAnotherDisk");
 				Assert.Contains("first=Disk 0 Partition 1 (C:) points=2\nsecond=Disk 1 Partition 1 (D:) points=1 restore=True size=20.0GB", output);
 			}
