@@ -73,6 +73,23 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// Runs the scenario with a file of the given text laid in bin/ for it, removed afterwards.
+		/// </summary>
+		public static string RunWithFile(string file, string text, Type type, string scenario)
+		{
+			string path = Path.Combine(Bin, file);
+			File.WriteAllText(path, text);
+			try
+			{
+				return Run(type, scenario);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		/// <summary>
 		/// Runs the scenario with the main window's first launch on or off; the programs' resource
 		/// file is put back afterwards.
 		/// </summary>

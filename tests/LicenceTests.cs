@@ -82,19 +82,10 @@ namespace Tests
 		[Fact]
 		public void AboutShowsTheProductAndLibraryVersions()
 		{
-			string link = Path.Combine(Child.Bin, "Link");
 			using (Service service = new Service())
 			{
-				File.WriteAllText(link, "product.example\n");
-				try
-				{
-					Assert.Contains("about=About Client Backup and Recovery|Client Backup and Recovery\nVersion 1.0 (build 100)|Storage client library version 6.0.3|"
-						+ "For product information, visit the product web site.\n", Child.Run(typeof(LicenceTests), "ShowsAbout"));
-				}
-				finally
-				{
-					File.Delete(link);
-				}
+				Assert.Contains("about=About Client Backup and Recovery|Client Backup and Recovery\nVersion 1.0 (build 100)|Storage client library version 6.0.3|"
+					+ "For product information, visit the product web site.\n", Child.RunWithFile("Link", "product.example\n", typeof(LicenceTests), "ShowsAbout"));
 			}
 		}
 
@@ -136,19 +127,10 @@ namespace Tests
 		[Fact]
 		public void LanguagesMenuSwitchesTheLanguage()
 		{
-			string german = Path.Combine(Child.Bin, "Languages", "Client Backup and Recovery_de-DE.txt");
 			using (Service service = new Service())
 			{
-				File.WriteAllText(german, "ActionMenu=&Aktion\n");
-				try
-				{
-					string output = Child.Run(typeof(LicenceTests), "SwitchesLanguage");
-					Assert.Matches("languages=(de-DE en-US\\* |en-US\\* de-DE )\nswitched=&Aktion service=de-DE", output);
-				}
-				finally
-				{
-					File.Delete(german);
-				}
+				string output = Child.RunWithFile(Path.Combine("Languages", "Client Backup and Recovery_de-DE.txt"), "ActionMenu=&Aktion\n", typeof(LicenceTests), "SwitchesLanguage");
+				Assert.Matches("languages=(de-DE en-US\\* |en-US\\* de-DE )\nswitched=&Aktion service=de-DE", output);
 			}
 		}
 

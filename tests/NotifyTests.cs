@@ -173,19 +173,10 @@ namespace Tests
 		[Fact]
 		public void AgentFollowsTheServiceLanguage()
 		{
-			string german = Path.Combine(Child.Bin, "Languages", "WELROREL Notification_de-DE.txt");
 			using (Service service = new Service())
 			{
-				File.WriteAllText(german, "ExitText={0} beenden\n");
-				try
-				{
-					string output = Child.Run(typeof(NotifyTests), "AgentFollowsLanguage");
-					Assert.Contains("before=Exit Client Backup and Recovery Agent after=Client Backup and Recovery Agent beenden current=de-DE", output);
-				}
-				finally
-				{
-					File.Delete(german);
-				}
+				string output = Child.RunWithFile(Path.Combine("Languages", "WELROREL Notification_de-DE.txt"), "ExitText={0} beenden\n", typeof(NotifyTests), "AgentFollowsLanguage");
+				Assert.Contains("before=Exit Client Backup and Recovery Agent after=Client Backup and Recovery Agent beenden current=de-DE", output);
 			}
 		}
 
