@@ -223,12 +223,8 @@ namespace Tests
 					{
 						Console.WriteLine("status=" + Service.WaitFor(delegate { return !status.Visible; }, 30));
 					});
-					if (Environment.GetEnvironmentVariable("RESTORE_TARGET") == "original")
-					{
-						Ui.Field<RadioButton>(dialog, "restoreOriginalRadio").Checked = true;
-						Ui.Click(dialog, "restoreOriginalRadio_Click");
-					}
-					else
+					// "original" keeps the dialog's default choice, as a user would.
+					if (Environment.GetEnvironmentVariable("RESTORE_TARGET") != "original")
 					{
 						Ui.Field<RadioButton>(dialog, "restoreAnotherRadio").Checked = true;
 						Ui.Click(dialog, "restoreAnotherRadio_Click");

@@ -208,6 +208,7 @@ namespace DemoUI
 				restoreOriginalRadio.Enabled = true;
 				restoreDiskListView.Enabled = false;
 				restoreOriginalRadio.Checked = true;
+				policyName = originalPrimaryDisk.diskName;
 			}
 			else
 			{
