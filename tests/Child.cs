@@ -104,6 +104,11 @@ namespace Tests
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			// A home of its own, so that Mono's file dialogs do not open a folder an earlier run
+			// left in ~/.mono/mwf_config and has since removed (they then stop on a message box).
+			string home = Path.Combine(Path.GetTempPath(), "dsstub-tests-home-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(home);
+			info.EnvironmentVariables["HOME"] = home;
 			try
 			{
 				using (Process process = Process.Start(info))
@@ -118,6 +123,7 @@ namespace Tests
 			finally
 			{
 				File.WriteAllText(resource, saved);
+				Directory.Delete(home, true);
 			}
 		}
 	}
