@@ -22,6 +22,8 @@ namespace Tests
 			StreamWriter output = new StreamWriter(Console.OpenStandardOutput());
 			output.AutoFlush = true;
 			Console.SetOut(output);
+			// Controls touched off their own thread throw, as they would under a debugger.
+			System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
 			MethodInfo scenario = typeof(Child).Assembly.GetType(args[0]).GetMethod(args[1]);
 			scenario.Invoke(null, null);
 			return 0;

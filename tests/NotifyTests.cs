@@ -56,6 +56,8 @@ namespace Tests
 			timer.Start();
 			typeof(MainForm).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 			timer.Dispose();
+			// Mono's finalizer thread hides a disposed tray icon again as the process ends.
+			Control.CheckForIllegalCrossThreadCalls = false;
 		}
 
 		/// <summary>

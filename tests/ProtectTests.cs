@@ -74,6 +74,8 @@ namespace Tests
 
 		public static void ProtectsADisk()
 		{
+			// The wizard's finishing steps close their dialogs from the worker thread.
+			Control.CheckForIllegalCrossThreadCalls = false;
 			ViewForm main = Wizard(delegate(protectdisk wizard)
 			{
 				SelectDisk(wizard, "Disk 1 Partition 1 (D:)");

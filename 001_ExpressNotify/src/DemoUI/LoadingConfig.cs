@@ -21,6 +21,8 @@ namespace DemoUI
         private string productLinker;
         private string languageName;
         private string systemMirrorID;
+        private string storageServerUser;
+        private string storageServerPassword;
         private bool isPXESupportOS;
         private bool isMultiLanguage;
 
@@ -66,6 +68,9 @@ namespace DemoUI
             buildNum = FindChildNodeValue("BuildNumber", parentNode);
             helpFileName = FindChildNodeValue("HelpFileName", parentNode);
             hostName = FindChildNodeValue("HostName", parentNode);
+            // The account the storage servers accept for login and the login check.
+            storageServerUser = FindChildNodeValue("StorageServerUser", parentNode);
+            storageServerPassword = FindChildNodeValue("StorageServerPassword", parentNode);
             // The product link comes from a separate plain-text file named "Link" beside
             // resource.xml, not from the XML.
             productLinker = getProductLink(path, "Link");
@@ -487,6 +492,22 @@ namespace DemoUI
             get
             {
                 return this.productLinker;
+            }
+        }
+
+        public string StorageServerUser
+        {
+            get
+            {
+                return this.storageServerUser;
+            }
+        }
+
+        public string StorageServerPassword
+        {
+            get
+            {
+                return this.storageServerPassword;
             }
         }
     }

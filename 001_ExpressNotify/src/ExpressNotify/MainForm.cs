@@ -66,7 +66,8 @@ namespace ExpressNotify
 		#endregion
 		/// <summary>
 		/// Builds the worker wrapper and starts the notification thread before the tray icon
-		/// exists. The reload callback can therefore fire before Load has created m_notifyIcon.
+		/// exists. The reload callback can therefore fire before Load has created m_notifyIcon,
+		/// and then leaves the texts to Load.
 		/// </summary>
 		public MainForm()
 		{
@@ -205,8 +206,7 @@ namespace ExpressNotify
 				DsApiWrapper.dsStartService();
 			}
 
-			// Create tray icon handle.
-			this.components = new System.ComponentModel.Container();
+			// Create tray icon handle, in the designer's container, which Dispose releases.
 			this.m_popupMenu = new System.Windows.Forms.ContextMenu();
 			m_notifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
 
@@ -256,7 +256,16 @@ namespace ExpressNotify
 		private void updateUIText()
 		{
             // Runs on the notification thread when the service language changes, and also once
-            // from Load.
+            // from Load. Before Load there is nothing to update yet: Load reads the new texts.
+            if ( m_notifyIcon == null )
+            {
+                return;
+            }
+            if ( InvokeRequired )
+            {
+                BeginInvoke ( new MethodInvoker ( updateUIText ) );
+                return;
+            }
             m_notifyIcon.Text = Messages.APPLICATION_NAME;
 			m_exitItem.Text = string.Format ( Messages.getLocalString("ExitText"), Messages.APPLICATION_NAME );
 		}
@@ -281,6 +290,7 @@ namespace ExpressNotify
 
 					if ( bValid )
 					{
+						viewItem	= new ListViewItem ( eventItem.EventType );
 						// add service date to show
 						viewItem.SubItems.Add ( eventItem.Date );
 						// add service time to show

@@ -15,7 +15,7 @@ namespace ExpressNotify
 	public class NotificationThread
 	{
 		// Win32 API
-		[DllImport("msvcrt.dll", CharSet=CharSet.Auto, CallingConvention=CallingConvention.StdCall)]
+		[DllImport("msvcrt.dll", CharSet=CharSet.Auto, CallingConvention=CallingConvention.Cdecl)]
 		private static extern uint time(IntPtr ptr);
 
 		public NotificationThread()
@@ -141,7 +141,7 @@ namespace ExpressNotify
 					}
 
 
-					m_iErrorNo	= m_apiCaller.getNotificationInfo ( m_serviceTimestamp, m_notificationSn, 2, pRetData );
+					m_iErrorNo	= m_apiCaller.getNotificationInfo ( m_serviceTimestamp, m_notificationSn, m_iGettingCount, pRetData );
 					// only process valid notification
 					if ( m_iErrorNo == 0 )
 					{

@@ -184,6 +184,7 @@ namespace DemoUI
             if (iRet != 0)
             {
                 string szError = GlobalCaller.g_apiCaller.formatIMAErrorMessage(iRet);
+                MessageBox.Show(this, szError, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
 
             string build = GlobalCaller.g_config.BuildNum;

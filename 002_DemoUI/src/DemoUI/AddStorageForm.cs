@@ -178,21 +178,26 @@ namespace DemoUI
 					m_filterIPList.RemoveAt(0); 
 				} 
 
-				lock (scanList)
+				// The list is read and changed on the UI thread; this thread does not wait for it,
+				// so the close handler below can wait for this thread.
+				BeginInvoke(new MethodInvoker(delegate
 				{
-					// Entries are matched on the server name in the first column. A repeated name
-					// is not added again, even from a different address.
-					if (!isExsitingInList(fip.Name))
+					lock (scanList)
 					{
-						// The insertion position keeps the list in ascending address order.
-						int index = sortByIP(fip.IPAddress);
+						// Entries are matched on the server name in the first column. A repeated name
+						// is not added again, even from a different address.
+						if (!isExsitingInList(fip.Name))
+						{
+							// The insertion position keeps the list in ascending address order.
+							int index = sortByIP(fip.IPAddress);
 
-						ListViewItem it = new ListViewItem(new string[] { fip.Name, fip.IPAddress }, 0);
-						StorageServer server = new StorageServer(fip.Name, fip.IPAddress);
-						it.Tag = server;
-						scanList.Items.Insert(index, it);
+							ListViewItem it = new ListViewItem(new string[] { fip.Name, fip.IPAddress }, 0);
+							StorageServer server = new StorageServer(fip.Name, fip.IPAddress);
+							it.Tag = server;
+							scanList.Items.Insert(index, it);
+						}
 					}
-				}
+				}));
 			}
 		}
 

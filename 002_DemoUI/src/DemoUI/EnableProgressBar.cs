@@ -129,6 +129,12 @@ namespace DemoUI
 
 		public void setProgress(string action, int percent)
 		{
+			// Worker jobs call this from their own thread; the controls change on the UI thread.
+			if(actionName.InvokeRequired)
+			{
+				actionName.Invoke(new MethodInvoker(delegate { setProgress(action, percent); }));
+				return;
+			}
 			actionName.Text = action;
 			// percent must lie within the bar's Minimum and Maximum, which are 0 to 100 unless
 			// setProgressBarValue changed them, or ProgressBar throws ArgumentOutOfRangeException.
@@ -164,8 +170,8 @@ namespace DemoUI
 		{
 			m_filterEvent = new ManualResetEvent(false);
 			m_filterEvent.Reset();
-			// finish runs on whichever thread raises FinishedEvent, and it always ends by closing
-			// the form.
+			// finish is raised on the worker thread and goes on on the UI thread, where it always
+			// ends by closing the form.
 			FinishedEvent += new FinishedProcess(finish);
 			switch(progressNum)
 			{
@@ -217,7 +223,7 @@ namespace DemoUI
 				if(errorNo != 0)
 				{
 					GlobalCaller.g_apiCaller.formatErrMsg(errorNo,ref info);
-					MessageBox.Show(this, info, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					actionName.Invoke(new MethodInvoker(delegate { MessageBox.Show(this, info, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning); }));
 				}
 			}
 			action = GlobalCaller.g_language.getValue("DisableOnClient");
@@ -228,7 +234,7 @@ namespace DemoUI
 			if(errorNo != 0)
 			{
 				GlobalCaller.g_apiCaller.formatErrMsg(errorNo,ref info);
-				MessageBox.Show(this, info, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				actionName.Invoke(new MethodInvoker(delegate { MessageBox.Show(this, info, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning); }));
 			}
 			else
 				progressSuccess = true;
@@ -238,17 +244,23 @@ namespace DemoUI
 
 		private void updateUI()
 		{
-			// With a zero timeout this polls the event without blocking, repainting once a second
-			// until Closing sets it.
+			// With a zero timeout this polls the event without blocking, asking the UI thread to
+			// repaint once a second until Closing sets it. It does not wait for the repaint,
+			// because Closing waits for this thread on the UI thread.
 			while(!m_filterEvent.WaitOne(0,true))
 			{
-				Update();
+				BeginInvoke(new MethodInvoker(Update));
 				Thread.Sleep(1000);
 			}
 		}
 
 		private void finish(int result, bool isScucess,bool isDiskSafeAPI)
 		{
+			if(actionName.InvokeRequired)
+			{
+				BeginInvoke(new FinishedProcess(finish), new object[] { result, isScucess, isDiskSafeAPI });
+				return;
+			}
 			string errorMsg = "";
 			
 			if(result != 0)
@@ -289,7 +301,7 @@ namespace DemoUI
 			int result = GlobalCaller.g_apiCaller.repairConnection();
 			if(result != 0)
 			{
-				progressBar.Value = 80;
+				setProgress(GlobalCaller.g_language.getValue("RepairConnection1"),80);
 				FinishedEvent(-1,progressSuccess,false);
 				return;
 			}
@@ -326,6 +338,7 @@ namespace DemoUI
 					Thread.Sleep(500);
 				}
 			}
+			m_filterEvent.Close();
 		}
 	}
 }

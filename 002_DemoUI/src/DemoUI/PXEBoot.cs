@@ -156,8 +156,9 @@ namespace DemoUI
 			catch(Exception e)
 			{
 				System.Windows.Forms.MessageBox.Show(null, e.Message, GlobalCaller.g_language.getValue("Warning"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+				// An exception before the server call returns is a failure too.
+				ret = -1;
 			}
-			// Stays 0 if an exception is thrown before the server call returns.
 			return ret;
 		}
 

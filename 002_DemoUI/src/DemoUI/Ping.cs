@@ -109,9 +109,9 @@ namespace DemoUI
 
 				// Create waiting time variables
 				DateTime ping_start= DateTime.Now;
-				// Stays MinValue when a reply arrives but does not match, so that case returns
-				// Int64.MinValue ticks.
-				TimeSpan time_diff = TimeSpan.MinValue;
+				// Stays MaxValue when a reply arrives but does not match, so that case returns
+				// Int64.MaxValue ticks, a failure, like a timeout.
+				TimeSpan time_diff = TimeSpan.MaxValue;
 
 				// Sets the sequence number
 				m_commandArray[6] = m_lastSequenceNr++;

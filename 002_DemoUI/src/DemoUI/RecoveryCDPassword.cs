@@ -250,6 +250,8 @@ namespace DemoUI
 					{
 						string errMsg = "";
 						GlobalCaller.g_apiCaller.formatErrMsg(errorCode, ref errMsg);
+						MessageBox.Show(this, errMsg, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						return;
 					}
 					// Close does not return, so execution continues. A count of 0 yields an empty
 					// array and the dialog closes again at the end.
@@ -265,8 +267,8 @@ namespace DemoUI
 						{
 							int IPFlag = 0;
 							int ret = 0;
-							// If the server flag cannot be read, the method returns and the dialog
-							// stays open without a message.
+							// If the server flag cannot be read, the reason is shown and the dialog
+							// stays open.
 							if(!getIPModeFlag(ref IPFlag))
 							{
 								return;
@@ -328,6 +330,7 @@ namespace DemoUI
 			if(ret != NSException.NSE_OK)
 			{
 				string message = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
+				MessageBox.Show(this, message, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
 			}
 			return true;
@@ -341,12 +344,14 @@ namespace DemoUI
 			// Copies the byte buffer to unmanaged memory so it can be read as consecutive
 			// ISServerInfo records. count records must fit within serverEntries.
 			IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(serverList.serverEntries.Length);
+			IntPtr block = ptr;
 			System.Runtime.InteropServices.Marshal.Copy(serverList.serverEntries, 0, ptr, serverList.serverEntries.Length);
 			for(int i=0;i<serverCOunt;i++)
 			{
 				tempServerList[i] = (DemoUI.DsApiStructure.ISServerInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr,typeof(DemoUI.DsApiStructure.ISServerInfo));
 				ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(tempServerList[i]));
 			}
+			Marshal.FreeHGlobal(block);
 			return tempServerList;
 		}
 

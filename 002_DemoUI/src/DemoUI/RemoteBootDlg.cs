@@ -477,6 +477,7 @@ namespace DemoUI
                 {
                     Thread.Sleep(2000);
                     GlobalCaller.g_apiCaller.getMirrorStat(remoteBootDiskKey, ref mirrorStat);
+                    endTick = System.Environment.TickCount;
                 }
                 else
                 {

@@ -285,7 +285,9 @@ namespace DemoUI
 			{
 				string errMsg = "";
 				GlobalCaller.g_apiCaller.formatErrMsg(rtn, ref errMsg);
+				MessageBox.Show(this,errMsg,GlobalCaller.g_language.getValue("Warning"),MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
+			Marshal.FreeHGlobal(ptr);
 			return partners;
 		}
 		private void updateUItext()
@@ -338,7 +340,7 @@ namespace DemoUI
 			}
 			else
 			{
-				string[] intAndFra = disSize.ToString().Split(new char[] {'.'},2);
+				string[] intAndFra = disSize.ToString(System.Globalization.CultureInfo.InvariantCulture).Split(new char[] {'.'},2);
 				if(intAndFra.Length == 1)
 				{
 					diskSize += intAndFra[0];
@@ -399,11 +401,12 @@ namespace DemoUI
 				if(rtn == 0)
 				{
 					//Restore library frist
-					checkRestoreFinished();
+					rtn = checkRestoreFinished();
 
-					// restorePrimary runs only after checkRestoreFinished returns, either because
-					// the rollback reports finished or because the status call failed.
-					rtn = GlobalCaller.g_apiCaller.restorePrimary(this.primaryDiskKey, restoreType, selectedDisk.diskKey);
+					// restorePrimary runs only once the rollback reports finished; a failed
+					// status call is shown below instead.
+					if(rtn == 0)
+						rtn = GlobalCaller.g_apiCaller.restorePrimary(this.primaryDiskKey, restoreType, selectedDisk.diskKey);
 					if(rtn != 0)
 					{
 						GlobalCaller.g_apiCaller.formatErrMsg(rtn, ref errMsg);
@@ -443,9 +446,10 @@ namespace DemoUI
 		#region Functions #####
 		/// <summary>
 		/// This blocks the calling thread, polling every 2 seconds until isRollbackFinished sets a
-		/// non-zero flag. A failing status call ends the wait without showing anything.
+		/// non-zero flag. A failing status call ends the wait and its code is returned; 0 means
+		/// the rollback finished.
 		/// </summary>
-		private void checkRestoreFinished()
+		private int checkRestoreFinished()
 		{
 			//loop start doing rollback until finished
 			int isFinished = 0;
@@ -457,11 +461,10 @@ namespace DemoUI
 				int rtn = GlobalCaller.g_apiCaller.isRollbackFinished(this.primaryDiskKey, ref isFinished);
 				if(rtn != 0)
 				{
-					string errMsg = "";
-					GlobalCaller.g_apiCaller.formatErrMsg(rtn, ref errMsg);
-					return;
+					return rtn;
 				}
 			}
+			return 0;
 		}
 		private void restoreAnotherRadio_Click(object sender, System.EventArgs e)
 		{

@@ -156,21 +156,21 @@ namespace DemoUI
 			this.stopButton.Text = GlobalCaller.g_language.getValue("StopText");
 			this.label1.Text = GlobalCaller.g_language.getValue("RestoreDiskText");
 			this.Text = GlobalCaller.g_language.getValue("RestoreButton");
+			//binding event, before the thread that raises it starts
+			this.RestoreFinishedEvent +=new RestoreFinished(finish);
 			//start thread to check status
 			m_filterEvent = new ManualResetEvent(false);
 			m_filterEvent.Reset();
 			m_filterThread = new Thread(new ThreadStart(checkRestoreStatus));
 			m_filterThread.Start();
-			//binding event
-			this.RestoreFinishedEvent +=new RestoreFinished(finish);
 		}
 		/// <summary>
 		/// This runs on m_filterThread, polling about every 3 seconds until the restore finishes,
-		/// fails, or m_filterEvent is set.
+		/// fails, or m_filterEvent is set. The controls change, and finish runs, on the UI thread.
 		/// </summary>
 		private void checkRestoreStatus()
 		{
-			// lastIO starts at 0, so the first speed sample counts all of totalDone.
+			// lastIO is taken from the first in-progress poll, so that poll shows no speed.
 			uint lastIO = 0;
 			while(!m_filterEvent.WaitOne(0,true))
 			{
@@ -185,13 +185,13 @@ namespace DemoUI
 					{
 						// Success needs both no dirty data and the finished state. Returning here
 						// ends the thread.
-						restoreFinished.Invoke(true);
+						BeginInvoke(restoreFinished, new object[] { true });
 						return;
 					}
 					else if(mirrorState.curProgress.progress.restoreProgress.state ==
 						DsApiStructure.DS_ENUM_RESTOREPROGRESS.DS_RESTORE_INITIALIZE)
 					{
-						this.restoreProgressBar.Value = 3;
+						BeginInvoke(new MethodInvoker(delegate { this.restoreProgressBar.Value = 3; }));
 						Thread.Sleep(3000);
 					}
 					else if(mirrorState.curProgress.progress.restoreProgress.state ==
@@ -203,6 +203,7 @@ namespace DemoUI
 						if(percentage < 0) percentage = 0;
 						else if(percentage > 100) percentage = 100;
 						//Calculation LeftTime And CurrentSpeed
+						if(lastIO == 0) lastIO = mirrorState.totalDone;
 						double currentSpeed = getCurrentSpeed(mirrorState, lastIO);
 						lastIO = mirrorState.totalDone;
 						string strSpeed;
@@ -215,15 +216,14 @@ namespace DemoUI
 							strSpeed = currentSpeed.ToString();
 							if(strSpeed.Length>4)
 							{
-								// At most four characters are kept: 1234.567 becomes "1234" and
-								// 12.3456 becomes "12.3".
-								strSpeed = strSpeed.Substring(0, 4);
+								// Four characters are kept, or the whole number when it is longer:
+								// 1234.567 becomes "1234", 12.3456 "12.3" and 12345.6 "12345".
+								strSpeed = strSpeed.Substring(0, Math.Max(4, ((long)currentSpeed).ToString().Length));
 							}
 						}
 						string strRemainTime = calculateLeftTime(currentSpeed, mirrorState.dirtyData);
 						// The bar is offset by the 3 steps shown during initialization. With
 						// Maximum 103, 100% fills it.
-						this.restoreProgressBar.Value = (int)percentage + 3;
 						string tempStr = null;
 						// A null remaining time means zero speed, which selects the message with
 						// no time field.
@@ -237,13 +237,17 @@ namespace DemoUI
 							tempStr = string.Format(GlobalCaller.g_language.getValue("ActivityInfo1"),
 								percentage, strSpeed, strRemainTime);
 						}
-						this.label1.Text = GlobalCaller.g_language.getValue("RestoreDiskText") + tempStr;
+						BeginInvoke(new MethodInvoker(delegate
+						{
+							this.restoreProgressBar.Value = (int)percentage + 3;
+							this.label1.Text = GlobalCaller.g_language.getValue("RestoreDiskText") + tempStr;
+						}));
 						Thread.Sleep(3000);
 					}
 					else if(mirrorState.curProgress.progress.restoreProgress.state
 						== DsApiStructure.DS_ENUM_RESTOREPROGRESS.DS_RESTORE_ERREXIT)
 					{
-						restoreFinished.Invoke(false);
+						BeginInvoke(restoreFinished, new object[] { false });
 						return;
 					}
 				}
@@ -321,6 +325,7 @@ namespace DemoUI
 			{
 				Thread.Sleep(500);
 			}
+			m_filterEvent.Close();
 		}
 		///<summary>
 		/// return	Time Format HH_MM_SS

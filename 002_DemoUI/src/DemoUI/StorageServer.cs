@@ -83,7 +83,7 @@ namespace DemoUI
         /// <returns></returns>
         public Byte[] convertIPtoByte(string ip)
         {
-            System.Net.IPAddress ipAddress = System.Net.IPAddress.Parse(m_serverIP);
+            System.Net.IPAddress ipAddress = System.Net.IPAddress.Parse(ip);
             return ipAddress.GetAddressBytes();
         }
         /// <summary>
@@ -117,8 +117,8 @@ namespace DemoUI
         public Int32 loginServer()
         {
             DsApiStructure.TAuthInfo tAuth = new DsApiStructure.TAuthInfo();
-            tAuth.userName = "backupuser";
-            tAuth.password = "<BACKUP_PASSWORD>";
+            tAuth.userName = GlobalCaller.g_config.StorageServerUser;
+            tAuth.password = GlobalCaller.g_config.StorageServerPassword;
             // Login, protocol enabling, disk allocation, the connection test and the login check
             // all pass port 11576. Change it in every call together.
             return GlobalCaller.g_apiCaller.loginServer(m_serverIP, 11576,
@@ -168,8 +168,8 @@ namespace DemoUI
         public Int32 checkLogin()
         {
             DsApiStructure.TAuthInfo tAuth = new DsApiStructure.TAuthInfo();
-            tAuth.userName = "backupuser";
-            tAuth.password = "<BACKUP_PASSWORD>";
+            tAuth.userName = GlobalCaller.g_config.StorageServerUser;
+            tAuth.password = GlobalCaller.g_config.StorageServerPassword;
             return GlobalCaller.g_apiCaller.checkLogin(m_serverIP, 11576, tAuth);
         }
 

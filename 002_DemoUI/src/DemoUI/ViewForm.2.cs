@@ -84,6 +84,7 @@ namespace DemoUI
 				statusTimer.Stop();
 				string errMsg = "";
 				GlobalCaller.g_apiCaller.formatErrMsg(iReturn, ref errMsg);
+				MessageBox.Show(this, errMsg, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return ;
 			}
 
@@ -143,6 +144,7 @@ namespace DemoUI
 
 			if (rk != null)
 			{
+				rk.Close();
 				return true;
 			}
 
@@ -207,6 +209,7 @@ namespace DemoUI
 
 			String errMsg = "";
 			GlobalCaller.g_apiCaller.formatErrMsg(iReturn,ref errMsg);
+			Marshal.FreeHGlobal(diskKeyPtr);
 		}
 
 
@@ -266,6 +269,7 @@ namespace DemoUI
 					statusTimer.Stop();
 					String errMsg = "";
 					GlobalCaller.g_apiCaller.formatErrMsg(iReturn,ref errMsg);
+					index++;
 					continue;
 				}
 
@@ -277,9 +281,8 @@ namespace DemoUI
 				{
 					this.protectedDiskCombo.Items.Add(disk.diskName);
 					DsApiStructure.DS_MIRRORCONFIG currentMirror = new DsApiStructure.DS_MIRRORCONFIG();
-					// IndexOf returns the first combo item with this name, and that position
-					// selects the config.
-					currentMirror = configMirrors[this.protectedDiskCombo.Items.IndexOf(disk.diskName)];
+					// The disk belongs to the config being walked.
+					currentMirror = mirrorConfig;
 					DsApiStructure.DS_MIRRORSTAT mirrorState = new DsApiStructure.DS_MIRRORSTAT();
 					int result = GlobalCaller.g_apiCaller.getMirrorStat(currentMirror.diskKey,ref mirrorState);
 					if (result != 0)

@@ -405,10 +405,9 @@ namespace DemoUI
 					
 					string diskInfoText = GlobalCaller.g_language.getValue("DiskKey");
 					diskInfoText = String.Format(diskInfoText,m_currentCongif.diskKey.diskID,m_currentCongif.diskKey.nPartitionNo);
-					// The combo text starts with the literal "Offline(", and the prefix check
-					// above compares against the localized "Offline" string, so the two only match
-					// when that language value is "Offline".
-					protectedDiskCombo.Items[selectedDiskIndex] = "Offline(" + diskInfoText + ")";
+					// The combo text starts with the localized "Offline", which the prefix check
+					// above looks for.
+					protectedDiskCombo.Items[selectedDiskIndex] = GlobalCaller.g_language.getValue("Offline") + "(" + diskInfoText + ")";
 					if (selectedDiskIndex < this.restoreHashTable.Length)
 					{
 						this.restoreHashTable[this.selectedDiskIndex] = false;
@@ -428,7 +427,7 @@ namespace DemoUI
 					string diskInfoText = GlobalCaller.g_language.getValue("DiskKey");
 					diskInfoText = String.Format(diskInfoText,m_currentCongif.diskKey.diskID,m_currentCongif.diskKey.nPartitionNo);
 				
-					protectedDiskCombo.Items[selectedDiskIndex] = "Offline("+ diskInfoText+ ")";
+					protectedDiskCombo.Items[selectedDiskIndex] = GlobalCaller.g_language.getValue("Offline") + "("+ diskInfoText+ ")";
 					if (selectedDiskIndex < this.restoreHashTable.Length)
 					{
 						this.restoreHashTable[this.selectedDiskIndex] = false;
@@ -501,10 +500,11 @@ namespace DemoUI
 			if (protectedDiskCombo.Items.Count == 0)
 				return;
 			int nextTime = getNextSyncTime(ref m_currentCongif.schedule,m_currentCongif.initSyncTime);
-			// This empty assignment is overwritten on the next line.
+			// No next time leaves the label empty.
 			if (nextTime == 0)
 				nextBackupLabel.Text = "";
-			nextBackupLabel.Text = this.getSanpshotTimeString(nextTime);
+			else
+				nextBackupLabel.Text = this.getSanpshotTimeString(nextTime);
 			nextBackLabel.Text = nextBackupLabel.Text;
 
 
@@ -529,7 +529,7 @@ namespace DemoUI
 			{
 				string tempMemo = "";
 				GlobalCaller.g_apiCaller.formatErrMsg(result,ref tempMemo);
-				
+				MessageBox.Show(this, tempMemo, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
 			}
 			IntPtr temptPtr = snapshotlist.list;
@@ -589,6 +589,7 @@ namespace DemoUI
 				{
 					switchButtonEnable(false);
 					statusTimer.Stop();
+					enableProgress.Close();
 					return ;
 				}
 				if (i < this.protectedDiskCombo.Items.Count)
@@ -614,9 +615,9 @@ namespace DemoUI
 				{
 					string tempMemo = "";
 					GlobalCaller.g_apiCaller.formatErrMsg(result,ref tempMemo);
-				
-					// These early returns leave the progress dialog open and the native list not
-					// freed.
+					// Every early return shows why and closes the progress dialog.
+					MessageBox.Show(tempMemo, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					enableProgress.Close();
 					return;
 				}
 				IntPtr temptPtr = snapshotlist.list;
@@ -646,7 +647,9 @@ namespace DemoUI
 						{
 							string tempMemo = "";
 							GlobalCaller.g_apiCaller.formatErrMsg(result, ref tempMemo);
-						
+							MessageBox.Show(tempMemo, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							freeSnapshotList(snapshotlist);
+							enableProgress.Close();
 							return;
 						}
 

@@ -259,8 +259,6 @@ namespace DemoUI
 
 
 
-            m_snapshotList = new DS_SNAPSHOTLIST();
-
             if (checkService())
             {
                 switchButtonEnable(false);
@@ -282,7 +280,8 @@ namespace DemoUI
                 m_currentCongif.diskKey, ref snapShotList);
 
 
-            // On failure the list is cleared and the previous m_snapshotList stays in place.
+            // On failure the list is cleared and the previous m_snapshotList stays in place, to be
+            // freed when a later list replaces it.
             if (ret != 0)
             {
                 backupsList.Items.Clear();
@@ -295,9 +294,8 @@ namespace DemoUI
 
 
                 freeSnapshotList(m_snapshotList);
-
-                m_snapshotList = snapShotList;
             }
+            m_snapshotList = snapShotList;
         }
 
         /// <summary>

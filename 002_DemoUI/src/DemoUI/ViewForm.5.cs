@@ -169,8 +169,10 @@ namespace DemoUI
 						{
 							string szMsg = "";
 							GlobalCaller.g_apiCaller.formatErrMsg(fResult, ref szMsg);
-							// On failure the message is formatted but not shown, the dialog is not
-							// disposed and the timer is not restarted.
+							MessageBox.Show(this, szMsg, GlobalCaller.g_language.getValue("Warning"),
+								MessageBoxButtons.OK, MessageBoxIcon.Warning);
+							diskDlg.Dispose();
+							this.statusTimer.Start();
 							return;
 						}
 						// 显示状态信息到状态窗口
@@ -252,9 +254,9 @@ namespace DemoUI
 				if(fResult != DSAPI_CONST.S_OK)
 				{
 					string szMsg = "";
-					// This formats iResult, the earlier successful change result, rather than
-					// fResult, and the message is not shown.
-					GlobalCaller.g_apiCaller.formatErrMsg(iResult, ref szMsg);
+					GlobalCaller.g_apiCaller.formatErrMsg(fResult, ref szMsg);
+					MessageBox.Show(this, szMsg, GlobalCaller.g_language.getValue("Warning"),
+						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return;
 				}
 				// The cached configs are replaced from the fresh list before the native list is
@@ -478,10 +480,15 @@ namespace DemoUI
 					break;
 				}
 			}
+			// This runs on its own thread: the message and the refresh below are left to the UI
+			// thread.
 			if(!result)
 			{
-				MessageBox.Show(this, strOutputMsg, GlobalCaller.g_language.getValue("Warning"),
-					MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				BeginInvoke(new MethodInvoker(delegate
+				{
+					MessageBox.Show(this, strOutputMsg, GlobalCaller.g_language.getValue("Warning"),
+						MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				}));
 				return;
 			}
 
@@ -524,10 +531,13 @@ namespace DemoUI
 					return;
 				}
 				//在EISA的类型（或win9X）上显示快照不能被挂接到资源管理器上
-				MessageBox.Show(this ,GlobalCaller.g_language.getValue("ViewBackForEISA"),
-					GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK,
-					MessageBoxIcon.Warning);
-				updateRestoreView();
+				BeginInvoke(new MethodInvoker(delegate
+				{
+					MessageBox.Show(this ,GlobalCaller.g_language.getValue("ViewBackForEISA"),
+						GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK,
+						MessageBoxIcon.Warning);
+					updateRestoreView();
+				}));
 			}
 		}
 		
@@ -599,9 +609,10 @@ namespace DemoUI
 				{
 					string szMsg = "";
 					GlobalCaller.g_apiCaller.formatErrMsg(iResult, ref szMsg);
+					MessageBox.Show(this, szMsg, GlobalCaller.g_language.getValue("Warning"),
+						MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					return false;
 				}
-				// If checkConflictDisk fails, the error is not shown and the decision rests on
-				// whatever count the struct holds.
 				if(confliction.nCount > 0)
 				{
 					RestoreConfliction conflictionDlg = new RestoreConfliction();
@@ -755,8 +766,10 @@ namespace DemoUI
 									GlobalCaller.g_apiCaller.formatErrMsg(iResult, ref szMsg);
 									MessageBox.Show(this, szMsg, GlobalCaller.g_language.getValue("Warning"),
 										MessageBoxButtons.OK, MessageBoxIcon.Warning);
-									// On failure the schedule and status buttons stay disabled,
-									// and the shared cleanup is skipped.
+									// On failure the schedule and status buttons are enabled
+									// again; the restore point stays selected.
+									this.scheduleButton.Enabled = true;
+									this.statusButton.Enabled = true;
 									return;
 								}
 								// 更新恢复点视图
@@ -782,6 +795,8 @@ namespace DemoUI
 								GlobalCaller.g_apiCaller.formatErrMsg(iResult, ref szMsg);
 								MessageBox.Show(this, szMsg, GlobalCaller.g_language.getValue("Warning"),
 									MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								this.scheduleButton.Enabled = true;
+								this.statusButton.Enabled = true;
 								return;
 							}
 							// 更新恢复点视图

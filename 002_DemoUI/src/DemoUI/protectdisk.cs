@@ -1059,7 +1059,8 @@ namespace DemoUI
 				case Page_Step.BACKUP_EXSITING_MIRROR:
 					// Reusing a disk that was not a previous mirror but has snapshots needs
 					// confirmation. Declining keeps the user on this page. The snapshots are
-					// cleared only when finishing.
+					// cleared only when finishing, and only for the disk confirmed last.
+					this.isKillSnapshot=false;
 					if(selectedMirrorDisk.isPreviousMirror==0 && this.reuseDisk.Checked)
 					{
 						bool hasSnapshot=GlobalCaller.g_apiCaller.isOriginalDiskHasSnapshots(selectedMirrorDisk.diskKey );
@@ -1592,12 +1593,14 @@ namespace DemoUI
 			int len=serverList.count ;
 			ISServerInfo[] serverInfo=new ISServerInfo[len];
 			IntPtr list=Marshal.AllocHGlobal(serverList.serverEntries.Length );
+			IntPtr block=list;
 			Marshal.Copy(serverList.serverEntries,0,list,serverList.serverEntries.Length);
 			for (int i = 0; i < len; i++)
 			{	
 				serverInfo[i] = (ISServerInfo) Marshal.PtrToStructure(list, typeof(ISServerInfo));
 				list= new IntPtr(list.ToInt64() + Marshal.SizeOf(serverInfo[i]));
 			}
+			Marshal.FreeHGlobal(block);
 			return serverInfo;
 		}
 		/// <summary>
@@ -2445,14 +2448,14 @@ namespace DemoUI
 		/// <summary>
 		/// Maps a dayCombo index to days ahead of today. Indexes 1..6 (Monday..Saturday) line up
 		/// with SYSTEMTIME wDayOfWeek, where 0 is Sunday. Example: on a Wednesday (3), Friday (5)
-		/// gives 2; on a Friday (5), Monday (1) gives -4+7=3. Sunday is index 7, so on a Sunday it
-		/// gives 7.
+		/// gives 2; on a Friday (5), Monday (1) gives -4+7=3. Sunday is index 7 and counts as 0, so
+		/// on a Sunday it gives 0, today, as every other day does for itself.
 		/// </summary>
 		private int calculateDays(int dayOfWeek)
 		{
 			SYSTEMTIME st = new SYSTEMTIME();
 			DsApiWrapper.GetLocalTime(ref st);
-			int result = dayOfWeek - st.wDayOfWeek;
+			int result = dayOfWeek % 7 - st.wDayOfWeek;
 			if (result < 0)
 			{
 				result += 7;

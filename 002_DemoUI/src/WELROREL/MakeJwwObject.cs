@@ -307,9 +307,9 @@ namespace WELROREL
                         }
                         else
                         {
-                            // In this branch only the first point is moved. The other six values
-                            // are written as stored. They are copied into locals before line 292,
-                            // so the change to dblX3 there does not alter what is written here.
+                            // In this branch only the first point is moved, and the rotation is
+                            // added to the angle held in X3. The other values are written as
+                            // stored; the stored data itself is left unchanged.
                             dbl_SenSX = (data.JwcTempData.SudtSolid[i].dblX1 + dbl_X) + dblOffSetX;
                             dbl_SenSY = (data.JwcTempData.SudtSolid[i].dblY1 + dbl_Y) + dblOffSetY;
                             dbl_SenEX = data.JwcTempData.SudtSolid[i].dblX2;
@@ -319,9 +319,9 @@ namespace WELROREL
                             double dbl_SenX4 = data.JwcTempData.SudtSolid[i].dblX4;
                             double dbl_SenY4 = data.JwcTempData.SudtSolid[i].dblY4;
                             Rotation.MojiRotation(dbl_X, dbl_Y, ref dbl_SenSX, ref dbl_SenSY, dbl_Kakudo);
-                            // Adds dbl_Kakudo, converted to radians, to dblX3 in the stored
-                            // element. For example, 90 degrees adds about 1.5708.
-                            data.JwcTempData.SudtSolid[i].dblX3 = data.JwcTempData.SudtSolid[i].dblX3 + dbl_Kakudo * 3.141592653589793 / 180.0;
+                            // Adds dbl_Kakudo, converted to radians, to the X3 written. For
+                            // example, 90 degrees adds about 1.5708.
+                            dbl_SenX3 = dbl_SenX3 + dbl_Kakudo * 3.141592653589793 / 180.0;
                             Working_Array.strWbuff.Append(data.JwcTempData.SudtSolid[i].strSolidType);
                             Working_Array.strWbuff.Append(" ");
                             Working_Array.strWbuff.Append(Conversions.ToString(dbl_SenSX));
@@ -372,9 +372,9 @@ namespace WELROREL
                         Working_Array.strWbuff.Append("pn");
                         Working_Array.strWbuff.Append(Conversions.ToString(data.JwcTempData.Sudtten[i].shtPenColor));
                         Working_Array.strWbuff.Append("\r\n");
-                        if (Operators.CompareString(data.JwcTempData.SudtSen[i].strZukeiZokusei, "z3", false) == 0)
+                        if (Operators.CompareString(data.JwcTempData.Sudtten[i].strZukeiZokusei, "z3", false) == 0)
                         {
-                            Working_Array.strWbuff.Append(data.JwcTempData.SudtSen[i].strZukeiZokusei);
+                            Working_Array.strWbuff.Append(data.JwcTempData.Sudtten[i].strZukeiZokusei);
                             Working_Array.strWbuff.Append("\r\n");
                         }
                         Working_Array.strWbuff.Append("pt ");
@@ -1155,14 +1155,14 @@ namespace WELROREL
                 double dblMojiWide = StringLenth.Moji_Wide(strText, Working_Array.CL.JwcTempData.SudtHeader.strHcw[(int)Math.Round(dblMojiType)], Working_Array.CL.JwcTempData.SudtHeader.strHcd[(int)Math.Round(dblMojiType)]) * lngSMojiY;
                 dblVector[0] = dblMojiWide * Math.Cos(dblKakudo * 3.141592653589793 / 180.0);
                 dblVector[1] = dblMojiWide * Math.Sin(dblKakudo * 3.141592653589793 / 180.0);
-                // Vector components below 1E-05 are set to 0. This removes rounding residue such
-                // as cos 90° ≈ 6E-17.
+                // Vector components whose size is below 1E-05 are set to 0. This removes rounding
+                // residue such as cos 90° ≈ 6E-17.
                 double dblMin = 1E-05;
-                if (dblVector[0] < dblMin)
+                if (Math.Abs(dblVector[0]) < dblMin)
                 {
                     dblVector[0] = 0.0;
                 }
-                if (dblVector[1] < dblMin)
+                if (Math.Abs(dblVector[1]) < dblMin)
                 {
                     dblVector[1] = 0.0;
                 }

@@ -836,7 +836,7 @@ namespace WELROREL
 									case "floor":
 										StbBeam[intIndex].strName = data[1] + StbBeam[intIndex].strName;
 										break;
-									case "isCanti":
+									case "isFoundation":
 										// The flag is upper-cased, so true, True and TRUE all
 										// match. Any other value leaves strFundation unchanged.
 										strFlag = Strings.StrConv(data[1], VbStrConv.Uppercase, 0);
@@ -903,9 +903,9 @@ namespace WELROREL
 											System.Diagnostics.Debugger.Break();
 										}
 										// Covers below the minimum are raised. For example, a
-										// cover of 25 becomes 30, or 40 when isCanti came earlier
-										// on the line as TRUE. isCanti has to precede the cover
-										// attributes to take effect.
+										// cover of 25 becomes 30, or 40 when isFoundation came
+										// earlier on the line as TRUE. isFoundation has to precede
+										// the cover attributes to take effect.
 										dblCover = dblCover_min;
 										strValue = Regex.Replace(data[1], "[^0-9]", "");
 										StbBeam[intIndex].dblKaburi_L = Conversions.ToDouble(strValue);
@@ -1111,7 +1111,10 @@ namespace WELROREL
 			catch (Exception ex)
 			{
 				MessageBox.Show(ex.Message, MyProject.Forms.Form1.Text);
-				System.Diagnostics.Debugger.Break();
+				if (System.Diagnostics.Debugger.IsAttached)
+				{
+					System.Diagnostics.Debugger.Break();
+				}
 				intReturnCode = 1;
 				return intReturnCode;
 			}
