@@ -100,7 +100,7 @@ namespace Tests
 			string resource = Path.Combine(Bin, "resource.xml");
 			string saved = File.ReadAllText(resource);
 			if (!firstLaunch)
-				new LoadingConfig().closeXMLFile(Bin);
+				new LoadingConfig().clearFirstLaunch(Bin);
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "Tests.exe") + "\" " + type.FullName + " " + scenario);
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;

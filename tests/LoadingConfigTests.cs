@@ -54,7 +54,7 @@ namespace Tests
 		public void FirstLaunchIsTurnedOffAndHostNameKept()
 		{
 			LoadingConfig config = new LoadingConfig();
-			config.closeXMLFile(dir);
+			config.clearFirstLaunch(dir);
 			Assert.Equal("false", node("FirstLaunch"));
 			config.setHostName("host-a", dir, "HostName");
 			Assert.Equal("host-a", node("HostName"));

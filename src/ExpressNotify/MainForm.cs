@@ -169,7 +169,7 @@ namespace ExpressNotify
 			Messages.InitializeApplication();
 			DemoUI.LoadingConfig	config	= new DemoUI.LoadingConfig();
 			config.loadConfig(Application.StartupPath);
-			Messages.intialLanguageHandle();
+			Messages.initLanguageHandle();
 			Messages.setLanguage(config.SaveLanguage);
 
 			// The named manual-reset event doubles as the single-instance check: if another
@@ -318,7 +318,6 @@ namespace ExpressNotify
 		private void NotifyIcon_DoubleClick(object sender, System.EventArgs e)
 		{
 
-			string cmdPath = null;
 			try
 			{
 				string cmdPath1 = System.IO.Path.Combine( System.IO.Path.GetDirectoryName( System.Windows.Forms.Application.ExecutablePath ), "WELROREL.exe" );
@@ -336,9 +335,8 @@ namespace ExpressNotify
 				{
 					startInfo.FileName = cmdPath2;
 				}
-				cmdPath = startInfo.FileName;                
 				startInfo.UseShellExecute = true;
-				Process process = Process.Start(startInfo);
+				Process.Start(startInfo);
 			}
 			catch ( System.Exception exception ) 
 			{

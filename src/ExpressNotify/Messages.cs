@@ -34,7 +34,7 @@ namespace ExpressNotify
 			getInstance().languageManager.setLanguage( name );
 		}
 
-		public static void intialLanguageHandle()
+		public static void initLanguageHandle()
 		{
 			string		sHandleID = null;
 
@@ -135,7 +135,7 @@ namespace ExpressNotify
 		{
 			// Reads Title and Product from the assembly attributes. If an attribute is missing,
 			// the default empty string is kept.
-			System.Reflection.Assembly executing = System.Reflection.Assembly.Load(System.Reflection.Assembly.GetExecutingAssembly().FullName);
+			System.Reflection.Assembly executing = System.Reflection.Assembly.GetExecutingAssembly();
 			object[] objArrayAttributes = executing.GetCustomAttributes(true);
 			foreach (Attribute attr in objArrayAttributes)
 			{

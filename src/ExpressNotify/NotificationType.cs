@@ -32,7 +32,7 @@ namespace ExpressNotify
 		public NotificationType ( uint type )
 		{
 			// For example, 0x00020002 gives notifyType 2 (backup fail) and msgType 2 (warning).
-			notifyType	= Convert.ToUInt32 ( type >> 16 );
+			notifyType	= type >> 16;
 			msgType		= (type & 0x0000FFFF);
 		}
 

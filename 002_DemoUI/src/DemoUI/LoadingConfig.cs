@@ -18,7 +18,7 @@ namespace DemoUI
         private string buildNum;
         private string hostName;
         private string helpFileName;
-        private string productLinker;
+        private string productLink;
         private string languageName;
         private string systemMirrorID;
         private string storageServerUser;
@@ -73,12 +73,12 @@ namespace DemoUI
             storageServerPassword = FindChildNodeValue("StorageServerPassword", parentNode);
             // The product link comes from a separate plain-text file named "Link" beside
             // resource.xml, not from the XML.
-            productLinker = getProductLink(path, "Link");
+            productLink = getProductLink(path, "Link");
 
             // DisableMultiLang overrides the Language element read above. When it carries a lang
             // attribute, that value becomes the fixed language and language switching is turned
             // off. If the element is absent, or present without lang, switching stays enabled.
-            XmlNode xmlNode = FindChildrenNode("DisableMultiLang", parentNode);
+            XmlNode xmlNode = FindChildNode("DisableMultiLang", parentNode);
             if (xmlNode == null)
             {
                 isMultiLanguage = true;
@@ -146,7 +146,7 @@ namespace DemoUI
         /// Returns the first direct child whose name matches exactly and case-sensitively, or null.
         /// Deeper descendants are not searched.
         /// </summary>
-        private XmlNode FindChildrenNode(String name, XmlNode parentNode)
+        private XmlNode FindChildNode(String name, XmlNode parentNode)
         {
             XmlNode returnNode = null;
             foreach (XmlNode node in parentNode.ChildNodes)
@@ -163,7 +163,7 @@ namespace DemoUI
         private string FindChildNodeValue(String name, XmlNode parentNode)
         {
             String returnStr = null;
-            XmlNode xmlNode = FindChildrenNode(name, parentNode);
+            XmlNode xmlNode = FindChildNode(name, parentNode);
             if (xmlNode != null)
             {
                 // InnerText joins the text of all descendants, so a node with nested elements
@@ -181,8 +181,8 @@ namespace DemoUI
             osVersionInfo.dwOSVersionInfoSize = Marshal.SizeOf(osVersionInfo);
 
             //Getting the OS verison information
-            bool isCorrectWrite = DsApiWrapper.GetVersionEx(ref osVersionInfo);
-            if (isCorrectWrite)
+            bool hasVersionInfo = DsApiWrapper.GetVersionEx(ref osVersionInfo);
+            if (hasVersionInfo)
             {
                 // Major version 6 and above is reported as not supporting network boot, and only
                 // versions below 6 as supporting it. A failed version query also yields false.
@@ -229,7 +229,7 @@ namespace DemoUI
         /// <summary>
         /// Save the launching flag after the first launch up
         /// </summary>
-        public void closeXMLFile(String path)
+        public void clearFirstLaunch(String path)
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
@@ -491,7 +491,7 @@ namespace DemoUI
         {
             get
             {
-                return this.productLinker;
+                return this.productLink;
             }
         }
 

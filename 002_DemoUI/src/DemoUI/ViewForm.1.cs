@@ -54,7 +54,7 @@ namespace DemoUI
 				BeginInvoke(new MethodInvoker(delegate
 				{
 					protectedButton_Click(this, EventArgs.Empty);
-					GlobalCaller.g_config.closeXMLFile(Application.StartupPath);
+					GlobalCaller.g_config.clearFirstLaunch(Application.StartupPath);
 				}));
 			}
 		}

@@ -2547,7 +2547,7 @@ namespace DemoUI
 				// cancel. Exceptions during close are ignored.
 				selectedLocalDisk = new DS_DISK();
 				this.Close();
-				GlobalCaller.g_config.closeXMLFile(this.filePath);
+				GlobalCaller.g_config.clearFirstLaunch(this.filePath);
 			}
 			catch(Exception)
 			{
