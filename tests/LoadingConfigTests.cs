@@ -13,7 +13,7 @@ namespace Tests
 		public LoadingConfigTests()
 		{
 			Directory.CreateDirectory(dir);
-			File.Copy(Path.Combine(Child.Bin, "..", "002_DemoUI", "src", "DemoUI", "resource.xml"), Path.Combine(dir, "resource.xml"));
+			File.Copy(Path.Combine(Child.Bin, "..", "src", "DemoUI", "resource.xml"), Path.Combine(dir, "resource.xml"));
 		}
 
 		public void Dispose() { Directory.Delete(dir, true); }
