@@ -455,15 +455,15 @@ namespace DemoUI
 			{
 				Close();
 			}
-			else if (iRet == 918)
+			else if (iRet == ErrorStatus.ERR_ISCMLIB_CONNECT_FAILED)
 			{
-				string szWarning = GlobalCaller.g_apiCaller.formatIMAErrorMessage(918);			
+				string szWarning = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ErrorStatus.ERR_ISCMLIB_CONNECT_FAILED);			
 				MessageBox.Show(this,szWarning, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
-			else if(iRet == 833)
+			else if(iRet == ErrorStatus.ERR_ISCMLIB_INVALID_PARAMETER)
 			{
 
-				string szError = GlobalCaller.g_apiCaller.formatIMAErrorMessage(918);			
+				string szError = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ErrorStatus.ERR_ISCMLIB_CONNECT_FAILED);			
 				MessageBox.Show(this,szError, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 			else 

@@ -193,7 +193,7 @@ namespace DemoUI
 					refreshThread = new Thread(new ThreadStart(updateUI));
 					refreshThread.Start();
 					break;
-				case 4:
+				case DisplayCurrentDlg.ENABLE_DISK:
 					// EnablePolicyEvent needs a subscriber before the form loads. The thread runs
 					// that handler, and the form only finishes when the handler raises
 					// FinishedEvent.

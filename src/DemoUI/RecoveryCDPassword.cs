@@ -274,7 +274,7 @@ namespace DemoUI
 								return;
 							}
 							// Flag 1 addresses the server by name, and flag 0 by its true name.
-							if(IPFlag == 1)
+							if(IPFlag == (int)ServerFlag.SERVER_FLAG_ENABLE_ISCSI)
 							{
 								ret = GlobalCaller.g_apiCaller.setRecoveryPwd(i.name, this.pwdText.Text);
 							}

@@ -72,7 +72,7 @@ namespace DemoUI
 					break;
 				// Cancelling a resource that is not active is ignored, because the job may already
 				// have finished between the state poll and the click.
-				case 1878786151:		// 该资源未激活
+				case (uint)ErrorStatus.DSTATUS_NO_RUNNING_TASK:		// 该资源未激活
 					break;
 				//此处为求快照、同步比、回滚比、退出快照、退出同步、退出回滚失败时输出
 				default:
@@ -262,7 +262,7 @@ namespace DemoUI
 				// The cached configs are replaced from the fresh list before the native list is
 				// freed, so getMirrorConfigs has to copy out everything it needs.
 				this.configMirrors = getMirrorConfigs(configList);
-				GlobalCaller.g_apiCaller.freeMirConfigList(configList, 1);
+				GlobalCaller.g_apiCaller.freeMirConfigList(configList, (uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
 			}
 		}
 
@@ -460,7 +460,7 @@ namespace DemoUI
 					result = true;
 					break;
 				}
-				else if((iResult == 1878786065) || (iResult == 1878786064))
+				else if((iResult == ErrorStatus.DSRET_PARTITION_NOT_FOUND) || (iResult == ErrorStatus.DSRET_DISK_NOT_FOUND))
 				{
 					result = true;
 					currentTime = Environment.TickCount;

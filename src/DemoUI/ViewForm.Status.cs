@@ -147,9 +147,9 @@ namespace DemoUI
 				}
 				case DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC:
 				{
-					// 0x7fffffff (Int32.MaxValue) in periodDays marks "no schedule", so the idle
-					// text reads "None" instead of waiting for a sync.
-					if (m_currentCongif.schedule.periodDays == 0x7fffffff)
+					// Int32.MaxValue in periodDays marks "no schedule", so the idle text reads
+					// "None" instead of waiting for a sync.
+					if (m_currentCongif.schedule.periodDays == Int32.MaxValue)
 					{
 						activityLabel.Text = GlobalCaller.g_language.getValue("None");
 					}
@@ -323,7 +323,7 @@ namespace DemoUI
 				}
 				case DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITINITSYNC:
 				{
-					if (m_currentCongif.schedule.periodDays == 0x7fffffff)
+					if (m_currentCongif.schedule.periodDays == Int32.MaxValue)
 					{
 						activityLabel.Text = GlobalCaller.g_language.getValue("None");
 					}

@@ -1527,7 +1527,7 @@ namespace DemoUI
 			}			
 			refreshDiskListView(diskList);
 			// freeDiskList must come after refreshDiskListView, which reads the native list.
-			GlobalCaller.g_apiCaller.freeDiskList(diskList,1);
+			GlobalCaller.g_apiCaller.freeDiskList(diskList,(uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
 			return checkLocalDiskNum(disks.Length);
 		}
 
@@ -1871,7 +1871,7 @@ namespace DemoUI
 			if (checkService())
 			{
 				Marshal.FreeHGlobal(diskKeyPtr);
-				return -7;
+				return ErrorStatus.SERVICE_CRASH;
 			}
 			// The 1 in the fourth position matches the argument getLocalDiskInfo fills from
 			// foreRefresh.
@@ -1901,7 +1901,7 @@ namespace DemoUI
 			}
 			Marshal.FreeHGlobal(diskKeyPtr);
 			// The structs were copied out with PtrToStructure before the native list is freed.
-			GlobalCaller.g_apiCaller.freeDiskList(diskList,1);
+			GlobalCaller.g_apiCaller.freeDiskList(diskList,(uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
 			return method;
 		}
 		public void updateUIText()
@@ -1962,7 +1962,7 @@ namespace DemoUI
 			if (checkService())
 			{
 				Marshal.FreeHGlobal(diskKeyPtr);
-				return -7;
+				return ErrorStatus.SERVICE_CRASH;
 			}
 			int method = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLEMIRSPART, diskKeyPtr, 255, 0, ref diskList);
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
@@ -2001,7 +2001,7 @@ namespace DemoUI
 			}
 			
 			Marshal.FreeHGlobal(diskKeyPtr);
-			GlobalCaller.g_apiCaller.freeDiskList(diskList,1);
+			GlobalCaller.g_apiCaller.freeDiskList(diskList,(uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
 			return method;
 		}
 		
@@ -2073,7 +2073,7 @@ namespace DemoUI
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg=string.Empty;
-				if(method==901)
+				if(method==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
 				{
 					errMsg=GlobalCaller.g_language.getValue("LOGIN_FAIL_INITIATOR_NOT_RUNNING");
 				}
@@ -2112,7 +2112,7 @@ namespace DemoUI
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = string.Empty;
-				if(method==901)
+				if(method==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
 				{
 					errMsg=GlobalCaller.g_language.getValue("LOGIN_FAIL_INITIATOR_NOT_RUNNING");
 				}
@@ -2142,7 +2142,7 @@ namespace DemoUI
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = string.Empty;
-				if(method==901)
+				if(method==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
 				{
 					errMsg=GlobalCaller.g_language.getValue("LOGIN_FAIL_INITIATOR_NOT_RUNNING");
 				}
@@ -2192,20 +2192,20 @@ namespace DemoUI
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return false;
 				}
-				if (method == 918)
+				if (method == ErrorStatus.ERR_ISCMLIB_CONNECT_FAILED)
 				{
 					MessageBox.Show(this, GlobalCaller.g_language.getValue("ConnectionFail"), GlobalCaller.g_language.getValue("Warning"),
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return false;
 				}
-				if(847==method)
+				if(ErrorStatus.ERR_ISCMLIB_RPC_AUTHERROR==method)
 				{
 					string serverName=selectedServer.ServerIP;
 					TAuthInfo tmpAuthInfo=new TAuthInfo();
 					tmpAuthInfo.userName="backupuser";
 					tmpAuthInfo.password="YOUR_PASSWORD_HERE";
 					int iret=GlobalCaller.g_apiCaller.checkLogin(serverName,11576,tmpAuthInfo);
-					if(iret != 0 && iret == 923)
+					if(iret != 0 && iret == ErrorStatus.ERR_ISCMLIB_AUTH_CLIENT_FAILED)
 					{
 						string errorMessage=GlobalCaller.g_apiCaller.formatIMAErrorMessage(iret);
 						MessageBox.Show(this,errorMessage, GlobalCaller.g_language.getValue("Warning"),
@@ -2348,9 +2348,8 @@ namespace DemoUI
 				}
 				else if (dayCombo.SelectedIndex == dayCombo.Items.Count - 1)
 				{
-					// The last entry means no schedule, so the first sync is set to int.MaxValue
-					// (2147483647).
-					para.mirrorConfig.initSyncTime=2147483647;
+					// The last entry means no schedule, so the first sync is set to int.MaxValue.
+					para.mirrorConfig.initSyncTime=int.MaxValue;
 				}
 				else
 				{
