@@ -11,7 +11,7 @@ namespace Tests
 	/// </summary>
 	public class BackupTests
 	{
-		private static DSKEY_DISK Current(ViewForm form) { return Ui.Field<DS_MIRRORCONFIG>(form, "m_currentCongif").diskKey; }
+		private static DSKEY_DISK Current(ViewForm form) { return Ui.Field<DS_MIRRORCONFIG>(form, "m_currentConfig").diskKey; }
 
 		private static int Points(ViewForm form)
 		{
@@ -47,7 +47,7 @@ namespace Tests
 			ViewForm form = Ui.Start();
 			Ui.Click(form, "backupNowButton_Click");
 			Ui.Activity(form, "Backing up");
-			Ui.Click(form, "stopCurrnetActivityMenu_Click");
+			Ui.Click(form, "stopCurrentActivityMenu_Click");
 			Console.WriteLine("stopped=" + Ui.Activity(form, "Stopped") + " " + Service.Stat(Current(form)).state);
 			form.Close();
 		}

@@ -27,7 +27,7 @@ namespace Tests
 					System.Text.StringBuilder steps = new System.Text.StringBuilder();
 					foreach (TreeNode node in Ui.Field<TreeView>(dialog, "processTreeView").Nodes)
 						steps.Append(node.Text).Append('|');
-					Console.WriteLine("steps=" + steps + " close=" + Ui.Text(dialog, "ExotButton"));
+					Console.WriteLine("steps=" + steps + " close=" + Ui.Text(dialog, "ExitButton"));
 					dialog.Close();
 				});
 				Ui.Click(form, "remoteBootMenu_Click");
@@ -111,10 +111,10 @@ namespace Tests
 			ViewForm form = Ui.Start();
 			string xray = Path.Combine(Environment.GetEnvironmentVariable("DSSTUB_STATE"), "xray.txt");
 			Ui.AnswerFileDialog(Ui.Field<SaveFileDialog>(form, "saveXrayFile"), null);
-			Ui.Click(form, "takXrayMenu_Click");
+			Ui.Click(form, "takeXrayMenu_Click");
 			Console.WriteLine("cancelled=" + File.Exists(xray));
 			Ui.AnswerFileDialog(Ui.Field<SaveFileDialog>(form, "saveXrayFile"), xray);
-			Ui.Click(form, "takXrayMenu_Click");
+			Ui.Click(form, "takeXrayMenu_Click");
 			Console.WriteLine("xray=" + File.ReadAllText(xray).Replace('\n', '~'));
 			form.Close();
 		}

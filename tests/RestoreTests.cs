@@ -25,7 +25,7 @@ namespace Tests
 
 		private static string State(ViewForm form)
 		{
-			return Service.Stat(Ui.Field<DS_MIRRORCONFIG>(form, "m_currentCongif").diskKey).state.ToString();
+			return Service.Stat(Ui.Field<DS_MIRRORCONFIG>(form, "m_currentConfig").diskKey).state.ToString();
 		}
 
 		/// <summary>
@@ -231,7 +231,7 @@ namespace Tests
 						targets.Items[0].Selected = true;
 						Ui.Click(dialog, "restoreDiskListView_SelectedIndexChanged");
 					}
-					Ui.Click(dialog, "resoreButton_Click");
+					Ui.Click(dialog, "restoreButton_Click");
 					dialog.Close();
 				});
 				OpenRestore(form, "Disk 0 Partition 1 (C:)");

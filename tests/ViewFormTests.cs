@@ -197,7 +197,7 @@ namespace Tests
 		{
 			DateTime local = new DateTime(2023, 7, 4, 9, 5, 0, DateTimeKind.Local);
 			int time = (int)(local.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds;
-			Assert.Equal("7/4/2023 09:05", Ui.Call(Bare(), "getSanpshotTimeString", time));
+			Assert.Equal("7/4/2023 09:05", Ui.Call(Bare(), "getSnapshotTimeString", time));
 		}
 	}
 }

@@ -170,11 +170,11 @@ namespace DemoUI
                 // occurrence. For example, "Visit {0}" with "here" gives "Visit here" and a link
                 // area starting at 6 with length 4.
                 szTemp = GlobalCaller.g_language.getValue("aboutDlgLabel") ;
-                string clikTxt = GlobalCaller.g_language.getValue("clickText") ;
-                szTemp = string.Format(szTemp,clikTxt);
+                string clickText = GlobalCaller.g_language.getValue("clickText") ;
+                szTemp = string.Format(szTemp,clickText);
 
                 linkLabel.Text = szTemp;
-                linkLabel.LinkArea = new LinkArea(szTemp.IndexOf(clikTxt), clikTxt.Length);
+                linkLabel.LinkArea = new LinkArea(szTemp.IndexOf(clickText), clickText.Length);
             }
             
             int Major = 0;

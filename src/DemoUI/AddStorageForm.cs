@@ -24,7 +24,7 @@ namespace DemoUI
 		private System.Windows.Forms.ListView scanList;
 		private System.Windows.Forms.ColumnHeader computerName;
 		private string selectServerName;
-		private string selectIPAdress;
+		private string selectIPAddress;
 		private System.Windows.Forms.ColumnHeader IPAdd;
 		private System.Windows.Forms.TextBox storageServerText;
 		/// <summary>
@@ -186,7 +186,7 @@ namespace DemoUI
 					{
 						// Entries are matched on the server name in the first column. A repeated name
 						// is not added again, even from a different address.
-						if (!isExsitingInList(fip.Name))
+						if (!isExistingInList(fip.Name))
 						{
 							// The insertion position keeps the list in ascending address order.
 							int index = sortByIP(fip.IPAddress);
@@ -516,7 +516,7 @@ namespace DemoUI
 			}
 		}
 
-		private bool isExsitingInList(string IPAddress)
+		private bool isExistingInList(string IPAddress)
 		{
 			foreach(ListViewItem item in scanList.Items)
 			{
@@ -599,7 +599,7 @@ namespace DemoUI
 			if ( scanList.SelectedItems.Count > 0 )
 			{
 				selectServerName = scanList.SelectedItems[0].SubItems[0].Text;
-				selectIPAdress = scanList.SelectedItems[0].SubItems[1].Text;
+				selectIPAddress = scanList.SelectedItems[0].SubItems[1].Text;
 				storageServerText.Text = selectServerName;
 			}
 		}

@@ -250,7 +250,7 @@ namespace DemoUI
 			return check(DsApiWrapper.dsSetPXEBootOnServer(handle, ref prop, 0));
 		}
 
-		public int disblePXEBootOnServer()
+		public int disablePXEBootOnServer()
 		{
 			return check(DsApiWrapper.dsDisablePXEBoot(handle, 1));
 		}

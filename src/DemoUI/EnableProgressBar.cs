@@ -17,7 +17,7 @@ namespace DemoUI
 		public event FinishedProcess FinishedEvent;
 		public event EnablePolicyProcess EnablePolicyEvent;
 		public event UnmountSnapshotProgress UnmountSnapshotEvent;
-		public DsApiStructure.DisablePxePro disabelPxePro;
+		public DsApiStructure.DisablePxePro disablePxePro;
 		private int progressNum;
 		private System.ComponentModel.IContainer components = null;
 		public bool progressSuccess;
@@ -213,13 +213,13 @@ namespace DemoUI
 			string action = GlobalCaller.g_language.getValue("DisableOnServer");
 			setProgress(action, 50);
 			DS_MIRRORSTAT mirrorStat = new DS_MIRRORSTAT();
-			GlobalCaller.g_apiCaller.getMirrorStat(disabelPxePro.remoteBootDiskey,ref mirrorStat);
+			GlobalCaller.g_apiCaller.getMirrorStat(disablePxePro.remoteBootDiskey,ref mirrorStat);
 			// Network boot is disabled on the server only when the mirror of the remote boot disk
 			// was found. The client step below always runs.
 			if(mirrorStat.err != DS_ENUM_MIRRORERR.DS_MERR_MIR_NOTFOUND &&
 				mirrorStat.err != DS_ENUM_MIRRORERR.DS_MERR_PRI_MIR_NOTFOUND)
 			{
-				errorNo = GlobalCaller.g_apiCaller.disblePXEBootOnServer();
+				errorNo = GlobalCaller.g_apiCaller.disablePXEBootOnServer();
 				if(errorNo != 0)
 				{
 					GlobalCaller.g_apiCaller.formatErrMsg(errorNo,ref info);
@@ -254,11 +254,11 @@ namespace DemoUI
 			}
 		}
 
-		private void finish(int result, bool isScucess,bool isDiskSafeAPI)
+		private void finish(int result, bool isSuccess,bool isDiskSafeAPI)
 		{
 			if(actionName.InvokeRequired)
 			{
-				BeginInvoke(new FinishedProcess(finish), new object[] { result, isScucess, isDiskSafeAPI });
+				BeginInvoke(new FinishedProcess(finish), new object[] { result, isSuccess, isDiskSafeAPI });
 				return;
 			}
 			string errorMsg = "";

@@ -58,16 +58,16 @@ namespace DemoUI
 		/// </summary>
 		public const int CONNECTIONFAIL = 918;      /*RPC SERVER IP INCORRECT */
 		public const int InvalidPara = 833;    	/*Invalid Parameter */
-		public const int InvaldImportfile = 1536;
-		public const int AuthencateFail = 847;     	/*RPC Alert the password is not correct. */
-		public const int AuthencateFailClient = 923;     /*Iscsi Alert the password is not correct.*/
+		public const int InvalidImportFile = 1536;
+		public const int AuthenticateFail = 847;     	/*RPC Alert the password is not correct. */
+		public const int AuthenticateFailClient = 923;     /*Iscsi Alert the password is not correct.*/
 		public const int ServerNotEnoughSpace =  1010;   /* server is not enough space */
 		public const int ServerBusy = 1030;				 /* Server busy */
 		public const int ServerTrueName =830;    /*  The server's TrueName could not be found; reconnect the server */
-		public const int ServerUnreachAble = 1523;     /* The IPStor server could not be reached due to either network problems or because the server is down; try the operation again. */
-		public const int KeycodeConfilction = 1525; /* cannot register product to reg center because there has servers using the same keycodes */
+		public const int ServerUnreachable = 1523;     /* The IPStor server could not be reached due to either network problems or because the server is down; try the operation again. */
+		public const int KeycodeConflict = 1525; /* cannot register product to reg center because there has servers using the same keycodes */
 		public const int NotRecordInServer = 1524; /* the iascii.exe did not record the key code in the server */
-		public const int InvaldKey = 1519;  /* Keycode is not valid */
+		public const int InvalidKey = 1519;  /* Keycode is not valid */
 		public const int NoNic = 1522;  /* can't find nic ,generate data failed */
 		public const int DSTATUS_TASK_CANCELED = ( 0x6FFC0065 ); ///* DS_STATUS_WARNING | 0x0065)     */
 		/// <summary>

@@ -8,13 +8,13 @@ namespace DemoUI
 	public class Language
 	{
 		public IntPtr m_stHandle;
-		public string m_cuurentLanguage;
+		public string m_currentLanguage;
 		public bool m_isSupport;
 
 		public Language()
 		{
 			m_stHandle = IntPtr.Zero;
-			m_cuurentLanguage = "";
+			m_currentLanguage = "";
 			m_isSupport = false;
 
 		}
@@ -35,14 +35,14 @@ namespace DemoUI
 			}
 		}
 
-		public void initSTHandle(string path, string prefix, string subfix)
+		public void initSTHandle(string path, string prefix, string suffix)
 		{
-			m_stHandle = DsApiWrapper.AL_stInit(path, prefix, subfix);
+			m_stHandle = DsApiWrapper.AL_stInit(path, prefix, suffix);
 		}
 
-		public bool isSupportLanguage(string langugae)
+		public bool isSupportLanguage(string language)
 		{
-			byte result = DsApiWrapper.AL_stIsLangSupported(m_stHandle, langugae);
+			byte result = DsApiWrapper.AL_stIsLangSupported(m_stHandle, language);
 			if(result == 1)
 				return true;
 			else
@@ -53,19 +53,19 @@ namespace DemoUI
 		/// This returns true whenever the language is listed as supported, even if the switch then
 		/// fails. IsSupport tells whether the switch took effect.
 		/// </summary>
-		public bool setLanguage(string langugae)
+		public bool setLanguage(string language)
 		{
-			if(isSupportLanguage(langugae))
+			if(isSupportLanguage(language))
 			{
-				int result = DsApiWrapper.AL_stSetLang(m_stHandle, langugae);
+				int result = DsApiWrapper.AL_stSetLang(m_stHandle, language);
 				if(result > 0)
 				{
-					m_cuurentLanguage = langugae;
+					m_currentLanguage = language;
 					m_isSupport = true;
 				}
 				else
 				{
-					m_cuurentLanguage = "";
+					m_currentLanguage = "";
 					m_isSupport = false;
 				}
 
@@ -73,7 +73,7 @@ namespace DemoUI
 			}
 			else
 			{
-				m_cuurentLanguage = "";
+				m_currentLanguage = "";
 				m_isSupport = false;
 				return false;
 			}
@@ -84,7 +84,7 @@ namespace DemoUI
 		{
 			get
 			{
-				return m_cuurentLanguage;
+				return m_currentLanguage;
 			}
 		}
 

@@ -9,7 +9,7 @@ namespace DemoUI
 	public class PXEBoot
 	{
 		private	ArrayList NICInfo;
-        private DemoUI.DsApiStructure.NIC_INFO m_selectdNIC;
+        private DemoUI.DsApiStructure.NIC_INFO m_selectedNIC;
 		private bool isRemoteBootEnabled;
 		private uint  VirtualID;
 		private bool enableSuccess;
@@ -86,7 +86,7 @@ namespace DemoUI
 			{
 				backupOfServer+=temp; 
             }
-			// If no adapter matches, m_selectdNIC keeps its previous value.
+			// If no adapter matches, m_selectedNIC keeps its previous value.
 			foreach(object temp in NICInfo)
 			{
                 string tempMacString = null;
@@ -102,7 +102,7 @@ namespace DemoUI
 				tempMacString = builder1.ToString();
 				if(backupOfServer == tempMacString)
 				{
-                    m_selectdNIC = m_nicInfo;
+                    m_selectedNIC = m_nicInfo;
 					break;
 				}
 			}
@@ -120,11 +120,11 @@ namespace DemoUI
 			// instead of enabled again.
 			if(isRemoteBootEnabled)
 			{
-				returnValue = GlobalCaller.g_apiCaller.reconfigPXEBoot(ref m_selectdNIC.address);
+				returnValue = GlobalCaller.g_apiCaller.reconfigPXEBoot(ref m_selectedNIC.address);
 			}
 			else
 			{
-				returnValue = GlobalCaller.g_apiCaller.enablePXEBoot(ref m_selectdNIC.address);
+				returnValue = GlobalCaller.g_apiCaller.enablePXEBoot(ref m_selectedNIC.address);
 			}
 			return returnValue;
 		}
@@ -135,7 +135,7 @@ namespace DemoUI
 			try
 			{
 				DemoUI.DsApiStructure.REMOTEBOOT_PROPERTIES props = new DemoUI.DsApiStructure.REMOTEBOOT_PROPERTIES();
-				props.address = m_selectdNIC.address;
+				props.address = m_selectedNIC.address;
 				props.bootVid = this.VirtualID;
 				props.bootType = 0;
 				props.osType = 5;
@@ -197,7 +197,7 @@ namespace DemoUI
 
 		public int disablePXEOnServer()
 		{
-			return GlobalCaller.g_apiCaller.disblePXEBootOnServer();
+			return GlobalCaller.g_apiCaller.disablePXEBootOnServer();
 		}
 		
 

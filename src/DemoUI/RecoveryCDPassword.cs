@@ -339,14 +339,14 @@ namespace DemoUI
 		private DsApiStructure.ISServerInfo[] ByteToStructure(DsApiStructure.TServerListRegistry serverList)
 		{
 			//获得serverEntries 元素的个数。
-			int serverCOunt = serverList.count;
-			DemoUI.DsApiStructure.ISServerInfo[] tempServerList = new DemoUI.DsApiStructure.ISServerInfo[serverCOunt];
+			int serverCount = serverList.count;
+			DemoUI.DsApiStructure.ISServerInfo[] tempServerList = new DemoUI.DsApiStructure.ISServerInfo[serverCount];
 			// Copies the byte buffer to unmanaged memory so it can be read as consecutive
 			// ISServerInfo records. count records must fit within serverEntries.
 			IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(serverList.serverEntries.Length);
 			IntPtr block = ptr;
 			System.Runtime.InteropServices.Marshal.Copy(serverList.serverEntries, 0, ptr, serverList.serverEntries.Length);
-			for(int i=0;i<serverCOunt;i++)
+			for(int i=0;i<serverCount;i++)
 			{
 				tempServerList[i] = (DemoUI.DsApiStructure.ISServerInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr,typeof(DemoUI.DsApiStructure.ISServerInfo));
 				ptr = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(tempServerList[i]));

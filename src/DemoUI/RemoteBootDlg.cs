@@ -23,7 +23,7 @@ namespace DemoUI
 		private System.Windows.Forms.ColumnHeader NICcolumn;
 		private System.Windows.Forms.GroupBox groupBox2;
 		private System.Windows.Forms.Button EnableButton;
-		private System.Windows.Forms.Button ExotButton;
+		private System.Windows.Forms.Button ExitButton;
 
         private PXEBoot remoteBoot;
 
@@ -108,7 +108,7 @@ namespace DemoUI
             this.groupBox2 = new System.Windows.Forms.GroupBox();
             this.processTreeView = new System.Windows.Forms.TreeView();
             this.EnableButton = new System.Windows.Forms.Button();
-            this.ExotButton = new System.Windows.Forms.Button();
+            this.ExitButton = new System.Windows.Forms.Button();
             this.groupBox1.SuspendLayout();
             this.groupBox2.SuspendLayout();
             this.SuspendLayout();
@@ -184,19 +184,19 @@ namespace DemoUI
             this.EnableButton.TabIndex = 2;
             this.EnableButton.Click += new System.EventHandler(this.EnableButton_Click);
             // 
-            // ExotButton
+            // ExitButton
             // 
-            this.ExotButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
-            this.ExotButton.Location = new System.Drawing.Point(400, 360);
-            this.ExotButton.Name = "ExotButton";
-            this.ExotButton.TabIndex = 3;
-            this.ExotButton.Click += new System.EventHandler(this.ExotButton_Click);
+            this.ExitButton.FlatStyle = System.Windows.Forms.FlatStyle.System;
+            this.ExitButton.Location = new System.Drawing.Point(400, 360);
+            this.ExitButton.Name = "ExitButton";
+            this.ExitButton.TabIndex = 3;
+            this.ExitButton.Click += new System.EventHandler(this.ExitButton_Click);
             // 
             // RemoteBootDlg
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.ClientSize = new System.Drawing.Size(498, 392);
-            this.Controls.Add(this.ExotButton);
+            this.Controls.Add(this.ExitButton);
             this.Controls.Add(this.EnableButton);
             this.Controls.Add(this.groupBox2);
             this.Controls.Add(this.groupBox1);
@@ -283,7 +283,7 @@ namespace DemoUI
             return isNoConnect;
         }
 
-        private void ExotButton_Click(object sender, System.EventArgs e)
+        private void ExitButton_Click(object sender, System.EventArgs e)
         {
             this.Close();
         }
@@ -538,7 +538,7 @@ namespace DemoUI
                 if (this.processStart)
                 {
                     this.EnableButton.Enabled = false;
-                    this.ExotButton.Enabled = false;
+                    this.ExitButton.Enabled = false;
                 }
                 else
                 {
@@ -579,14 +579,14 @@ namespace DemoUI
                         // valid again on a retry.
                         this.processTreeView.Nodes.Clear();
                         this.EnableButton.Enabled = false;
-                        this.ExotButton.Enabled = false;
+                        this.ExitButton.Enabled = false;
                         this.Update();
                         this.processStart = true;
                         this.setRemoteBootProcess();
                         this.processStart = false;
                         // The dialog has no control box, so Exit is the only way out. It is
                         // disabled for the whole run and re-enabled only here.
-                        this.ExotButton.Enabled = true;
+                        this.ExitButton.Enabled = true;
                     }
                 }
                 else
@@ -613,7 +613,7 @@ namespace DemoUI
             this.label1.Text = GlobalCaller.g_language.getValue("PXEDlgLabel1");
             this.groupBox2.Text = GlobalCaller.g_language.getValue("DetailText");
             this.EnableButton.Text = GlobalCaller.g_language.getValue("EnableButtonText");
-            this.ExotButton.Text = GlobalCaller.g_language.getValue("ClosedText");
+            this.ExitButton.Text = GlobalCaller.g_language.getValue("ClosedText");
         }
     }
 }

@@ -25,10 +25,10 @@ namespace DemoUI
 		private System.Windows.Forms.ColumnHeader columnHeader1;
 		private System.Windows.Forms.ColumnHeader columnHeader2;
 		private System.Windows.Forms.ListView restoreDiskListView;
-		private System.Windows.Forms.Button resoreButton;
+		private System.Windows.Forms.Button restoreButton;
 		private System.Windows.Forms.Button cancelButton;
 		private DemoUI.DsApiStructure.DSKEY_DISK primaryDiskKey;
-		private DemoUI.DsApiStructure.DS_DISK[] restoreLiskDisks;
+		private DemoUI.DsApiStructure.DS_DISK[] restoreListDisks;
 		private DemoUI.DsApiStructure.DS_DISK selectedDisk;
 		private DemoUI.DsApiStructure.DS_SNAPSHOT rollbackSnapshot;
 		private System.Windows.Forms.Label label1;
@@ -101,7 +101,7 @@ namespace DemoUI
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(DemoUI.RestoreForm));
 			this.restoreOriginalRadio = new System.Windows.Forms.RadioButton();
 			this.restoreAnotherRadio = new System.Windows.Forms.RadioButton();
-			this.resoreButton = new System.Windows.Forms.Button();
+			this.restoreButton = new System.Windows.Forms.Button();
 			this.cancelButton = new System.Windows.Forms.Button();
 			this.restoreDiskListView = new System.Windows.Forms.ListView();
 			this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
@@ -129,12 +129,12 @@ namespace DemoUI
 			this.restoreAnotherRadio.TabIndex = 2;
 			this.restoreAnotherRadio.Click += new System.EventHandler(this.restoreAnotherRadio_Click);
 			// 
-			// resoreButton
+			// restoreButton
 			// 
-			this.resoreButton.Location = new System.Drawing.Point(280, 304);
-			this.resoreButton.Name = "resoreButton";
-			this.resoreButton.TabIndex = 3;
-			this.resoreButton.Click += new System.EventHandler(this.resoreButton_Click);
+			this.restoreButton.Location = new System.Drawing.Point(280, 304);
+			this.restoreButton.Name = "restoreButton";
+			this.restoreButton.TabIndex = 3;
+			this.restoreButton.Click += new System.EventHandler(this.restoreButton_Click);
 			// 
 			// cancelButton
 			// 
@@ -179,7 +179,7 @@ namespace DemoUI
 			this.ClientSize = new System.Drawing.Size(522, 336);
 			this.Controls.Add(this.restoreDiskListView);
 			this.Controls.Add(this.cancelButton);
-			this.Controls.Add(this.resoreButton);
+			this.Controls.Add(this.restoreButton);
 			this.Controls.Add(this.restoreAnotherRadio);
 			this.Controls.Add(this.restoreOriginalRadio);
 			this.Controls.Add(this.label1);
@@ -215,9 +215,9 @@ namespace DemoUI
 				restoreOriginalRadio.Enabled = false;
 				restoreAnotherRadio.Checked = true;
 			}
-			// This must run after isOriginalPrimary, which fills restoreLiskDisks. Rows keep that
+			// This must run after isOriginalPrimary, which fills restoreListDisks. Rows keep that
 			// array's order, so a row index is also an index into it.
-			updateListView(restoreLiskDisks);
+			updateListView(restoreListDisks);
 			// If the original disk was not found and no other disk is eligible, both choices end
 			// up disabled.
 			if(this.restoreDiskListView.Items.Count == 0)
@@ -230,7 +230,7 @@ namespace DemoUI
 		///</summary>
 		private bool isOriginalPrimary(DsApiStructure.DSKEY_DISK diskKey, DsApiStructure.DS_DISK[] allRestoreDisk)
 		{
-			// This also rebuilds restoreLiskDisks from every entry that is neither the original
+			// This also rebuilds restoreListDisks from every entry that is neither the original
 			// disk nor an IPStor disk. A match needs both diskID and nPartitionNo to be equal, and
 			// the matching entry is kept in originalPrimaryDisk.
 			bool isFound = false;
@@ -252,10 +252,10 @@ namespace DemoUI
 					}				
 				}
 			}
-			this.restoreLiskDisks = new DsApiStructure.DS_DISK[disk.Count];
+			this.restoreListDisks = new DsApiStructure.DS_DISK[disk.Count];
 			for(int i = 0; i < disk.Count; i++)
 			{
-				this.restoreLiskDisks[i] = (DsApiStructure.DS_DISK)disk[i];
+				this.restoreListDisks[i] = (DsApiStructure.DS_DISK)disk[i];
 			}
 			return isFound;
 		}
@@ -294,7 +294,7 @@ namespace DemoUI
 		{
 			this.restoreOriginalRadio.Text = GlobalCaller.g_language.getValue("RestoreOriginal");
 			this.restoreAnotherRadio.Text = GlobalCaller.g_language.getValue("RestoreNewDisk");
-			this.resoreButton.Text = GlobalCaller.g_language.getValue("RestoreButton");
+			this.restoreButton.Text = GlobalCaller.g_language.getValue("RestoreButton");
 			this.cancelButton.Text = GlobalCaller.g_language.getValue("CancelButton");
 			this.columnHeader1.Text = GlobalCaller.g_language.getValue("TargetDiskText");
 			this.columnHeader2.Text = GlobalCaller.g_language.getValue("CapacityText");
@@ -360,7 +360,7 @@ namespace DemoUI
 		{
 			this.Close();
 		}
-		private void resoreButton_Click(object sender, System.EventArgs e)
+		private void restoreButton_Click(object sender, System.EventArgs e)
 		{
 			string errMsg = "";
 			int rtn = 0;
@@ -393,7 +393,7 @@ namespace DemoUI
 			if(DialogResult.Yes	== MessageBox.Show(this,atattionDisk,GlobalCaller.g_language.getValue("RestoreInfoTitle"),MessageBoxButtons.YesNo,MessageBoxIcon.Warning))
 			{
 				//disable button and continue
-				this.resoreButton.Enabled = false;
+				this.restoreButton.Enabled = false;
 				// Repaint now so the disabled button shows before the blocking calls below.
 				this.Update();
 				//do Rollback
@@ -427,17 +427,17 @@ namespace DemoUI
 				}//END if
 				// Every path after the Yes answer reaches this line, so the button is enabled
 				// again after a failure or after the status window closes.
-				this.resoreButton.Enabled = true;
+				this.restoreButton.Enabled = true;
 			}//END  Attation
 		}
 		private void restoreDiskListView_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			if(this.restoreDiskListView.SelectedItems.Count > 0)
 			{
-				// The selected index maps straight into restoreLiskDisks because the rows were
+				// The selected index maps straight into restoreListDisks because the rows were
 				// added from it in order. The count check is needed because this event also fires
 				// when the selection is cleared.
-				this.selectedDisk = this.restoreLiskDisks[this.restoreDiskListView.SelectedIndices[0]];
+				this.selectedDisk = this.restoreListDisks[this.restoreDiskListView.SelectedIndices[0]];
 				policyName = this.selectedDisk.diskName;
 			}
 		}

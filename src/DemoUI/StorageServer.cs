@@ -19,9 +19,9 @@ namespace DemoUI
         private string m_serverIP;
         private bool m_login = false;
         /// <summary>
-        /// Enable Protacal is for to enable the TCP protacal of RPC
+        /// Enable Protocol is for to enable the TCP protocol of RPC
         /// </summary>
-        private bool m_enableProtacal = false;
+        private bool m_enableProtocol = false;
 
         /// <summary>
         /// Both fields start as empty strings rather than null, so the display and byte-conversion
@@ -70,10 +70,10 @@ namespace DemoUI
         /// <summary>
         /// Get or set the flag of Enable Protocol to identify the RPC client/server accept TCP protocol or not.
         /// </summary>
-        public bool IsEnableProtocal
+        public bool IsEnableProtocol
         {
-            get { return m_enableProtacal; }
-            set { m_enableProtacal = value; }
+            get { return m_enableProtocol; }
+            set { m_enableProtocol = value; }
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace DemoUI
         ///  Enable the TCP protocol to make the TCP connecting
         /// </summary>
         /// <returns></returns>
-        public Int32 enableProtacal()
+        public Int32 enableProtocol()
         {
             return GlobalCaller.g_apiCaller.enableProtocol(m_serverIP, 11576);
         }
@@ -150,7 +150,7 @@ namespace DemoUI
         /// <param name="sectorsCount"></param>
         /// <param name="selectedMirrorDiskNum"></param>
         /// <returns></returns>
-        public Int32 allocatDisk(Int32 sectorsCount, ref Int32 selectedMirrorDiskNum)
+        public Int32 allocateDisk(Int32 sectorsCount, ref Int32 selectedMirrorDiskNum)
         {
             // selectedMirrorDiskNum is passed by reference, so the API call can write the chosen
             // mirror disk number back to the caller.

@@ -31,7 +31,7 @@ namespace DemoUI
 				//先禁用该按钮,挂起或恢复同步
 				this.stopButton.Enabled = false;
 				// 挂起或恢复同步活动
-				iResult = GlobalCaller.g_apiCaller.cancelSyncMirror(m_currentCongif.diskKey);
+				iResult = GlobalCaller.g_apiCaller.cancelSyncMirror(m_currentConfig.diskKey);
 			}
 			else if(m_currentState.state == DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING)
 			{
@@ -45,7 +45,7 @@ namespace DemoUI
 					// 先禁用该按钮,停止回滚活动
 					this.stopButton.Enabled = false;
 					// 停止回滚活动
-					iResult = GlobalCaller.g_apiCaller.cancelRollBack(m_currentCongif.diskKey);
+					iResult = GlobalCaller.g_apiCaller.cancelRollBack(m_currentConfig.diskKey);
 					//某个盘停止回滚不能在恢复点视图中显示该磁盘
 					if(protectedDiskCombo.SelectedIndex < this.restoreHashTable.Length)
 					{
@@ -61,7 +61,7 @@ namespace DemoUI
 				//先禁用该按钮,停止快照
 				this.stopButton.Enabled = false;
 				//停止快照
-				iResult = GlobalCaller.g_apiCaller.cancelSnapshot(m_currentCongif.diskKey);
+				iResult = GlobalCaller.g_apiCaller.cancelSnapshot(m_currentConfig.diskKey);
 			}
 			// The HRESULT is compared as unsigned. If no branch above ran, for example because the
 			// state was neither syncing, rolling back nor snapshotting, iResult stays S_OK and
@@ -136,7 +136,7 @@ namespace DemoUI
 						{
 							switchButtonEnable(true);
 							protectedDiskCombo.SelectedIndex = index;
-							m_currentCongif = configMirrors[index];
+							m_currentConfig = configMirrors[index];
 							m_currentDisk = protectedDisks[index];
 							selectedDiskIndex = index;
 							//在保护磁盘的时候检测是否是系统盘（PXE模式点击“确定”或者Local模式能判断出系统盘），并且是否是AGENT模式
@@ -150,7 +150,7 @@ namespace DemoUI
 								if((diskKey.diskID == m_systemInfo.systemDiskId && diskKey.nPartitionNo == m_systemInfo.systemPartition) 
 									|| (diskKey.diskID == m_systemInfo.systemDiskId && diskKey.nPartitionNo == 0 ))
 								{
-									GlobalCaller.g_config.createPXEconfigFile(m_currentCongif.mirrorKey.diskID, System.Windows.Forms.Application.StartupPath, "SystemMirrorID");
+									GlobalCaller.g_config.createPXEconfigFile(m_currentConfig.mirrorKey.diskID, System.Windows.Forms.Application.StartupPath, "SystemMirrorID");
 								}
 							}
 
@@ -160,11 +160,11 @@ namespace DemoUI
 							getLatestSnapshot();
 						}
 
-						// When the new disk is not found in the combo list, m_currentCongif still
+						// When the new disk is not found in the combo list, m_currentConfig still
 						// refers to the previously selected disk, and the status query below uses
 						// it.
 						DS_MIRRORSTAT ms = new DS_MIRRORSTAT();
-						int fResult = GlobalCaller.g_apiCaller.getMirrorStat(m_currentCongif.diskKey, ref ms);
+						int fResult = GlobalCaller.g_apiCaller.getMirrorStat(m_currentConfig.diskKey, ref ms);
 						if(fResult != DSAPI_CONST.S_OK)
 						{
 							string szMsg = "";
@@ -177,15 +177,15 @@ namespace DemoUI
 						}
 						// 显示状态信息到状态窗口
 						statusButton_Click(sender, e);
-						updateStautsView(ms, m_currentDisk);
+						updateStatusView(ms, m_currentDisk);
 					}
 					//下拉列表为空
 					else
 					{
 						// With no protected disks left, most buttons are disabled, but the protect
-						// actions and takXrayMenu stay enabled so a disk can still be added.
+						// actions and takeXrayMenu stay enabled so a disk can still be added.
 						this.switchButtonEnable(false);
-						this.takXrayMenu.Enabled = true;
+						this.takeXrayMenu.Enabled = true;
 						this.protectDiskMenu.Enabled = true;
 						this.protectedButton.Enabled = true;
 						diskDlg.Dispose();
@@ -215,10 +215,10 @@ namespace DemoUI
 				GlobalCaller.g_language.getValue("BackSchedule"),
 				System.Windows.Forms.MessageBoxButtons.YesNo))
 			{
-				// The edited schedule is written into m_currentCongif before the service check. If
+				// The edited schedule is written into m_currentConfig before the service check. If
 				// the service check fails, the local copy already differs from what the service
 				// holds.
-				reSetschedule(ref this.m_currentCongif);
+				resetSchedule(ref this.m_currentConfig);
 				if(checkService())
 				{
 					switchButtonEnable(false);
@@ -226,7 +226,7 @@ namespace DemoUI
 					return;
 				}
 				// 修改镜像规则
-				int iResult = GlobalCaller.g_apiCaller.changeMirrorConfig(ref this.m_currentCongif);
+				int iResult = GlobalCaller.g_apiCaller.changeMirrorConfig(ref this.m_currentConfig);
 				if(iResult != DSAPI_CONST.S_OK)
 				{
 					string szMsg = "";
@@ -308,7 +308,7 @@ namespace DemoUI
 				}
 				// 开一个线程来查看时间点
 				DSKEY_SNAPSHOT viewKey = m_selectedSnapShot.snapshotKey;
-				Thread viewThread = new Thread(delegate() { this.explorBackupView(viewKey); });
+				Thread viewThread = new Thread(delegate() { this.exploreBackupView(viewKey); });
 				viewThread.Start();
 				this.Cursor = Cursors.Default;
 			}
@@ -332,11 +332,11 @@ namespace DemoUI
 		/// 根据显示框中的脏数据字节数和当前的速度计算剩余时间
 		/// </summary>
 		/// <returns>剩余的分钟</returns>
-		private string calculateLeftTime(double currenSpeed, uint dirtyData)
+		private string calculateLeftTime(double currentSpeed, uint dirtyData)
 		{
 			string binaryMeans = null;
 			//将速度转换成整数
-			uint byteSpeed = (uint)(currenSpeed * 1024);
+			uint byteSpeed = (uint)(currentSpeed * 1024);
 			//速度为零的情况下
 			if(byteSpeed == 0)
 			{
@@ -348,10 +348,10 @@ namespace DemoUI
 			{
 				StringBuilder builder = new StringBuilder();
 				//总共计算出的有多少秒
-				uint toTalSeconds = dirtyData / byteSpeed;
-				uint hours = toTalSeconds / 3600;
-				uint minutes = toTalSeconds % 3600 / 60;
-				uint seconds = toTalSeconds % 3600 % 60;
+				uint totalSeconds = dirtyData / byteSpeed;
+				uint hours = totalSeconds / 3600;
+				uint minutes = totalSeconds % 3600 / 60;
+				uint seconds = totalSeconds % 3600 % 60;
 				if(hours > 0)
 				{
 					// Hours are rounded up only when more than 30 minutes remain, so 1 h 31 min
@@ -408,7 +408,7 @@ namespace DemoUI
 								// The index and count are passed along with the mirror key, so the
 								// check relies on the same order in which the snapshots were
 								// listed.
-								if(checkRemoteBootSnashot(config.mirrorKey, i, snapshotList.nCount))
+								if(checkRemoteBootSnapshot(config.mirrorKey, i, snapshotList.nCount))
 								{
 									hasRemoteBootSnapshot = true;
 								}
@@ -438,7 +438,7 @@ namespace DemoUI
 		/// <summary>
 		/// 本地查看具体的恢复点的数据
 		/// </summary>
-		private void explorBackupView(DSKEY_SNAPSHOT snapshotkey)
+		private void exploreBackupView(DSKEY_SNAPSHOT snapshotkey)
 		{
 			//循环1分钟知道挂接成功，否则超时退出
 			bool result = false;
@@ -601,10 +601,10 @@ namespace DemoUI
 		private bool getRollBackConfliction()
 		{
 			//判断是否是整盘的回滚
-			if(this.m_currentCongif.diskKey.nPartitionNo != 0)
+			if(this.m_currentConfig.diskKey.nPartitionNo != 0)
 			{
 				DS_CONFLICTPARTITION_LIST confliction = new DS_CONFLICTPARTITION_LIST();
-				int iResult = GlobalCaller.g_apiCaller.checkConflictDisk(this.m_currentCongif.diskKey, ref confliction);
+				int iResult = GlobalCaller.g_apiCaller.checkConflictDisk(this.m_currentConfig.diskKey, ref confliction);
 				if(iResult != DSAPI_CONST.S_OK)
 				{
 					string szMsg = "";
@@ -638,15 +638,15 @@ namespace DemoUI
 		/// Returns true when the policy covers the install partition, or when it is a whole-disk
 		/// policy on the install disk.
 		/// </summary>
-		private bool checkRestorInstallPath()
+		private bool checkRestoreInstallPath()
 		{
-			if((this.m_systemInfo.installDiskId == this.m_currentCongif.diskKey.diskID) 
-				&& (this.m_systemInfo.installPartition == this.m_currentCongif.diskKey.nPartitionNo))
+			if((this.m_systemInfo.installDiskId == this.m_currentConfig.diskKey.diskID) 
+				&& (this.m_systemInfo.installPartition == this.m_currentConfig.diskKey.nPartitionNo))
 			{
 				return true;
 			}
-			else if((this.m_systemInfo.installDiskId == this.m_currentCongif.diskKey.diskID)
-				&& (this.m_currentCongif.diskKey.nPartitionNo == 0))
+			else if((this.m_systemInfo.installDiskId == this.m_currentConfig.diskKey.diskID)
+				&& (this.m_currentConfig.diskKey.nPartitionNo == 0))
 			{
 				return true;
 			}
@@ -694,10 +694,10 @@ namespace DemoUI
 			if(getSelectedSnapshot())
 			{
 				// 更新PXE客户端存储的MirrorID信息（bootconfig文件中）
-				if(isSystemPolicyPXEMode(this.m_currentCongif))
+				if(isSystemPolicyPXEMode(this.m_currentConfig))
 				{
 					RestoreForm restoreForm = new RestoreForm();
-					restoreForm.DiskKey = this.m_currentCongif.diskKey;
+					restoreForm.DiskKey = this.m_currentConfig.diskKey;
 					restoreForm.RollbackSnapshot = this.m_selectedSnapShot;
 					restoreForm.ShowDialog();
 					restoreForm.Dispose();
@@ -706,15 +706,15 @@ namespace DemoUI
 				}
 				// A local rollback of the system partition, or of the whole system disk, is
 				// refused and only an informational message is shown.
-				if((this.m_currentCongif.diskKey.diskID == this.m_systemInfo.systemDiskId
-					&& this.m_currentCongif.diskKey.nPartitionNo == this.m_systemInfo.systemPartition)
-					|| (this.m_currentCongif.diskKey.diskID == this.m_systemInfo.systemDiskId
-					&& this.m_currentCongif.diskKey.nPartitionNo == 0))
+				if((this.m_currentConfig.diskKey.diskID == this.m_systemInfo.systemDiskId
+					&& this.m_currentConfig.diskKey.nPartitionNo == this.m_systemInfo.systemPartition)
+					|| (this.m_currentConfig.diskKey.diskID == this.m_systemInfo.systemDiskId
+					&& this.m_currentConfig.diskKey.nPartitionNo == 0))
 				{
 					MessageBox.Show(this, GlobalCaller.g_language.getValue("RestoreSystemDisk"),
 						GlobalCaller.g_language.getValue("RestoreInfoTitle"), MessageBoxButtons.OK);
 				}
-				else if(checkRestorInstallPath())
+				else if(checkRestoreInstallPath())
 				{
 					MessageBox.Show(this, GlobalCaller.g_language.getValue("WELRORELInstallRollBack"),
 						GlobalCaller.g_language.getValue("RestoreInfoTitle"), MessageBoxButtons.OK);
@@ -757,7 +757,7 @@ namespace DemoUI
 								System.Windows.Forms.MessageBoxIcon.Warning))
 							{
 								//卸载被删除的快照
-								deleteAllMountedSanpshot(detectResult);
+								deleteAllMountedSnapshot(detectResult);
 								// 进行回滚
 								int iResult = GlobalCaller.g_apiCaller.rollback(m_selectedSnapShot.snapshotKey);
 								if(iResult != DSAPI_CONST.S_OK)
@@ -912,13 +912,13 @@ namespace DemoUI
 				return;
 			}
 			DS_MIRRORSTAT  diskStat = new DS_MIRRORSTAT();
-			int iResult = GlobalCaller.g_apiCaller.getMirrorStat(m_currentCongif.diskKey, ref diskStat);
+			int iResult = GlobalCaller.g_apiCaller.getMirrorStat(m_currentConfig.diskKey, ref diskStat);
 			if(iResult != DSAPI_CONST.S_OK)
 			{
 				return;
 			}
 			m_currentState = diskStat;
-			updateStautsView(diskStat, m_currentDisk);
+			updateStatusView(diskStat, m_currentDisk);
 			//如果目前刷新界面时，有磁盘正在回滚
 			if(hasRestoringPolicy())
 			{

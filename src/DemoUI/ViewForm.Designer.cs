@@ -60,9 +60,9 @@ namespace DemoUI {
             this.stopAllBackupsMenu = new System.Windows.Forms.MenuItem();
             this.menuItem3 = new System.Windows.Forms.MenuItem();
             this.backUpNowMenu = new System.Windows.Forms.MenuItem();
-            this.stopCurrnetActivityMenu = new System.Windows.Forms.MenuItem();
+            this.stopCurrentActivityMenu = new System.Windows.Forms.MenuItem();
             this.menuItem7 = new System.Windows.Forms.MenuItem();
-            this.takXrayMenu = new System.Windows.Forms.MenuItem();
+            this.takeXrayMenu = new System.Windows.Forms.MenuItem();
             this.menuItem8 = new System.Windows.Forms.MenuItem();
             this.repairConnectionMenu = new System.Windows.Forms.MenuItem();
             this.menuItem5 = new System.Windows.Forms.MenuItem();
@@ -519,9 +519,9 @@ namespace DemoUI {
             this.stopAllBackupsMenu,
             this.menuItem3,
             this.backUpNowMenu,
-            this.stopCurrnetActivityMenu,
+            this.stopCurrentActivityMenu,
             this.menuItem7,
-            this.takXrayMenu,
+            this.takeXrayMenu,
             this.menuItem8,
             this.repairConnectionMenu,
             this.menuItem5,
@@ -561,22 +561,22 @@ namespace DemoUI {
             this.backUpNowMenu.Text = "";
             this.backUpNowMenu.Click += new System.EventHandler(this.backUpNowMenu_Click);
             // 
-            // stopCurrnetActivityMenu
+            // stopCurrentActivityMenu
             // 
-            this.stopCurrnetActivityMenu.Index = 5;
-            this.stopCurrnetActivityMenu.Text = "";
-            this.stopCurrnetActivityMenu.Click += new System.EventHandler(this.stopCurrnetActivityMenu_Click);
+            this.stopCurrentActivityMenu.Index = 5;
+            this.stopCurrentActivityMenu.Text = "";
+            this.stopCurrentActivityMenu.Click += new System.EventHandler(this.stopCurrentActivityMenu_Click);
             // 
             // menuItem7
             // 
             this.menuItem7.Index = 6;
             this.menuItem7.Text = "-";
             // 
-            // takXrayMenu
+            // takeXrayMenu
             // 
-            this.takXrayMenu.Index = 7;
-            this.takXrayMenu.Text = "";
-            this.takXrayMenu.Click += new System.EventHandler(this.takXrayMenu_Click);
+            this.takeXrayMenu.Index = 7;
+            this.takeXrayMenu.Text = "";
+            this.takeXrayMenu.Click += new System.EventHandler(this.takeXrayMenu_Click);
             // 
             // menuItem8
             // 

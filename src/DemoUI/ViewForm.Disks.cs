@@ -94,7 +94,7 @@ namespace DemoUI
 			// managed structs.
 			GlobalCaller.g_apiCaller.freeMirConfigList(allConfigsList,(uint) DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
 			
-			updeteViewForm();
+			updateViewForm();
 		}
 
 		private void isCanPXEboot()
@@ -176,7 +176,7 @@ namespace DemoUI
 			IntPtr diskKeyPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
 
 			condition.filter = DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY;
-			Marshal.StructureToPtr(m_currentCongif.diskKey,diskKeyPtr,false);
+			Marshal.StructureToPtr(m_currentConfig.diskKey,diskKeyPtr,false);
 
 			DsApiStructure.DS_DISKLIST diskList = new DsApiStructure.DS_DISKLIST();
 
@@ -184,7 +184,7 @@ namespace DemoUI
 				diskKeyPtr,(uint)(DS_ENUM_INFO_LEVEL.DS_INFO_BASIC | DS_ENUM_INFO_LEVEL.DS_INFO_PROPERTY),0,ref diskList);
 			if ((iReturn == (int)DS_DISKFILTER_RESULT.DISKS_MSG_ALARM) || (iReturn == (int)DS_DISKFILTER_RESULT.DISKS_ERR_INVALIDPARAM))
 			{
-				String diskKeyStr = String.Format(GlobalCaller.g_language.getValue("DiskKey"), m_currentCongif.diskKey.diskID,m_currentCongif.diskKey.nPartitionNo);
+				String diskKeyStr = String.Format(GlobalCaller.g_language.getValue("DiskKey"), m_currentConfig.diskKey.diskID,m_currentConfig.diskKey.nPartitionNo);
 				// An alarm or invalid-parameter result shows the disk as offline, labelled with
 				// its ID and partition number.
 				diskName = GlobalCaller.g_language.getValue("Offline")+"(" + diskKeyStr + ")";
@@ -213,7 +213,7 @@ namespace DemoUI
 		}
 
 
-		private void updeteViewForm()
+		private void updateViewForm()
 		{
 			// The combo and all per-config arrays are rebuilt on each call, sized to the current
 			// configMirrors.
@@ -226,7 +226,7 @@ namespace DemoUI
 			allMirrorServerName = new String[configMirrors.Length];
 
 			startTotalDone = new uint[configMirrors.Length];
-			lasrPolicyStatus = new DsApiStructure.DS_ENUM_MIRRORSTATE[configMirrors.Length];
+			lastPolicyStatus = new DsApiStructure.DS_ENUM_MIRRORSTATE[configMirrors.Length];
 			foreach (DsApiStructure.DS_MIRRORCONFIG mirrorConfig in configMirrors)
 			{
 				DsApiStructure.DS_DISKSPARAM condition = new DsApiStructure.DS_DISKSPARAM();
@@ -376,11 +376,11 @@ namespace DemoUI
 			int iReturn = 0;
 
 			// With no mirror disk ID the ref arguments are left as the caller passed them.
-			if (m_currentCongif.mirrorKey.diskID != null)
+			if (m_currentConfig.mirrorKey.diskID != null)
 			{
 				DsApiStructure.DS_DISKLIST diskList= new DsApiStructure.DS_DISKLIST();
 				IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
-				DsApiStructure.DSKEY_DISK diskKey = m_currentCongif.mirrorKey;
+				DsApiStructure.DSKEY_DISK diskKey = m_currentConfig.mirrorKey;
 				Marshal.StructureToPtr(diskKey,ptr,false);
 
 				if (checkService())
@@ -555,7 +555,7 @@ namespace DemoUI
 		private void checkRollBackFail(int index)
 		{
 			// set default
-			lasrPolicyStatus[index] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_STOPPED;
+			lastPolicyStatus[index] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_STOPPED;
 
 			DsApiStructure.DS_ROLLBACKPROGRESS rollBackProgress = new DsApiStructure.DS_ROLLBACKPROGRESS();
 			GlobalCaller.g_apiCaller.retRollbackResult(this.configMirrors[index].diskKey,ref rollBackProgress);

@@ -41,7 +41,7 @@ namespace DemoUI
 			{
 				// With no protected disk only the protect actions are offered.
 				switchButtonEnable(false);
-				this.takXrayMenu.Enabled = true;
+				this.takeXrayMenu.Enabled = true;
 				this.protectDiskMenu.Enabled = true;
 				this.protectedButton.Enabled = true;
 			}
@@ -82,7 +82,7 @@ namespace DemoUI
 			backupNowButton.Enabled = enable;
 			backUpNowMenu.Enabled = enable;
 			stopButton.Enabled = enable;
-			stopCurrnetActivityMenu.Enabled = enable;
+			stopCurrentActivityMenu.Enabled = enable;
 			stopAllBackupsMenu.Enabled = enable;
 			protectedButton.Enabled = enable;
 			protectDiskMenu.Enabled = enable;
@@ -94,7 +94,7 @@ namespace DemoUI
 			recoveryPasswordButton.Enabled = enable;
 			repairConnectionMenu.Enabled = enable;
 			remoteBootMenu.Enabled = enable;
-			takXrayMenu.Enabled = enable;
+			takeXrayMenu.Enabled = enable;
 			if (!enable)
 				progressBar.Visible = false;
 		}
@@ -153,9 +153,9 @@ namespace DemoUI
 				{
 					DS_ROLLBACKPROGRESS result = new DS_ROLLBACKPROGRESS();
 					GlobalCaller.g_apiCaller.retRollbackResult(configMirrors[i].diskKey, ref result);
-					if (result.state == DS_ENUM_ROLLBACKPROGRESS.DS_ROLL_FINISHED && !m_RestorDlgShow)
+					if (result.state == DS_ENUM_ROLLBACKPROGRESS.DS_ROLL_FINISHED && !m_RestoreDlgShow)
 					{
-						m_RestorDlgShow = true;
+						m_RestoreDlgShow = true;
 						string message = String.Format(GlobalCaller.g_language.getValue("RestoreSuccessfullyInfo"),
 							protectedDiskCombo.Items[i].ToString(), GlobalCaller.g_config.ProductName);
 						MessageBox.Show(this, message.Replace("\\n\\n", "\n\n"), GlobalCaller.g_language.getValue("RestoreInfoTitle"), MessageBoxButtons.OK);
@@ -177,7 +177,7 @@ namespace DemoUI
 			if (checkService())
 				return;
 			backUpNowMenu.Enabled = backupNowButton.Enabled;
-			stopCurrnetActivityMenu.Enabled = stopButton.Enabled;
+			stopCurrentActivityMenu.Enabled = stopButton.Enabled;
 			isCanPXEboot();
 			remoteBootMenu.Checked = (remoteProp.isRemoteBoot == 1);
 		}
@@ -204,14 +204,14 @@ namespace DemoUI
 			if (index < 0 || configMirrors == null || index >= configMirrors.Length)
 				return;
 			selectedDiskIndex = index;
-			m_currentCongif = configMirrors[index];
+			m_currentConfig = configMirrors[index];
 			m_currentDisk = protectedDisks[index];
 			m_selectedSnapShot = new DS_SNAPSHOT();
 			latestSnapShot = new DS_SNAPSHOT();
 			getLatestSnapshot();
 
 			DS_MIRRORSTAT ms = new DS_MIRRORSTAT();
-			int result = GlobalCaller.g_apiCaller.getMirrorStat(m_currentCongif.diskKey, ref ms);
+			int result = GlobalCaller.g_apiCaller.getMirrorStat(m_currentConfig.diskKey, ref ms);
 			if (result != DSAPI_CONST.S_OK)
 			{
 				string szMsg = "";
@@ -219,7 +219,7 @@ namespace DemoUI
 				return;
 			}
 			m_currentState = ms;
-			updateStautsView(ms, m_currentDisk);
+			updateStatusView(ms, m_currentDisk);
 			if (schedulePanel.Visible)
 				updateScheduleView(ms);
 			if (restorePanel.Visible)
@@ -264,7 +264,7 @@ namespace DemoUI
 			backupNowButton_Click(sender, e);
 		}
 
-		private void stopCurrnetActivityMenu_Click(object sender, System.EventArgs e)
+		private void stopCurrentActivityMenu_Click(object sender, System.EventArgs e)
 		{
 			stopButton_Click(sender, e);
 		}
@@ -309,7 +309,7 @@ namespace DemoUI
 			}
 		}
 
-		private void takXrayMenu_Click(object sender, System.EventArgs e)
+		private void takeXrayMenu_Click(object sender, System.EventArgs e)
 		{
 			if (saveXrayFile.ShowDialog(this) != DialogResult.OK)
 				return;
@@ -367,7 +367,7 @@ namespace DemoUI
 			else
 			{
 				EnableProgressBar progress = new EnableProgressBar();
-				progress.disabelPxePro.remoteBootDiskey = getRemoteBootDiskKey();
+				progress.disablePxePro.remoteBootDiskey = getRemoteBootDiskKey();
 				progress.setDlgTitle(GlobalCaller.g_language.getValue("PXEDlgTitle"));
 				progress.ProgressCategory = 1;
 				progress.ShowDialog(this);

@@ -31,14 +31,14 @@ namespace DemoUI
             IntPtr listTraver = IntPtr.Zero;
             DS_SNAPSHOTLIST snapShotList = new DS_SNAPSHOTLIST();
             int ret = GlobalCaller.g_apiCaller.getSnapshotsInfo(DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,
-                m_currentCongif.diskKey, ref snapShotList);
+                m_currentConfig.diskKey, ref snapShotList);
 
             // On failure the message is formatted but not shown, and there is no native list to
             // free.
             if (ret != 0)
             {
-                string errMssage = "";
-                GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMssage);
+                string errMessage = "";
+                GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMessage);
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace DemoUI
             backUpNowMenu.Enabled = false;
             backupNowButton.Enabled = false;
             stopButton.Enabled = false;
-            stopCurrnetActivityMenu.Enabled = false;
+            stopCurrentActivityMenu.Enabled = false;
             protectedButton.Enabled = true;
             protectDiskMenu.Enabled = true;
             restoreButton.Enabled = true;
@@ -109,7 +109,7 @@ namespace DemoUI
             backupNowButton.Enabled = false;
             backUpNowMenu.Enabled = false;
             stopButton.Enabled = false;
-            stopCurrnetActivityMenu.Enabled = false;
+            stopCurrentActivityMenu.Enabled = false;
             protectedButton.Enabled = true;
             protectDiskMenu.Enabled = true;
             restoreButton.Enabled = true;
@@ -146,8 +146,8 @@ namespace DemoUI
             menuItem4.Text = GlobalCaller.g_language.getValue("LicenseMenu");
             repairConnectionMenu.Text = GlobalCaller.g_language.getValue("ReconnectionMenu");
             remoteBootMenu.Text = GlobalCaller.g_language.getValue("PXEDlgTitle");
-            takXrayMenu.Text = GlobalCaller.g_language.getValue("XrayMenu");
-            stopCurrnetActivityMenu.Text = GlobalCaller.g_language.getValue("StopMenu");
+            takeXrayMenu.Text = GlobalCaller.g_language.getValue("XrayMenu");
+            stopCurrentActivityMenu.Text = GlobalCaller.g_language.getValue("StopMenu");
             backUpNowMenu.Text = GlobalCaller.g_language.getValue("BackupMenu");
             stopAllBackupsMenu.Text = GlobalCaller.g_language.getValue("StopAllMenu");
             protectDiskMenu.Text = GlobalCaller.g_language.getValue("ProtectionMenu");
@@ -187,7 +187,7 @@ namespace DemoUI
             closeViewButton.Text = GlobalCaller.g_language.getValue("SelectCloseBackupTitle");
 
             // The day list is rebuilt so that it holds only the entries in the new language. The
-            // order sets the indices that reSetschedule and updateScheduleTime rely on: 0 Daily, 1
+            // order sets the indices that resetSchedule and updateScheduleTime rely on: 0 Daily, 1
             // to 7 Monday to Sunday, 8 NoSchedule.
             if (dayCombo.Items.Count > 0)
             {
@@ -218,7 +218,7 @@ namespace DemoUI
             backUpNowMenu.Enabled = false;
 
             stopButton.Enabled = false;
-            stopCurrnetActivityMenu.Enabled = false;
+            stopCurrentActivityMenu.Enabled = false;
             protectedButton.Enabled = true;
             protectDiskMenu.Enabled = true;
             restoreButton.Enabled = true;
@@ -246,7 +246,7 @@ namespace DemoUI
         {
 
 
-            updateScheduleTime(m_currentCongif.schedule);
+            updateScheduleTime(m_currentConfig.schedule);
 
         }
 
@@ -277,7 +277,7 @@ namespace DemoUI
             DS_SNAPSHOTLIST snapShotList = new DS_SNAPSHOTLIST();
 
             ret = GlobalCaller.g_apiCaller.getSnapshotsInfo(DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,
-                m_currentCongif.diskKey, ref snapShotList);
+                m_currentConfig.diskKey, ref snapShotList);
 
 
             // On failure the list is cleared and the previous m_snapshotList stays in place, to be
@@ -315,7 +315,7 @@ namespace DemoUI
         /// Turns a time_t into "month/day/year time" using the C runtime's local time, for example
         /// "7/4/2023 2:05PM", or "7/4/2023 14:05" in 24-hour form.
         /// </summary>
-        private string getSanpshotTimeString(int snapShotTime)
+        private string getSnapshotTimeString(int snapShotTime)
         {
             IntPtr dateTime;
             dateTime = DsApiWrapper.localtime(ref snapShotTime);
@@ -341,7 +341,7 @@ namespace DemoUI
 
             // 12-hour form: 13 to 23 become 1 to 11 PM, 12 stays 12 PM, and 0 becomes 12 AM. The
             // hour is not padded, but minutes under 10 get a leading zero, for example 9:05AM.
-            if (isUSTimeFormate)
+            if (isUSTimeFormat)
             {
                 if (t.tm_hour >= 12)
                 {
@@ -408,7 +408,7 @@ namespace DemoUI
                 int snapShotTime = snapShots[i].snapshotKey.snapshotTime;
 
 
-                itemStrings[0] = getSanpshotTimeString(snapShotTime);
+                itemStrings[0] = getSnapshotTimeString(snapShotTime);
 
                 if (snapShots[i].timeview == IntPtr.Zero)
                 {
@@ -463,14 +463,14 @@ namespace DemoUI
             int index;
             if (schedule.type == DS_ENUM_SCHEDULETYPE.DS_SCHEDULE_EXACT_DAYS)
             {
-                // periodDays == Int32.MaxValue marks "no schedule", the value reSetschedule writes
+                // periodDays == Int32.MaxValue marks "no schedule", the value resetSchedule writes
                 // for index 8. The picker is disabled in that case.
                 if (schedule.periodDays == Int32.MaxValue)
                 {
                     index = dayCombo.FindString(GlobalCaller.g_language.getValue("NoSchedule"));
                     dayCombo.SelectedIndex = index;
 
-                    if (isUSTimeFormate)
+                    if (isUSTimeFormat)
                     {
                         timePicker.CustomFormat = "hh:mm tt";
                     }
@@ -492,7 +492,7 @@ namespace DemoUI
                 dateTime = dateTime.AddHours(schedule.periodHours);
                 dateTime = dateTime.AddMinutes(schedule.periodMinutes);
 
-                if (isUSTimeFormate)
+                if (isUSTimeFormat)
                 {
                     timePicker.CustomFormat = "hh:mm tt";
                 }
@@ -515,7 +515,7 @@ namespace DemoUI
                 dateTime = dateTime.AddHours(t.tm_hour);
                 dateTime = dateTime.AddMinutes(t.tm_min);
 
-                if (isUSTimeFormate)
+                if (isUSTimeFormat)
                 {
                     timePicker.CustomFormat = "hh:mm tt";
                 }
@@ -541,7 +541,7 @@ namespace DemoUI
         /// Writes the chosen day and time into mirrorConfig.schedule. initSyncTime is only ever
         /// lowered, so an earlier first sync is never pushed back.
         /// </summary>
-        private void reSetschedule(ref DS_MIRRORCONFIG mirrorConfig)
+        private void resetSchedule(ref DS_MIRRORCONFIG mirrorConfig)
         {
             int currTime = getCurrentTime();
             int currSyncTime = dsGetFirstDailySyncTime(timePicker.Value.Hour, timePicker.Value.Minute);
@@ -829,7 +829,7 @@ namespace DemoUI
                     return;
                 }
 
-                ret = GlobalCaller.g_apiCaller.resumeMirror(m_currentCongif.diskKey);
+                ret = GlobalCaller.g_apiCaller.resumeMirror(m_currentConfig.diskKey);
                 if (ret != 0)
                 {
                     string errMessage = "";
@@ -848,7 +848,7 @@ namespace DemoUI
                 backupNowButton.Enabled = true;
                 return;
             }
-            ret = GlobalCaller.g_apiCaller.takeSnapshot(m_currentCongif.diskKey);
+            ret = GlobalCaller.g_apiCaller.takeSnapshot(m_currentConfig.diskKey);
             progressBar.Visible = true;
 
             progressBar.Value = 0;

@@ -7,14 +7,14 @@ namespace DemoUI
 {
 	public partial class ViewForm : System.Windows.Forms.Form
 	{
-		#region Private funtions , get status from service and update view
+		#region Private functions , get status from service and update view
 		/// <summary>
 		/// Refreshes every status control for the selected disk from one mirror state snapshot. The
 		/// order matters: the state switch sets activity and buttons first, then the error switch
 		/// may override the same buttons and overwrite the disk combo entry, and the schedule block
 		/// at the end can return early.
 		/// </summary>
-		private void updateStautsView(DsApiStructure.DS_MIRRORSTAT mirrorState, DsApiStructure.DS_DISK localDiskInfo)
+		private void updateStatusView(DsApiStructure.DS_MIRRORSTAT mirrorState, DsApiStructure.DS_DISK localDiskInfo)
 		{
 			string serverName = null;
 			string storageID = null;
@@ -42,12 +42,12 @@ namespace DemoUI
 					// The per-disk last state is recorded as syncing only when there is no error,
 					// but m_lastState below is always updated.
 					if (mirrorState.err== DsApiStructure.DS_ENUM_MIRRORERR.DS_MERR_NONE)
-						lasrPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SYNCING;
+						lastPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SYNCING;
 					this.m_lastState = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SYNCING;
 					this.backupNowButton.Enabled = false;
 					backUpNowMenu.Enabled = false;
 					this.stopButton.Enabled = true;
-					stopCurrnetActivityMenu.Enabled = true;
+					stopCurrentActivityMenu.Enabled = true;
 					this.restoreDiskButton.Enabled = false;
 					this.applyButton.Enabled = true;
 					progressBar.Visible = true;
@@ -88,12 +88,12 @@ namespace DemoUI
 				}
 				case DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SNAPSHOTING:
 				{
-					lasrPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SNAPSHOTING;
+					lastPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SNAPSHOTING;
 					this.m_lastState = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_SNAPSHOTING;
 					this.backupNowButton.Enabled = false;
 					backUpNowMenu.Enabled = false;
 					this.stopButton.Enabled = true;
-					stopCurrnetActivityMenu.Enabled = true;
+					stopCurrentActivityMenu.Enabled = true;
 					progressBar.Visible = true;
 					this.restoreDiskButton.Enabled = false;
 					this.applyButton.Enabled = true;
@@ -149,7 +149,7 @@ namespace DemoUI
 				{
 					// Int32.MaxValue in periodDays marks "no schedule", so the idle text reads
 					// "None" instead of waiting for a sync.
-					if (m_currentCongif.schedule.periodDays == Int32.MaxValue)
+					if (m_currentConfig.schedule.periodDays == Int32.MaxValue)
 					{
 						activityLabel.Text = GlobalCaller.g_language.getValue("None");
 					}
@@ -157,12 +157,12 @@ namespace DemoUI
 					{
 						activityLabel.Text = GlobalCaller.g_language.getValue("WaitingForSync");
 					}
-					lasrPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC;
+					lastPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC;
 					this.m_lastState = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITNEXTSYNC;
 					backupNowButton.Enabled = true;
 					backUpNowMenu.Enabled = true;
 					stopButton.Enabled = false;
-					stopCurrnetActivityMenu.Enabled = false;
+					stopCurrentActivityMenu.Enabled = false;
 					applyButton.Enabled = true;
 					progressBar.Value = 0;
 					progressBar.Visible = false;
@@ -170,11 +170,11 @@ namespace DemoUI
 				}
 				case DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING:
 				{
-					lasrPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING;
+					lastPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING;
 					this.m_lastState = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING;
 					this.backupNowButton.Enabled = false;
 					backUpNowMenu.Enabled = false;
-					stopCurrnetActivityMenu.Enabled = true;
+					stopCurrentActivityMenu.Enabled = true;
 					this.stopButton.Enabled = true;
 					this.restoreDiskButton.Enabled = false;
 					this.applyButton.Enabled = false;
@@ -231,16 +231,16 @@ namespace DemoUI
 					{
 						//maybe rollback is complete
 						DsApiStructure.DS_ROLLBACKPROGRESS rollBackProgress = new DsApiStructure.DS_ROLLBACKPROGRESS();
-						GlobalCaller.g_apiCaller.retRollbackResult(m_currentCongif.diskKey,ref rollBackProgress);
+						GlobalCaller.g_apiCaller.retRollbackResult(m_currentConfig.diskKey,ref rollBackProgress);
 						if (rollBackProgress.state == DsApiStructure.DS_ENUM_ROLLBACKPROGRESS.DS_ROLL_FINISHED)
 						{
 							try
 							{
 								//when the disk goes offline during rollback, the restore message is not shown
 								if (mirrorState.err != DsApiStructure.DS_ENUM_MIRRORERR.DS_MERR_PRI_NOTFOUND && mirrorState.err
-									!= DsApiStructure.DS_ENUM_MIRRORERR.DS_MERR_PRI_MIR_NOTFOUND && !this.m_RestorDlgShow && this.restoreHashTable[this.selectedDiskIndex])
+									!= DsApiStructure.DS_ENUM_MIRRORERR.DS_MERR_PRI_MIR_NOTFOUND && !this.m_RestoreDlgShow && this.restoreHashTable[this.selectedDiskIndex])
 								{
-									this.m_RestorDlgShow = true;
+									this.m_RestoreDlgShow = true;
 
 									string infomessage =
 										String.Format(GlobalCaller.g_language.getValue("RestoreSuccessfullyInfo"),
@@ -280,13 +280,13 @@ namespace DemoUI
 				case DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_STOPPED:
 				{
 					//when roll backing , check if have error
-					if (lasrPolicyStatus[this.selectedDiskIndex] == DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING)
+					if (lastPolicyStatus[this.selectedDiskIndex] == DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING)
 					{
 						this.checkRollBackFail(this.selectedDiskIndex);
 					}
 					else
 					{
-						lasrPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_STOPPED;
+						lastPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_STOPPED;
 						this.m_lastState = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_STOPPED;			
 						progressBar.Visible = false;
 						//remote boot
@@ -310,7 +310,7 @@ namespace DemoUI
 							}
 						
 							stopButton.Enabled = false;
-							stopCurrnetActivityMenu.Enabled = false;
+							stopCurrentActivityMenu.Enabled = false;
 							applyButton.Enabled = false;
 							restoreButton.Enabled = true;
 							scheduleButton.Enabled = true;
@@ -323,7 +323,7 @@ namespace DemoUI
 				}
 				case DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITINITSYNC:
 				{
-					if (m_currentCongif.schedule.periodDays == Int32.MaxValue)
+					if (m_currentConfig.schedule.periodDays == Int32.MaxValue)
 					{
 						activityLabel.Text = GlobalCaller.g_language.getValue("None");
 					}
@@ -331,13 +331,13 @@ namespace DemoUI
 					{
 						activityLabel.Text = GlobalCaller.g_language.getValue("WaitingForInit");
 					}
-					lasrPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITINITSYNC;
+					lastPolicyStatus[this.selectedDiskIndex] = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITINITSYNC;
 					this.m_lastState = DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_WAITINITSYNC;
 					progressBar.Visible = false;
 					backupNowButton.Enabled = true;
 					backUpNowMenu.Enabled = true;
 					stopButton.Enabled = false;
-					stopCurrnetActivityMenu.Enabled = false;
+					stopCurrentActivityMenu.Enabled = false;
 					applyButton.Enabled = true;
 					break;
 				}
@@ -404,7 +404,7 @@ namespace DemoUI
 					statusLabel.Text = GlobalCaller.g_language.getValue("PrimaryDiskLost");
 					
 					string diskInfoText = GlobalCaller.g_language.getValue("DiskKey");
-					diskInfoText = String.Format(diskInfoText,m_currentCongif.diskKey.diskID,m_currentCongif.diskKey.nPartitionNo);
+					diskInfoText = String.Format(diskInfoText,m_currentConfig.diskKey.diskID,m_currentConfig.diskKey.nPartitionNo);
 					// The combo text starts with the localized "Offline", which the prefix check
 					// above looks for.
 					protectedDiskCombo.Items[selectedDiskIndex] = GlobalCaller.g_language.getValue("Offline") + "(" + diskInfoText + ")";
@@ -425,7 +425,7 @@ namespace DemoUI
 					progressBar.Visible = false;
 					statusLabel.Text = GlobalCaller.g_language.getValue("BothDiskLost");
 					string diskInfoText = GlobalCaller.g_language.getValue("DiskKey");
-					diskInfoText = String.Format(diskInfoText,m_currentCongif.diskKey.diskID,m_currentCongif.diskKey.nPartitionNo);
+					diskInfoText = String.Format(diskInfoText,m_currentConfig.diskKey.diskID,m_currentConfig.diskKey.nPartitionNo);
 				
 					protectedDiskCombo.Items[selectedDiskIndex] = GlobalCaller.g_language.getValue("Offline") + "("+ diskInfoText+ ")";
 					if (selectedDiskIndex < this.restoreHashTable.Length)
@@ -459,11 +459,11 @@ namespace DemoUI
 			{
 				// The latest snapshot is fetched again only when lastSync changes, not on every
 				// timer tick.
-				if (mirrorState.lastSync != m_currentLatestSysc)
+				if (mirrorState.lastSync != m_currentLatestSync)
 				{
 					//  if the lastSync has changed , refresh the latest snapshot
 					this.getLatestSnapshot();
-					m_currentLatestSysc = mirrorState.lastSync;
+					m_currentLatestSync = mirrorState.lastSync;
 				}
 				int tempTime = latestSnapShot.snapshotKey.snapshotTime;
 				// A snapshot time of 0 means no snapshot exists yet.
@@ -473,7 +473,7 @@ namespace DemoUI
 				}				
 				else
 				{
-					lastBackupLabel.Text = getSanpshotTimeString(tempTime);
+					lastBackupLabel.Text = getSnapshotTimeString(tempTime);
 				}
 
 			}
@@ -491,7 +491,7 @@ namespace DemoUI
 				return;
 			}
 			// The same Int32.MaxValue sentinel used above for "no schedule".
-			if (m_currentCongif.schedule.periodDays == Int32.MaxValue)
+			if (m_currentConfig.schedule.periodDays == Int32.MaxValue)
 			{
 				nextBackupLabel.Text = GlobalCaller.g_language.getValue("NoSchedule");
 				nextBackLabel.Text = nextBackupLabel.Text;
@@ -499,12 +499,12 @@ namespace DemoUI
 			}
 			if (protectedDiskCombo.Items.Count == 0)
 				return;
-			int nextTime = getNextSyncTime(ref m_currentCongif.schedule,m_currentCongif.initSyncTime);
+			int nextTime = getNextSyncTime(ref m_currentConfig.schedule,m_currentConfig.initSyncTime);
 			// No next time leaves the label empty.
 			if (nextTime == 0)
 				nextBackupLabel.Text = "";
 			else
-				nextBackupLabel.Text = this.getSanpshotTimeString(nextTime);
+				nextBackupLabel.Text = this.getSnapshotTimeString(nextTime);
 			nextBackLabel.Text = nextBackupLabel.Text;
 
 
@@ -524,7 +524,7 @@ namespace DemoUI
 			IntPtr ptr = IntPtr.Zero;
 			DsApiStructure.DS_SNAPSHOTLIST snapshotlist = new DsApiStructure.DS_SNAPSHOTLIST();
 			//get all target lists specify disk key
-			int result = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,m_currentCongif.diskKey,ref snapshotlist);
+			int result = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,m_currentConfig.diskKey,ref snapshotlist);
 			if (result != (int)DsApiStructure.DS_ENUM_ADAPTERCALLERR.DS_FPDERR_SUCCESS)
 			{
 				string tempMemo = "";
@@ -532,13 +532,13 @@ namespace DemoUI
 				MessageBox.Show(this, tempMemo, GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
 			}
-			IntPtr temptPtr = snapshotlist.list;
+			IntPtr tempPtr = snapshotlist.list;
 			DsApiStructure.DS_SNAPSHOT[] tempSnapshot = new DsApiStructure.DS_SNAPSHOT[snapshotlist.nCount];
 			for (int i=0; i< snapshotlist.nCount; i++)
 			{		
 				// The native list is a contiguous array, so each element is read in turn and the
 				// pointer is advanced by the managed struct size.
-				tempSnapshot[i] = (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(temptPtr, typeof(DsApiStructure.DS_SNAPSHOT));
+				tempSnapshot[i] = (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(tempPtr, typeof(DsApiStructure.DS_SNAPSHOT));
 				if ((tempSnapshot[i].timeview != IntPtr.Zero) && (tempSnapshot[i].snapshotKey.snapshotTime > this.m_selectedSnapShot.snapshotKey.snapshotTime))
 				{
 					// The native list has to be released on every exit path after a successful
@@ -548,7 +548,7 @@ namespace DemoUI
 				
 				}
 
-				temptPtr = new IntPtr(temptPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[i]));
+				tempPtr = new IntPtr(tempPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[i]));
 			}
 			this.freeSnapshotList(snapshotlist);
 			return false;
@@ -557,7 +557,7 @@ namespace DemoUI
 		/// Shows a modal progress dialog. The dialog raises UnmountSnapshotEvent, which runs
 		/// deleteAllMountSnapshot, and mountSnapshotNum sets the bar's range.
 		/// </summary>
-		private void deleteAllMountedSanpshot(int mountSnapshotNum)
+		private void deleteAllMountedSnapshot(int mountSnapshotNum)
 		{
 			if (configMirrors != null)
 			{
@@ -620,17 +620,17 @@ namespace DemoUI
 					enableProgress.Close();
 					return;
 				}
-				IntPtr temptPtr = snapshotlist.list;
+				IntPtr tempPtr = snapshotlist.list;
 				DsApiStructure.DS_SNAPSHOT[] tempSnapshot = new DsApiStructure.DS_SNAPSHOT[snapshotlist.nCount];
 				for (int k=0; k< snapshotlist.nCount; k++)
 				{		
-					tempSnapshot[k] = (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(temptPtr, typeof(DsApiStructure.DS_SNAPSHOT));
+					tempSnapshot[k] = (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(tempPtr, typeof(DsApiStructure.DS_SNAPSHOT));
 					// In remote boot the last snapshot of the boot disk is skipped, because
-					// checkRemoteBootSnashot returns true for it.
-					if ((tempSnapshot[k].timeview != IntPtr.Zero) && (!this.checkRemoteBootSnashot(configMirror.mirrorKey,k,snapshotlist.nCount)))
+					// checkRemoteBootSnapshot returns true for it.
+					if ((tempSnapshot[k].timeview != IntPtr.Zero) && (!this.checkRemoteBootSnapshot(configMirror.mirrorKey,k,snapshotlist.nCount)))
 					{
 						string tempS = GlobalCaller.g_language.getValue("FindOpenView");
-						string tempTime = this.getSanpshotTimeString(tempSnapshot[k].snapshotKey.snapshotTime);
+						string tempTime = this.getSnapshotTimeString(tempSnapshot[k].snapshotKey.snapshotTime);
 						//the processed snapshots number
 						tempS = String.Format(tempS,tempTime );
 						// The counter advances once per view found, so the bar tracks views
@@ -654,7 +654,7 @@ namespace DemoUI
 						}
 
 					}
-					temptPtr = new IntPtr(temptPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[k]));
+					tempPtr = new IntPtr(tempPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[k]));
 				}
 
 				freeSnapshotList(snapshotlist);
@@ -671,7 +671,7 @@ namespace DemoUI
 			backUpNowMenu.Enabled = enable;
 			stopAllBackupsMenu.Enabled = enable;
 			applyButton.Enabled = enable;
-			stopCurrnetActivityMenu.Enabled = enable;
+			stopCurrentActivityMenu.Enabled = enable;
 			stopButton.Enabled = enable;
 			protectDiskMenu.Enabled = enable;
 			protectedButton.Enabled = enable;
@@ -679,7 +679,7 @@ namespace DemoUI
 			repairConnectionMenu.Enabled = enable;
 		}
 		//when remote boot check roll back snapshot
-		private bool checkRemoteBootSnashot(DsApiStructure.DSKEY_DISK key, int num, int totalSnapshot)
+		private bool checkRemoteBootSnapshot(DsApiStructure.DSKEY_DISK key, int num, int totalSnapshot)
 		{
 			if ((this.remoteProp.isRemoteBoot == 1) && (key.diskID == this.remoteProp.bootDiskId) && (num == (totalSnapshot-1)))
 			{
@@ -703,7 +703,7 @@ namespace DemoUI
 			IntPtr ptr = IntPtr.Zero;
 			DsApiStructure.DS_SNAPSHOTLIST snapshotlist = new DsApiStructure.DS_SNAPSHOTLIST();
 			//get all target lists specify disk key
-			int result = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,m_currentCongif.diskKey,ref snapshotlist);
+			int result = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,m_currentConfig.diskKey,ref snapshotlist);
 			if (result != (int)DsApiStructure.DS_ENUM_ADAPTERCALLERR.DS_FPDERR_SUCCESS)
 			{
 				string tempMemo = "";
@@ -711,11 +711,11 @@ namespace DemoUI
 				
 				return false;
 			}
-			IntPtr temptPtr = snapshotlist.list;
+			IntPtr tempPtr = snapshotlist.list;
 			DsApiStructure.DS_SNAPSHOT[] tempSnapshot = new DsApiStructure.DS_SNAPSHOT[snapshotlist.nCount];
 			for (int i=0; i< snapshotlist.nCount; i++)
 			{		
-				tempSnapshot[i] = (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(temptPtr, typeof(DsApiStructure.DS_SNAPSHOT));
+				tempSnapshot[i] = (DsApiStructure.DS_SNAPSHOT)Marshal.PtrToStructure(tempPtr, typeof(DsApiStructure.DS_SNAPSHOT));
 				if (tempSnapshot[i].snapshotKey.snapshotTime == m_selectedSnapShot.snapshotKey.snapshotTime)
 				{
 					this.freeSnapshotList(snapshotlist);
@@ -723,7 +723,7 @@ namespace DemoUI
 				
 				}
 
-				temptPtr = new IntPtr(temptPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[i]));
+				tempPtr = new IntPtr(tempPtr.ToInt64() + Marshal.SizeOf(tempSnapshot[i]));
 			}
 			this.freeSnapshotList(snapshotlist);
 			return false;

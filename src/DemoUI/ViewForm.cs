@@ -69,9 +69,9 @@ namespace DemoUI
         private DS_DISK m_currentDisk;
         private System.Windows.Forms.Button protectedButton;
         private System.Windows.Forms.DateTimePicker timePicker;
-        private DS_MIRRORCONFIG m_currentCongif;
+        private DS_MIRRORCONFIG m_currentConfig;
         private DS_MIRRORSTAT m_currentState;
-        private bool m_RestorDlgShow = false;
+        private bool m_RestoreDlgShow = false;
         private DS_ENUM_MIRRORSTATE m_lastState = DS_ENUM_MIRRORSTATE.DS_MSTATE_INITIALIZING;
         private UInt32 m_lastIO = 0;
         private DS_SNAPSHOT[] currentSnapShots;
@@ -94,7 +94,7 @@ namespace DemoUI
         private DS_SNAPSHOT latestSnapShot;
         private System.Windows.Forms.MenuItem aboutMenuItem;
         private System.Windows.Forms.MenuItem backUpNowMenu;
-        private System.Windows.Forms.MenuItem stopCurrnetActivityMenu;
+        private System.Windows.Forms.MenuItem stopCurrentActivityMenu;
         private DS_SNAPSHOTLIST m_snapshotList;
         private bool firstLaunch = false;
         private bool isNoConnect = false;
@@ -103,7 +103,7 @@ namespace DemoUI
         private bool isLoadConfigFail = false;
         private System.Windows.Forms.MenuItem menuItem2;
         private System.Windows.Forms.MenuItem menuItem6;
-        private System.Windows.Forms.MenuItem takXrayMenu;
+        private System.Windows.Forms.MenuItem takeXrayMenu;
         private System.Windows.Forms.MenuItem stopAllBackupsMenu;
         private System.Windows.Forms.SaveFileDialog saveXrayFile;
         private System.Windows.Forms.Label label1;
@@ -112,7 +112,7 @@ namespace DemoUI
         private IntPtr g_hIMACallSection;
         private int m_lastTime = 0;
         private bool[] restoreHashTable;
-        private int m_currentLatestSysc;
+        private int m_currentLatestSync;
         private System.Windows.Forms.ToolTip policyToolTip;
         private string[] allMirrorServerName;
         private System.Windows.Forms.MenuItem menuItem4;
@@ -121,14 +121,14 @@ namespace DemoUI
         private System.Windows.Forms.MenuItem activationMenuItem;
         private System.Windows.Forms.Label label13;
         private System.Windows.Forms.Label StorageIDLabel;
-        private bool isUSTimeFormate = false;
+        private bool isUSTimeFormat = false;
         private LenaDiscovery.LenaScan scanner;
         private UInt32[] startTotalDone;
         private MenuItem menuItem8;
         private MenuItem repairConnectionMenu;
         private MenuItem remoteBootMenu;
         private MenuItem menuItem11;
-        private DS_ENUM_MIRRORSTATE[] lasrPolicyStatus;
+        private DS_ENUM_MIRRORSTATE[] lastPolicyStatus;
         private UInt32 systemPolicyVID;
         private string systemPolicyServerName;
         private BOOT_PROPERTIES remoteProp;
@@ -186,10 +186,10 @@ namespace DemoUI
                 // Language files are taken from the "Languages" folder under the startup path.
                 // Files are chosen by product name and the "txt" extension.
                 GlobalCaller.g_language.initSTHandle(Path.Combine(Application.StartupPath,"Languages"),GlobalCaller.g_config.ProductName,"txt");
-                string langugeName = GlobalCaller.g_config.SaveLanguage;
+                string languageName = GlobalCaller.g_config.SaveLanguage;
                 // If the saved language cannot be set, the message below is built in fixed
                 // English. The translated table may not be usable in that case.
-                if (false == GlobalCaller.g_language.setLanguage(langugeName))
+                if (false == GlobalCaller.g_language.setLanguage(languageName))
                 {
                     string errMsg = "Language {0} is not exist.";
                     errMsg = String.Format(errMsg, GlobalCaller.g_config.SaveLanguage);

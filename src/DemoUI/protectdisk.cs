@@ -51,7 +51,7 @@ namespace DemoUI
 		private System.Windows.Forms.Label label17;
 		private System.Windows.Forms.ListBox summaryListBox;
 		private System.Windows.Forms.Panel recoveryPage;
-		private System.Windows.Forms.Panel sumarryPage;
+		private System.Windows.Forms.Panel summaryPage;
 		private DS_DISK[] disks;
 		private DS_DISK[] reUseDisks;
 		private int selectedMirrorDiskNum;
@@ -64,10 +64,10 @@ namespace DemoUI
 		private PictureBox protectDiskPicBox;
 		private PictureBox backupLocationPicBox;
 		private PictureBox backupLoginPicBox;
-		private PictureBox scheduldePicBox;
+		private PictureBox schedulePicBox;
 		private PictureBox recoverCDPicBox;
 		private PictureBox summaryPicBox;
-		private Label scaningLabel;
+		private Label scanningLabel;
 		private Label label18;
 		private ColumnHeader computerNameColumn;
 		private ColumnHeader IPColumn;
@@ -83,7 +83,7 @@ namespace DemoUI
 		private RadioButton createNewDisk;
 		private ComboBox usedMirrorDisk;
 		private GroupBox groupBox1;
-		private Panel exisitingBackupPage;
+		private Panel existingBackupPage;
 		private Label label3;
 		private ListView localDiskList;
 		private ColumnHeader nameColumn;
@@ -168,7 +168,7 @@ namespace DemoUI
 			this.removeButton = new System.Windows.Forms.Button();
 			this.addButton = new System.Windows.Forms.Button();
 			this.label18 = new System.Windows.Forms.Label();
-			this.scaningLabel = new System.Windows.Forms.Label();
+			this.scanningLabel = new System.Windows.Forms.Label();
 			this.backupListView = new System.Windows.Forms.ListView();
 			this.computerNameColumn = new System.Windows.Forms.ColumnHeader();
 			this.IPColumn = new System.Windows.Forms.ColumnHeader();
@@ -176,7 +176,7 @@ namespace DemoUI
 			this.protectedDiskLabel = new System.Windows.Forms.Label();
 			this.label1 = new System.Windows.Forms.Label();
 			this.label2 = new System.Windows.Forms.Label();
-			this.exisitingBackupPage = new System.Windows.Forms.Panel();
+			this.existingBackupPage = new System.Windows.Forms.Panel();
 			this.reUseDiskInfoLabel = new System.Windows.Forms.Label();
 			this.usedMirrorDisk = new System.Windows.Forms.ComboBox();
 			this.createNewDisk = new System.Windows.Forms.RadioButton();
@@ -203,12 +203,12 @@ namespace DemoUI
 			this.label14 = new System.Windows.Forms.Label();
 			this.label12 = new System.Windows.Forms.Label();
 			this.label17 = new System.Windows.Forms.Label();
-			this.sumarryPage = new System.Windows.Forms.Panel();
+			this.summaryPage = new System.Windows.Forms.Panel();
 			this.summaryListBox = new System.Windows.Forms.ListBox();
 			this.protectDiskPicBox = new System.Windows.Forms.PictureBox();
 			this.backupLocationPicBox = new System.Windows.Forms.PictureBox();
 			this.backupLoginPicBox = new System.Windows.Forms.PictureBox();
-			this.scheduldePicBox = new System.Windows.Forms.PictureBox();
+			this.schedulePicBox = new System.Windows.Forms.PictureBox();
 			this.recoverCDPicBox = new System.Windows.Forms.PictureBox();
 			this.summaryPicBox = new System.Windows.Forms.PictureBox();
 			this.label3 = new System.Windows.Forms.Label();
@@ -218,11 +218,11 @@ namespace DemoUI
 			this.diskSelectionPage = new System.Windows.Forms.Panel();
 			this.refreshButton = new System.Windows.Forms.Button();
 			this.backupLocationPage.SuspendLayout();
-			this.exisitingBackupPage.SuspendLayout();
+			this.existingBackupPage.SuspendLayout();
 			this.backupSchedulePage.SuspendLayout();
 			this.groupBox1.SuspendLayout();
 			this.recoveryPage.SuspendLayout();
-			this.sumarryPage.SuspendLayout();
+			this.summaryPage.SuspendLayout();
 			this.diskSelectionPage.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -264,7 +264,7 @@ namespace DemoUI
 			this.backupLocationPage.Controls.Add(this.removeButton);
 			this.backupLocationPage.Controls.Add(this.addButton);
 			this.backupLocationPage.Controls.Add(this.label18);
-			this.backupLocationPage.Controls.Add(this.scaningLabel);
+			this.backupLocationPage.Controls.Add(this.scanningLabel);
 			this.backupLocationPage.Controls.Add(this.backupListView);
 			this.backupLocationPage.Controls.Add(this.protectedDiskLabel);
 			this.backupLocationPage.Controls.Add(this.label1);
@@ -298,13 +298,13 @@ namespace DemoUI
 			this.label18.Size = new System.Drawing.Size(496, 40);
 			this.label18.TabIndex = 5;
 			// 
-			// scaningLabel
+			// scanningLabel
 			// 
-			this.scaningLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
-			this.scaningLabel.Location = new System.Drawing.Point(168, 104);
-			this.scaningLabel.Name = "scaningLabel";
-			this.scaningLabel.Size = new System.Drawing.Size(352, 23);
-			this.scaningLabel.TabIndex = 4;
+			this.scanningLabel.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.scanningLabel.Location = new System.Drawing.Point(168, 104);
+			this.scanningLabel.Name = "scanningLabel";
+			this.scanningLabel.Size = new System.Drawing.Size(352, 23);
+			this.scanningLabel.TabIndex = 4;
 			// 
 			// backupListView
 			// 
@@ -361,19 +361,19 @@ namespace DemoUI
 			this.label2.Size = new System.Drawing.Size(112, 23);
 			this.label2.TabIndex = 1;
 			// 
-			// exisitingBackupPage
+			// existingBackupPage
 			// 
-			this.exisitingBackupPage.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-			this.exisitingBackupPage.Controls.Add(this.reUseDiskInfoLabel);
-			this.exisitingBackupPage.Controls.Add(this.usedMirrorDisk);
-			this.exisitingBackupPage.Controls.Add(this.createNewDisk);
-			this.exisitingBackupPage.Controls.Add(this.reuseDisk);
-			this.exisitingBackupPage.Controls.Add(this.pictureBox1);
-			this.exisitingBackupPage.Controls.Add(this.label4);
-			this.exisitingBackupPage.Location = new System.Drawing.Point(0, 64);
-			this.exisitingBackupPage.Name = "exisitingBackupPage";
-			this.exisitingBackupPage.Size = new System.Drawing.Size(544, 296);
-			this.exisitingBackupPage.TabIndex = 9;
+			this.existingBackupPage.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+			this.existingBackupPage.Controls.Add(this.reUseDiskInfoLabel);
+			this.existingBackupPage.Controls.Add(this.usedMirrorDisk);
+			this.existingBackupPage.Controls.Add(this.createNewDisk);
+			this.existingBackupPage.Controls.Add(this.reuseDisk);
+			this.existingBackupPage.Controls.Add(this.pictureBox1);
+			this.existingBackupPage.Controls.Add(this.label4);
+			this.existingBackupPage.Location = new System.Drawing.Point(0, 64);
+			this.existingBackupPage.Name = "existingBackupPage";
+			this.existingBackupPage.Size = new System.Drawing.Size(544, 296);
+			this.existingBackupPage.TabIndex = 9;
 			// 
 			// reUseDiskInfoLabel
 			// 
@@ -617,15 +617,15 @@ namespace DemoUI
 			this.label17.Name = "label17";
 			this.label17.TabIndex = 0;
 			// 
-			// sumarryPage
+			// summaryPage
 			// 
-			this.sumarryPage.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-			this.sumarryPage.Controls.Add(this.summaryListBox);
-			this.sumarryPage.Controls.Add(this.label17);
-			this.sumarryPage.Location = new System.Drawing.Point(0, 64);
-			this.sumarryPage.Name = "sumarryPage";
-			this.sumarryPage.Size = new System.Drawing.Size(544, 296);
-			this.sumarryPage.TabIndex = 20;
+			this.summaryPage.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+			this.summaryPage.Controls.Add(this.summaryListBox);
+			this.summaryPage.Controls.Add(this.label17);
+			this.summaryPage.Location = new System.Drawing.Point(0, 64);
+			this.summaryPage.Name = "summaryPage";
+			this.summaryPage.Size = new System.Drawing.Size(544, 296);
+			this.summaryPage.TabIndex = 20;
 			// 
 			// summaryListBox
 			// 
@@ -662,14 +662,14 @@ namespace DemoUI
 			this.backupLoginPicBox.TabIndex = 14;
 			this.backupLoginPicBox.TabStop = false;
 			// 
-			// scheduldePicBox
+			// schedulePicBox
 			// 
-			this.scheduldePicBox.Image = ((System.Drawing.Image)(resources.GetObject("scheduldePicBox.Image")));
-			this.scheduldePicBox.Location = new System.Drawing.Point(24, 16);
-			this.scheduldePicBox.Name = "scheduldePicBox";
-			this.scheduldePicBox.Size = new System.Drawing.Size(32, 32);
-			this.scheduldePicBox.TabIndex = 15;
-			this.scheduldePicBox.TabStop = false;
+			this.schedulePicBox.Image = ((System.Drawing.Image)(resources.GetObject("schedulePicBox.Image")));
+			this.schedulePicBox.Location = new System.Drawing.Point(24, 16);
+			this.schedulePicBox.Name = "schedulePicBox";
+			this.schedulePicBox.Size = new System.Drawing.Size(32, 32);
+			this.schedulePicBox.TabIndex = 15;
+			this.schedulePicBox.TabStop = false;
 			// 
 			// recoverCDPicBox
 			// 
@@ -753,7 +753,7 @@ namespace DemoUI
 			this.ClientSize = new System.Drawing.Size(546, 416);
 			this.Controls.Add(this.summaryPicBox);
 			this.Controls.Add(this.recoverCDPicBox);
-			this.Controls.Add(this.scheduldePicBox);
+			this.Controls.Add(this.schedulePicBox);
 			this.Controls.Add(this.backupLoginPicBox);
 			this.Controls.Add(this.protectDiskPicBox);
 			this.Controls.Add(this.cancelButton);
@@ -764,9 +764,9 @@ namespace DemoUI
 			this.Controls.Add(this.backupLocationPage);
 			this.Controls.Add(this.backupSchedulePage);
 			this.Controls.Add(this.recoveryPage);
-			this.Controls.Add(this.sumarryPage);
+			this.Controls.Add(this.summaryPage);
 			this.Controls.Add(this.backupLocationPicBox);
-			this.Controls.Add(this.exisitingBackupPage);
+			this.Controls.Add(this.existingBackupPage);
 			this.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -777,11 +777,11 @@ namespace DemoUI
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Load += new System.EventHandler(this.protectdisk_Load);
 			this.backupLocationPage.ResumeLayout(false);
-			this.exisitingBackupPage.ResumeLayout(false);
+			this.existingBackupPage.ResumeLayout(false);
 			this.backupSchedulePage.ResumeLayout(false);
 			this.groupBox1.ResumeLayout(false);
 			this.recoveryPage.ResumeLayout(false);
-			this.sumarryPage.ResumeLayout(false);
+			this.summaryPage.ResumeLayout(false);
 			this.diskSelectionPage.ResumeLayout(false);
 			this.ResumeLayout(false);
 
@@ -808,7 +808,7 @@ namespace DemoUI
 					this.protectDiskPicBox.Visible =true;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 					// Holds the number of eligible disks. 0 covers both an empty list and a failed
@@ -848,9 +848,9 @@ namespace DemoUI
 					diskSelectionPage.Visible=true;
 					backupSchedulePage.Visible=false;					
 					backupLocationPage.Visible=false;	
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;					
+					summaryPage.Visible=false;					
 					// startStepPage records the first page actually shown; updateButtons hides
 					// Back there.
 					if (startStepPage == Page_Step.NONE)
@@ -867,16 +867,16 @@ namespace DemoUI
 					this.protectDiskPicBox.Visible =false;
 					this.backupLoginPicBox.Visible=true;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 					titleName.Text=GlobalCaller.g_language.getValue("BackLocationTitle");
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=false;
 					backupLocationPage.Visible=true;
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;
+					summaryPage.Visible=false;
 					protectedDiskLabel.Text=selectedLocalDisk.diskName;
 					// With no registered server, the add dialog opens at once.
 					if(isNoServerAvailable)
@@ -898,7 +898,7 @@ namespace DemoUI
 					this.protectDiskPicBox.Visible =false;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= true;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 
@@ -906,9 +906,9 @@ namespace DemoUI
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=false;					
 					backupLocationPage.Visible=false;
-					exisitingBackupPage.Visible=true;
+					existingBackupPage.Visible=true;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;
+					summaryPage.Visible=false;
 					if (startStepPage == Page_Step.NONE)
 					{
 						startStepPage = Page_Step.BACKUP_EXSITING_MIRROR;
@@ -935,7 +935,7 @@ namespace DemoUI
 					this.protectDiskPicBox.Visible=false;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=true;
+					this.schedulePicBox.Visible=true;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 					titleName.Text=GlobalCaller.g_language.getValue("ScheduleTitle");
@@ -944,9 +944,9 @@ namespace DemoUI
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=true;					
 					backupLocationPage.Visible=false;	
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;					
+					summaryPage.Visible=false;					
 					break;
 				case Page_Step.RECOVERY_PAGE:
 					// With a logged-in server or a reused disk no password is needed, so the page
@@ -962,32 +962,32 @@ namespace DemoUI
 						this.protectDiskPicBox.Visible =false;
 						this.backupLoginPicBox.Visible=false;
 						this.backupLoginPicBox.Visible= false;
-						this.scheduldePicBox.Visible=false;
+						this.schedulePicBox.Visible=false;
 						this.recoverCDPicBox.Visible=true;
 						this.summaryPicBox.Visible=false;
 						titleName.Text=GlobalCaller.g_language.getValue("RecoveryCDTitle");
 						diskSelectionPage.Visible=false;
 						backupSchedulePage.Visible=false;
 						backupLocationPage.Visible=false;
-						exisitingBackupPage.Visible=false;
+						existingBackupPage.Visible=false;
 						recoveryPage.Visible=true;
-						sumarryPage.Visible=false;
+						summaryPage.Visible=false;
 					}
 					break;
 				case Page_Step.SUMMARY_PAGE:
 					this.protectDiskPicBox.Visible =false;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=true;
 					titleName.Text=GlobalCaller.g_language.getValue("SummaryTitle");
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=false;					
 					backupLocationPage.Visible=false;	
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=true;
+					summaryPage.Visible=true;
 					updateSummaryList();
 					break;
 				default:
@@ -1301,7 +1301,7 @@ namespace DemoUI
 						}
 					}
 					enableDisk.setProgress(GlobalCaller.g_language.getValue("EnableProtocol"),20);
-					if(!selectedServer.IsEnableProtocal)
+					if(!selectedServer.IsEnableProtocol)
 					{
 						if(enableProtocol()==false)
 						{
@@ -1368,7 +1368,7 @@ namespace DemoUI
 					}
 				}
 				enableDisk.setProgress(GlobalCaller.g_language.getValue("EnableDisk"),80);
-				if (enableMirroDisk() == false)
+				if (enableMirrorDisk() == false)
 				{
 					enableDisk.Close();
 					this.Close();
@@ -1405,23 +1405,23 @@ namespace DemoUI
 					this.protectDiskPicBox.Visible =true;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 					titleName.Text=GlobalCaller.g_language.getValue("DiskSelectionTitle");
 					diskSelectionPage.Visible=true;
 					backupSchedulePage.Visible=false;
 					backupLocationPage.Visible=false;	
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;
+					summaryPage.Visible=false;
 					break;
 				case Page_Step.BACKUP_LOCATION_PAGE:
 					
 					this.protectDiskPicBox.Visible =false;
 					this.backupLoginPicBox.Visible=true;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 					titleName.Text=GlobalCaller.g_language.getValue("BackLocationTitle");
@@ -1429,30 +1429,30 @@ namespace DemoUI
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=false;
 					backupLocationPage.Visible=true;
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;
+					summaryPage.Visible=false;
 					break;
 				case Page_Step.BACKUP_EXSITING_MIRROR:
 					this.protectDiskPicBox.Visible =false;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= true;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 					titleName.Text=GlobalCaller.g_language.getValue("LoginTitle");
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=false;					
 					backupLocationPage.Visible=false;	
-					exisitingBackupPage.Visible=true;
+					existingBackupPage.Visible=true;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;
+					summaryPage.Visible=false;
 					break;
 				case Page_Step.BACKUP_SCHEDULE_PAGE:
 					this.protectDiskPicBox.Visible =false;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=true;
+					this.schedulePicBox.Visible=true;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=false;
 					titleName.Text=GlobalCaller.g_language.getValue("ScheduleTitle");
@@ -1461,9 +1461,9 @@ namespace DemoUI
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=true;					
 					backupLocationPage.Visible=false;	
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=false;
+					summaryPage.Visible=false;
 					break;
 				case Page_Step.RECOVERY_PAGE:
 					// Matches the forward skip: going back from the summary passes over this page
@@ -1478,43 +1478,43 @@ namespace DemoUI
 						this.protectDiskPicBox.Visible =false;
 						this.backupLoginPicBox.Visible=false;
 						this.backupLoginPicBox.Visible= false;
-						this.scheduldePicBox.Visible=false;
+						this.schedulePicBox.Visible=false;
 						this.recoverCDPicBox.Visible=true;
 						this.summaryPicBox.Visible=false;
 						titleName.Text=GlobalCaller.g_language.getValue("RecoveryCDTitle");
 						diskSelectionPage.Visible=false;
 						backupSchedulePage.Visible=false;
 						backupLocationPage.Visible=false;
-						exisitingBackupPage.Visible=false;
+						existingBackupPage.Visible=false;
 						recoveryPage.Visible=true;
-						sumarryPage.Visible=false;
+						summaryPage.Visible=false;
 					}
 					break;
 				case Page_Step.SUMMARY_PAGE:
 					this.protectDiskPicBox.Visible =false;
 					this.backupLoginPicBox.Visible=false;
 					this.backupLoginPicBox.Visible= false;
-					this.scheduldePicBox.Visible=false;
+					this.schedulePicBox.Visible=false;
 					this.recoverCDPicBox.Visible=false;
 					this.summaryPicBox.Visible=true;
 					titleName.Text=GlobalCaller.g_language.getValue("SummaryTitle");
 					diskSelectionPage.Visible=false;
 					backupSchedulePage.Visible=false;					
 					backupLocationPage.Visible=false;	
-					exisitingBackupPage.Visible=false;
+					existingBackupPage.Visible=false;
 					recoveryPage.Visible=false;
-					sumarryPage.Visible=true;
+					summaryPage.Visible=true;
 					break;
 				default:
 					break;
 			}
 		}
 
-		private int getLocalDiskInfo(int foreRefresh)
+		private int getLocalDiskInfo(int forceRefresh)
 		{
 			DS_DISKLIST diskList = new DS_DISKLIST();
 			int method = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLE, 
-				System.IntPtr.Zero, 0, foreRefresh, ref  diskList);
+				System.IntPtr.Zero, 0, forceRefresh, ref  diskList);
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = "";
@@ -1655,7 +1655,7 @@ namespace DemoUI
 				StorageServer tmpServer=new StorageServer(serverName,serverIP);
 				try
 				{
-					if (isExsitingInList(serverName) == false)
+					if (isExistingInList(serverName) == false)
 					{
 						System.Net.IPAddress ip=System.Net.IPAddress.Parse(serverIP);
 						byte[] addr=ip.GetAddressBytes();
@@ -1664,11 +1664,11 @@ namespace DemoUI
 						tmpServer.IsLogin=true;
 						if(server.enabledProtocol==(int)Protocol_Type.ISCSI_OVER_TCP||server.enabledProtocol==(int)Protocol_Type.ALL_PROTOCAL)
 						{
-							tmpServer.IsEnableProtocal=true;
+							tmpServer.IsEnableProtocol=true;
 						}
 						else
 						{
-							tmpServer.IsEnableProtocal=false;
+							tmpServer.IsEnableProtocol=false;
 						}
 					
 						diskInfo.Tag=tmpServer;
@@ -1771,7 +1771,7 @@ namespace DemoUI
 			}
 		}
 
-		private bool isExsitingInList(string serverName)
+		private bool isExistingInList(string serverName)
 		{
 			foreach (ListViewItem diskItem in backupListView.Items)
 			{
@@ -1861,9 +1861,9 @@ namespace DemoUI
 
 		/// <summary>
 		/// Looks up the disk just allocated among mirrors eligible for the local disk.
-		/// isAllcateSuccessfully stays as passed in when nothing matches.
+		/// isAllocateSuccessfully stays as passed in when nothing matches.
 		/// </summary>
-		private int setMirrorDisk(int mirrorDiskNum,ref bool isAllcateSuccessfully)
+		private int setMirrorDisk(int mirrorDiskNum,ref bool isAllocateSuccessfully)
 		{
 			DS_DISKLIST diskList = new DS_DISKLIST();
 			IntPtr diskKeyPtr =	Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSKEY_DISK)));
@@ -1874,7 +1874,7 @@ namespace DemoUI
 				return ErrorStatus.SERVICE_CRASH;
 			}
 			// The 1 in the fourth position matches the argument getLocalDiskInfo fills from
-			// foreRefresh.
+			// forceRefresh.
 			int method = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLEMIRSPART, diskKeyPtr, 1, 1, ref diskList);
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
@@ -1894,7 +1894,7 @@ namespace DemoUI
 					disktemp[i].diskProp.snapshotEnabled == DsApiWrapper.DS_TRUE)
 				{
 					this.selectedMirrorDisk= disktemp[i];
-					isAllcateSuccessfully = true;
+					isAllocateSuccessfully = true;
 					break;
 				}
 				ptr1 = new IntPtr(ptr1.ToInt64() + Marshal.SizeOf(disktemp[i]));
@@ -2094,21 +2094,21 @@ namespace DemoUI
 		/// </summary>
 		private int getPreferredDiskIndex()
 		{
-			int prefferedDiskIndex=0;
+			int preferredDiskIndex=0;
 			for(int i=0;i<this.reUseDisks.Length;i++)
 			{
 				if(reUseDisks[i].isPreviousMirror==1)
 				{
-					prefferedDiskIndex=i;
+					preferredDiskIndex=i;
 					break;
 				}
 			}
-			return prefferedDiskIndex;
+			return preferredDiskIndex;
 		}
 		
 		private bool enableProtocol()
 		{
-			int method = selectedServer.enableProtacal();
+			int method = selectedServer.enableProtocol();
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = string.Empty;
@@ -2138,7 +2138,7 @@ namespace DemoUI
 			//get server ip
 			string serverIP=selectedServer.ServerIP ;
 			nextButton.Enabled=false;
-			int method=selectedServer.allocatDisk(tempSectors,ref this.selectedMirrorDiskNum);
+			int method=selectedServer.allocateDisk(tempSectors,ref this.selectedMirrorDiskNum);
 			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = string.Empty;
@@ -2217,7 +2217,7 @@ namespace DemoUI
 						// Clearing these flags sends the wizard through the recovery page and the
 						// full server setup.
 						selectedServer.IsLogin=false;
-						selectedServer.IsEnableProtocal =false;
+						selectedServer.IsEnableProtocol =false;
 					}
 				}
 				else
@@ -2322,7 +2322,7 @@ namespace DemoUI
 			para.mirrorConfig.maxPendingIos=0;
 			para.mirrorConfig.desiredSyncCmdsOut=0;
 			
-			#region schedulde condition
+			#region schedule condition
 			if (backupNowCheckBox.Checked)
 			{
 				para.mirrorConfig.initSyncTime = this.getCurrentTime();
@@ -2506,7 +2506,7 @@ namespace DemoUI
 			t=DsApiWrapper.mktime(ref lt);
 			return t;
 		}
-		private bool enableMirroDisk()
+		private bool enableMirrorDisk()
 		{
 			DS_ENABLEMIRRORPARAM param=populateEnablePara();
 			int method = GlobalCaller.g_apiCaller.enableMirrorDisk(ref param);
@@ -2603,10 +2603,10 @@ namespace DemoUI
 			if(serverName!=String.Empty )
 			{
 				string ipAddress=serverInfo.ServerIP ;
-				if(this.isExsitingInList(serverName)==false)
+				if(this.isExistingInList(serverName)==false)
 				{
 					ListViewItem  diskInfo =new ListViewItem(new string[] {serverName,ipAddress},2);
-					serverInfo.IsEnableProtocal=false;
+					serverInfo.IsEnableProtocol=false;
 					serverInfo.IsLogin=false;
 					diskInfo.Tag=serverInfo;
 					backupListView.Items.Add(diskInfo);
@@ -2729,7 +2729,7 @@ namespace DemoUI
 					this.selectedMirrorDisk=disk;
 					this.selectedServer=new StorageServer(disk.svrProp.serverName);
 					this.selectedServer.IsLogin=true;
-					this.selectedServer.IsEnableProtocal =true;
+					this.selectedServer.IsEnableProtocol =true;
 					break;
 				}
 			}
