@@ -13,12 +13,12 @@ namespace DemoUI
 		private System.Windows.Forms.Label actionName;
 		private Thread workThread;
 		private Thread refreshThread;
-		private ManualResetEvent m_filterEvent;
+		private ManualResetEvent m_quitEvent;
 		public event FinishedProcess FinishedEvent;
 		public event EnablePolicyProcess EnablePolicyEvent;
 		public event UnmountSnapshotProgress UnmountSnapshotEvent;
 		public DsApiStructure.DisablePxePro disablePxePro;
-		private int progressNum;
+		private int progressCategory;
 		private System.ComponentModel.IContainer components = null;
 		public bool progressSuccess;
 		public int mountSnapshotNum;
@@ -30,7 +30,7 @@ namespace DemoUI
 		public EnableProgressBar()
 		{
 			InitializeComponent();
-			progressNum = 0;
+			progressCategory = 0;
 			progressSuccess = false;
 		}
 
@@ -115,7 +115,7 @@ namespace DemoUI
 		{
 			set
 			{
-				progressNum = value;
+				progressCategory = value;
 			}
 		}
 
@@ -168,12 +168,12 @@ namespace DemoUI
 		/// </summary>
 		private void EnableProgressBar_Load(object sender, System.EventArgs e)
 		{
-			m_filterEvent = new ManualResetEvent(false);
-			m_filterEvent.Reset();
+			m_quitEvent = new ManualResetEvent(false);
+			m_quitEvent.Reset();
 			// finish is raised on the worker thread and goes on on the UI thread, where it always
 			// ends by closing the form.
 			FinishedEvent += new FinishedProcess(finish);
-			switch(progressNum)
+			switch(progressCategory)
 			{
 				case 1:
 					workThread = new Thread(new ThreadStart(disablePXEProcedure));
@@ -247,7 +247,7 @@ namespace DemoUI
 			// With a zero timeout this polls the event without blocking, asking the UI thread to
 			// repaint once a second until Closing sets it. It does not wait for the repaint,
 			// because Closing waits for this thread on the UI thread.
-			while(!m_filterEvent.WaitOne(0,true))
+			while(!m_quitEvent.WaitOne(0,true))
 			{
 				BeginInvoke(new MethodInvoker(Update));
 				Thread.Sleep(1000);
@@ -284,7 +284,7 @@ namespace DemoUI
 			{
 				// Only a successful repair shows a confirmation. Other categories close without a
 				// message.
-				switch(progressNum)
+				switch(progressCategory)
 				{
 					case 2:
 					MessageBox.Show(this, GlobalCaller.g_language.getValue("RepairConnection2"), GlobalCaller.g_language.getValue("RepairConnectionTitle"), MessageBoxButtons.OK);
@@ -330,15 +330,15 @@ namespace DemoUI
 		{
 			// For any nonzero category, this blocks the closing thread until updateUI sees the
 			// event. That can take up to one second because of its sleep.
-			if(progressNum != 0)
+			if(progressCategory != 0)
 			{
-				m_filterEvent.Set();
+				m_quitEvent.Set();
 				while(refreshThread.IsAlive)
 				{
 					Thread.Sleep(500);
 				}
 			}
-			m_filterEvent.Close();
+			m_quitEvent.Close();
 		}
 	}
 }

@@ -81,28 +81,28 @@ namespace DemoUI
 			// same form built below. The match is case-sensitive, so the input must use uppercase
 			// hex.
 			string[] tempMACs = orignalMACAddress.Split(new char[]{'-'},6);
-			string backupOfServer = null;
+			string macString = null;
 			foreach(string temp in tempMACs)
 			{
-				backupOfServer+=temp; 
+				macString+=temp; 
             }
 			// If no adapter matches, m_selectedNIC keeps its previous value.
 			foreach(object temp in NICInfo)
 			{
                 string tempMacString = null;
-                DemoUI.DsApiStructure.NIC_INFO m_nicInfo = (DemoUI.DsApiStructure.NIC_INFO)temp;
-				System.Text.StringBuilder builder1 = new System.Text.StringBuilder();
-				for (int i = 0; i < m_nicInfo.address.mac.Length; i++)
+                DemoUI.DsApiStructure.NIC_INFO nicInfo = (DemoUI.DsApiStructure.NIC_INFO)temp;
+				System.Text.StringBuilder builder = new System.Text.StringBuilder();
+				for (int i = 0; i < nicInfo.address.mac.Length; i++)
                 {
                     // Pads each byte to two uppercase hex digits, so 0x0A gives "000A" and then
                     // "0A".
-                    string mac = "00" + m_nicInfo.address.mac[i].ToString("X");
-                    builder1.Append(mac.Substring(mac.Length - 2));
+                    string mac = "00" + nicInfo.address.mac[i].ToString("X");
+                    builder.Append(mac.Substring(mac.Length - 2));
                 }
-				tempMacString = builder1.ToString();
-				if(backupOfServer == tempMacString)
+				tempMacString = builder.ToString();
+				if(macString == tempMacString)
 				{
-                    m_selectedNIC = m_nicInfo;
+                    m_selectedNIC = nicInfo;
 					break;
 				}
 			}

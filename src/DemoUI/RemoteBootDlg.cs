@@ -418,12 +418,12 @@ namespace DemoUI
                     this.Update();
                     this.processTreeView.Update();
 
-                    bool isIMA = false;
-                    err = this.remoteBoot.repairConnection(ref isIMA);
+                    bool isDiskSafeApi = false;
+                    err = this.remoteBoot.repairConnection(ref isDiskSafeApi);
 
                     if (err != 0)
                     {
-                        if (isIMA)
+                        if (isDiskSafeApi)
                         {
                             GlobalCaller.g_apiCaller.formatErrMsg(err, ref msg);
                         }

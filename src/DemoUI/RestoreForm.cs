@@ -387,10 +387,10 @@ namespace DemoUI
 				selectedDisk = this.originalPrimaryDisk;
 				restoreType = 1;
 			}
-			string atattionDisk = GlobalCaller.g_language.getValue("RestoreDlgLabel1PXE");
+			string attentionMsg = GlobalCaller.g_language.getValue("RestoreDlgLabel1PXE");
 			// This turns the literal backslash-n pairs in the language text into real line breaks.
-			atattionDisk = atattionDisk.Replace(@"\n\n", "\n\n");
-			if(DialogResult.Yes	== MessageBox.Show(this,atattionDisk,GlobalCaller.g_language.getValue("RestoreInfoTitle"),MessageBoxButtons.YesNo,MessageBoxIcon.Warning))
+			attentionMsg = attentionMsg.Replace(@"\n\n", "\n\n");
+			if(DialogResult.Yes	== MessageBox.Show(this,attentionMsg,GlobalCaller.g_language.getValue("RestoreInfoTitle"),MessageBoxButtons.YesNo,MessageBoxIcon.Warning))
 			{
 				//disable button and continue
 				this.restoreButton.Enabled = false;

@@ -23,8 +23,8 @@ namespace DemoUI
 		private System.Windows.Forms.ProgressBar restoreProgressBar;
 		private System.Windows.Forms.Button stopButton;
 		private DemoUI.DsApiStructure.DSKEY_DISK diskKey;
-		private System.Threading.ManualResetEvent m_filterEvent;
-		private System.Threading.Thread m_filterThread;
+		private System.Threading.ManualResetEvent m_quitEvent;
+		private System.Threading.Thread m_statusThread;
 		/// <summary>
 		/// This is set only through RestoreFinishedEvent, whose accessors are synchronized. Load
 		/// attaches finish to it.
@@ -159,20 +159,20 @@ namespace DemoUI
 			//binding event, before the thread that raises it starts
 			this.RestoreFinishedEvent +=new RestoreFinished(finish);
 			//start thread to check status
-			m_filterEvent = new ManualResetEvent(false);
-			m_filterEvent.Reset();
-			m_filterThread = new Thread(new ThreadStart(checkRestoreStatus));
-			m_filterThread.Start();
+			m_quitEvent = new ManualResetEvent(false);
+			m_quitEvent.Reset();
+			m_statusThread = new Thread(new ThreadStart(checkRestoreStatus));
+			m_statusThread.Start();
 		}
 		/// <summary>
-		/// This runs on m_filterThread, polling about every 3 seconds until the restore finishes,
-		/// fails, or m_filterEvent is set. The controls change, and finish runs, on the UI thread.
+		/// This runs on m_statusThread, polling about every 3 seconds until the restore finishes,
+		/// fails, or m_quitEvent is set. The controls change, and finish runs, on the UI thread.
 		/// </summary>
 		private void checkRestoreStatus()
 		{
 			// lastIO is taken from the first in-progress poll, so that poll shows no speed.
 			uint lastIO = 0;
-			while(!m_filterEvent.WaitOne(0,true))
+			while(!m_quitEvent.WaitOne(0,true))
 			{
 				DsApiStructure.DS_MIRRORSTAT mirrorState = new DsApiStructure.DS_MIRRORSTAT();
 				int rtn = GlobalCaller.g_apiCaller.getMirrorStat(this.diskKey, ref mirrorState);
@@ -320,23 +320,23 @@ namespace DemoUI
 		{
 			// This signals the polling thread, then waits for it to exit so no poll outlives the
 			// form.
-			m_filterEvent.Set();
-			while(m_filterThread.IsAlive)
+			m_quitEvent.Set();
+			while(m_statusThread.IsAlive)
 			{
 				Thread.Sleep(500);
 			}
-			m_filterEvent.Close();
+			m_quitEvent.Close();
 		}
 		///<summary>
 		/// return	Time Format HH_MM_SS
 		///</summary>
-		private string calculateLeftTime(double currenSpeed, uint dirtyData)
+		private string calculateLeftTime(double speed, uint dirtyData)
 		{
 			string retTime = null;
 			// This undoes the /1024 of getCurrentSpeed, so dirtyData is divided by a per-second
 			// rate. Example: speed 100 gives 102,400, and 552,960,000 dirty gives 5,400 s (1 h 30
 			// min), shown as 1 hour.
-			uint currentSpeed = (uint)(currenSpeed*1024);
+			uint currentSpeed = (uint)(speed*1024);
 			if(currentSpeed == 0)
 			{
 				retTime = null;
@@ -344,10 +344,10 @@ namespace DemoUI
 			else
 			{
 				StringBuilder strB = new StringBuilder();
-				uint spend = dirtyData/currentSpeed;
-				uint hours = spend/3600;
-				uint minutes = (spend%3600)/60;
-				uint seconds = (spend%3600)%60;
+				uint totalSeconds = dirtyData/currentSpeed;
+				uint hours = totalSeconds/3600;
+				uint minutes = (totalSeconds%3600)/60;
+				uint seconds = (totalSeconds%3600)%60;
 				// Only the largest unit is shown. Hours round up when more than 30 minutes remain,
 				// so 5,460 s shows 2 hours.
 				if(hours>0)

@@ -47,12 +47,12 @@ namespace DemoUI
 					// 停止回滚活动
 					iResult = GlobalCaller.g_apiCaller.cancelRollBack(m_currentConfig.diskKey);
 					//某个盘停止回滚不能在恢复点视图中显示该磁盘
-					if(protectedDiskCombo.SelectedIndex < this.restoreHashTable.Length)
+					if(protectedDiskCombo.SelectedIndex < this.restoringFlags.Length)
 					{
 						// A stopped rollback clears this disk's flag so the restore view no longer
 						// lists the disk. The bounds check protects against a combo list that is
 						// longer than the flag array.
-						this.restoreHashTable[protectedDiskCombo.SelectedIndex] = false;
+						this.restoringFlags[protectedDiskCombo.SelectedIndex] = false;
 					}
 				}
 			}
@@ -196,9 +196,9 @@ namespace DemoUI
 				// 启动定时器
 				this.statusTimer.Start();
 			}
-			catch(Exception xexc)
+			catch(Exception ex)
 			{
-				MessageBox.Show(this, xexc.Message, GlobalCaller.g_language.getValue("Warning"),
+				MessageBox.Show(this, ex.Message, GlobalCaller.g_language.getValue("Warning"),
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 		}
@@ -280,7 +280,7 @@ namespace DemoUI
 					GlobalCaller.g_language.getValue("ViewBackUPTitle"), MessageBoxButtons.OK);
 				return;
 			}
-			if(getSelectedSnapshot())
+			if(hasSelectedSnapshot())
 			{
 				string strMsg = GlobalCaller.g_language.getValue("ViewDlgLabel1");  
 				strMsg += "\n\n" + GlobalCaller.g_language.getValue("ViewDlgLabel2");
@@ -334,14 +334,14 @@ namespace DemoUI
 		/// <returns>剩余的分钟</returns>
 		private string calculateLeftTime(double currentSpeed, uint dirtyData)
 		{
-			string binaryMeans = null;
+			string leftTime = null;
 			//将速度转换成整数
 			uint byteSpeed = (uint)(currentSpeed * 1024);
 			//速度为零的情况下
 			if(byteSpeed == 0)
 			{
-				binaryMeans = null;
-				return binaryMeans;
+				leftTime = null;
+				return leftTime;
 			}
 			//速度不为零的情况下
 			else
@@ -371,8 +371,8 @@ namespace DemoUI
 				{
 					builder.Append(seconds.ToString()).Append(GlobalCaller.g_language.getValue("SecondLeft"));
 				}
-				binaryMeans = builder.ToString();
-				return binaryMeans;
+				leftTime = builder.ToString();
+				return leftTime;
 			}
 		}
 
@@ -497,7 +497,7 @@ namespace DemoUI
 			IntPtr pDiskInfo = diskList.list;
 
 			DS_DISK[] disks = new DS_DISK[diskList.nCount];
-			bool enterOK = false;
+			bool hasNoDriveLetter = false;
 			bool isSuccess = false;
 			for(int i = 0; i < diskList.nCount; i++)
 			{
@@ -513,12 +513,12 @@ namespace DemoUI
 				//该分区类型为EISA分区，未分配盘符
 				else if(disks[i].diskSpec.drives == "")
 				{
-					enterOK = true;
+					hasNoDriveLetter = true;
 				}
 				pDiskInfo = new IntPtr((pDiskInfo.ToInt64() + Marshal.SizeOf(disks[i]))); 
 			}
 			//当有EISA类型分区时进行提示,注意打开资源管理器成功时不再弹出
-			if(enterOK && !isSuccess)
+			if(hasNoDriveLetter && !isSuccess)
 			{
 				//分区类型不能打开,卸载快照
 				int iResult = GlobalCaller.g_apiCaller.unmountSnapshot(snapshotkey);
@@ -558,7 +558,7 @@ namespace DemoUI
 			Cursor = Cursors.WaitCursor;
 			// The wait cursor is set before the lookup. Every exit after this point must restore
 			// the default cursor, which the service-failure and unmount-failure paths do.
-			if(getSelectedSnapshot())
+			if(hasSelectedSnapshot())
 			{
 				if(checkService())
 				{
@@ -691,7 +691,7 @@ namespace DemoUI
 					GlobalCaller.g_language.getValue("RestoreInfoTitle"), MessageBoxButtons.OK);
 				return;
 			}
-			if(getSelectedSnapshot())
+			if(hasSelectedSnapshot())
 			{
 				// 更新PXE客户端存储的MirrorID信息（bootconfig文件中）
 				if(isSystemPolicyPXEMode(this.m_currentConfig))
@@ -776,9 +776,9 @@ namespace DemoUI
 								updateRestoreView();
 								// 显示状态信息到状态窗口
 								statusButton_Click(sender, e);
-								if(protectedDiskCombo.SelectedIndex < this.restoreHashTable.Length)
+								if(protectedDiskCombo.SelectedIndex < this.restoringFlags.Length)
 								{
-									this.restoreHashTable[protectedDiskCombo.SelectedIndex] = true;
+									this.restoringFlags[protectedDiskCombo.SelectedIndex] = true;
 								}
 							}
 							//重新启动统计信息
@@ -806,9 +806,9 @@ namespace DemoUI
 							this.statusButton.Enabled = true;
 							// 显示状态信息到状态窗口
 							statusButton_Click(sender, e);
-							if(protectedDiskCombo.SelectedIndex < this.restoreHashTable.Length)
+							if(protectedDiskCombo.SelectedIndex < this.restoringFlags.Length)
 							{
-								this.restoreHashTable[protectedDiskCombo.SelectedIndex] = true;
+								this.restoringFlags[protectedDiskCombo.SelectedIndex] = true;
 							}
 						}
 					}

@@ -97,7 +97,7 @@ namespace DemoUI
 			updateViewForm();
 		}
 
-		private void isCanPXEboot()
+		private void updateRemoteBootMenu()
 		{
 		        bool result = GlobalCaller.g_apiCaller.isCanEnablePXEBoot();
 
@@ -219,7 +219,7 @@ namespace DemoUI
 			// configMirrors.
 			this.protectedDiskCombo.Items.Clear();
 
-			restoreHashTable = new bool[configMirrors.Length];
+			restoringFlags = new bool[configMirrors.Length];
 			protectedDisks= new DsApiStructure.DS_DISK[configMirrors.Length];
 			int index = 0;
 			int count = 0;
@@ -254,8 +254,8 @@ namespace DemoUI
 					String diskKeyStr = String.Format(GlobalCaller.g_language.getValue("DiskKey"), mirrorConfig.diskKey.diskID,mirrorConfig.diskKey.nPartitionNo);
 					this.protectedDiskCombo.Items.Add(GlobalCaller.g_language.getValue("Offline")+"(" + diskKeyStr + ")");
 					try {
-					if (index < restoreHashTable.Length)
-						restoreHashTable[index] = false;
+					if (index < restoringFlags.Length)
+						restoringFlags[index] = false;
 
 					index++;
 					}
@@ -295,18 +295,18 @@ namespace DemoUI
 					if ((mirrorState.state == DsApiStructure.DS_ENUM_MIRRORSTATE.DS_MSTATE_ROLLBACKING)
 						&& (mirrorState.dirtyData != 0))
 					{
-						if(index < restoreHashTable.Length)
-							restoreHashTable[index] = true;
+						if(index < restoringFlags.Length)
+							restoringFlags[index] = true;
 					}
 					else
 					{
-						if(index < restoreHashTable.Length)
-							restoreHashTable[index] = false;
+						if(index < restoringFlags.Length)
+							restoringFlags[index] = false;
 					}
 
 				}
 				// index advances once per config, for offline and found disks alike, so
-				// restoreHashTable and protectedDisks follow the order of configMirrors.
+				// restoringFlags and protectedDisks follow the order of configMirrors.
 				index++;
 
 				iReturn = GlobalCaller.g_apiCaller.freeDiskList(diskList,(uint)(DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL));
@@ -322,8 +322,8 @@ namespace DemoUI
 				}
 				else
 				{
-					DsApiStructure.DS_DISK mirrorServerName = getMirrorServerName(diskList);
-					allMirrorServerName[count++] = mirrorServerName.svrProp.serverName;
+					DsApiStructure.DS_DISK mirrorDisk = getFirstDisk(diskList);
+					allMirrorServerName[count++] = mirrorDisk.svrProp.serverName;
 
 					iReturn = GlobalCaller.g_apiCaller.freeDiskList(diskList,(uint)(DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL));
 					Marshal.FreeHGlobal(mirrorKeyPtr);
@@ -349,7 +349,7 @@ namespace DemoUI
 				systemPolicyVID = 0;
 			}
 		}
-		private DsApiStructure.DS_DISK getMirrorServerName(DsApiStructure.DS_DISKLIST list)
+		private DsApiStructure.DS_DISK getFirstDisk(DsApiStructure.DS_DISKLIST list)
 		{
 			// Only the first entry is read, so the list must hold at least one disk.
 			IntPtr ip = list.list;
@@ -569,8 +569,8 @@ namespace DemoUI
 					GlobalCaller.g_apiCaller.formatErrMsg(rollBackProgress.iReturn,ref errMsg); 
 					MessageBox.Show(this,errMsg,GlobalCaller.g_language.getValue("Warning"),MessageBoxButtons.OK,MessageBoxIcon.Warning);
 
-					if (index < this.restoreHashTable.Length)
-						restoreHashTable[index] = false;
+					if (index < this.restoringFlags.Length)
+						restoringFlags[index] = false;
 				}			
 			}
 		

@@ -45,7 +45,7 @@ namespace DemoUI
 				this.protectDiskMenu.Enabled = true;
 				this.protectedButton.Enabled = true;
 			}
-			isCanPXEboot();
+			updateRemoteBootMenu();
 
 			// The first launch opens the protect-a-disk wizard; once it closes FirstLaunch is off.
 			if (firstLaunch)
@@ -125,9 +125,9 @@ namespace DemoUI
 
 		private bool hasRestoringPolicy()
 		{
-			if (restoreHashTable != null)
+			if (restoringFlags != null)
 			{
-				foreach (bool restoring in restoreHashTable)
+				foreach (bool restoring in restoringFlags)
 				{
 					if (restoring)
 						return true;
@@ -142,9 +142,9 @@ namespace DemoUI
 		/// </summary>
 		private void checkRestorePolicy()
 		{
-			for (int i = 0; i < restoreHashTable.Length && i < configMirrors.Length; i++)
+			for (int i = 0; i < restoringFlags.Length && i < configMirrors.Length; i++)
 			{
-				if (!restoreHashTable[i] || i == selectedDiskIndex)
+				if (!restoringFlags[i] || i == selectedDiskIndex)
 					continue;
 				DS_MIRRORSTAT state = new DS_MIRRORSTAT();
 				if (GlobalCaller.g_apiCaller.getMirrorStat(configMirrors[i].diskKey, ref state) != DSAPI_CONST.S_OK)
@@ -164,7 +164,7 @@ namespace DemoUI
 						GlobalCaller.g_apiCaller.rebootMachine();
 						return;
 					}
-					restoreHashTable[i] = false;
+					restoringFlags[i] = false;
 					checkRollBackFail(i);
 				}
 			}
@@ -178,7 +178,7 @@ namespace DemoUI
 				return;
 			backUpNowMenu.Enabled = backupNowButton.Enabled;
 			stopCurrentActivityMenu.Enabled = stopButton.Enabled;
-			isCanPXEboot();
+			updateRemoteBootMenu();
 			remoteBootMenu.Checked = (remoteProp.isRemoteBoot == 1);
 		}
 
@@ -296,8 +296,8 @@ namespace DemoUI
 						GlobalCaller.g_language.getValue("Warning"), MessageBoxButtons.OKCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2))
 						continue;
 					iResult = GlobalCaller.g_apiCaller.cancelRollBack(configMirrors[i].diskKey);
-					if (i < restoreHashTable.Length)
-						restoreHashTable[i] = false;
+					if (i < restoringFlags.Length)
+						restoringFlags[i] = false;
 				}
 				// A task that already ended is not an error.
 				if (iResult != DSAPI_CONST.S_OK && iResult != ErrorStatus.DSTATUS_NO_RUNNING_TASK)
@@ -351,7 +351,7 @@ namespace DemoUI
 					if (GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY, keyPtr,
 						(uint)(DS_ENUM_INFO_LEVEL.DS_INFO_BASIC | DS_ENUM_INFO_LEVEL.DS_INFO_PROPERTY), 0, ref diskList) == 0 && diskList.nCount > 0)
 					{
-						DS_DISK mirror = getMirrorServerName(diskList);
+						DS_DISK mirror = getFirstDisk(diskList);
 						getSystemPolicyVID(mirror.diskProp.diskName);
 						systemPolicyServerName = mirror.svrProp.serverName;
 						GlobalCaller.g_apiCaller.freeDiskList(diskList, (uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);

@@ -330,14 +330,14 @@ namespace DemoUI
             int min = t.tm_min;
             string isAMorPM = GlobalCaller.g_language.getValue("AM");
 
-            string sanpshTime = "";
-            sanpshTime += month;
-            sanpshTime += "/";
-            sanpshTime += day;
-            sanpshTime += "/";
-            sanpshTime += year;
+            string timeString = "";
+            timeString += month;
+            timeString += "/";
+            timeString += day;
+            timeString += "/";
+            timeString += year;
 
-            sanpshTime += " ";
+            timeString += " ";
 
             // 12-hour form: 13 to 23 become 1 to 11 PM, 12 stays 12 PM, and 0 becomes 12 AM. The
             // hour is not padded, but minutes under 10 get a leading zero, for example 9:05AM.
@@ -355,32 +355,32 @@ namespace DemoUI
                 {
                     hour = 12;
                 }
-                sanpshTime += hour;
-                sanpshTime += ":";
+                timeString += hour;
+                timeString += ":";
                 if (min < 10)
                 {
-                    sanpshTime += 0;
+                    timeString += 0;
                 }
-                sanpshTime += min;
-                sanpshTime += isAMorPM;
+                timeString += min;
+                timeString += isAMorPM;
             }
             else
             {
                 // 24-hour form pads both fields to two digits, for example 09:05.
                 if (hour < 10)
                 {
-                    sanpshTime += 0;
+                    timeString += 0;
                 }
-                sanpshTime += hour;
-                sanpshTime += ":";
+                timeString += hour;
+                timeString += ":";
                 if (min < 10)
                 {
-                    sanpshTime += 0;
+                    timeString += 0;
                 }
-                sanpshTime += min;
+                timeString += min;
             }
 
-            return sanpshTime;
+            return timeString;
 
         }
 
@@ -626,7 +626,7 @@ namespace DemoUI
         /// </summary>
         private int getNextSyncTime(ref DS_SCHEDULE schedule, int initTime)
         {
-            int MyNextSyncTime = 0;
+            int nextSyncTime = 0;
             int currSyncTime = dsGetFirstDailySyncTime(schedule.periodHours, schedule.periodMinutes);
             SYSTEMTIME systemTime = new SYSTEMTIME();
             int currTime = getCurrentTime();
@@ -636,18 +636,18 @@ namespace DemoUI
             {
                 if (currTime < currSyncTime)
                 {
-                    MyNextSyncTime = currSyncTime;
+                    nextSyncTime = currSyncTime;
                 }
                 else
                 {
-                    MyNextSyncTime = currSyncTime + 86400;
+                    nextSyncTime = currSyncTime + 86400;
                 }
             }
             else
             {
                 if (currTime < initTime)
                 {
-                    MyNextSyncTime = schedule.actionTime;
+                    nextSyncTime = schedule.actionTime;
                 }
                 else
                 {
@@ -668,11 +668,11 @@ namespace DemoUI
                         howManytime++;
                     }
 
-                    MyNextSyncTime = schedule.actionTime + howManytime * schedule.periodMinutes * 60;
+                    nextSyncTime = schedule.actionTime + howManytime * schedule.periodMinutes * 60;
                 }
             }
 
-            return MyNextSyncTime;
+            return nextSyncTime;
         }
 
 
@@ -865,10 +865,10 @@ namespace DemoUI
                 return;
             }
 
-            // This index check keeps a combo index beyond restoreHashTable from throwing.
-            if (protectedDiskCombo.SelectedIndex < restoreHashTable.Length)
+            // This index check keeps a combo index beyond restoringFlags from throwing.
+            if (protectedDiskCombo.SelectedIndex < restoringFlags.Length)
             {
-                restoreHashTable[protectedDiskCombo.SelectedIndex] = false;
+                restoringFlags[protectedDiskCombo.SelectedIndex] = false;
             }
         }
 

@@ -238,7 +238,7 @@ namespace DemoUI
 							{
 								//when the disk goes offline during rollback, the restore message is not shown
 								if (mirrorState.err != DsApiStructure.DS_ENUM_MIRRORERR.DS_MERR_PRI_NOTFOUND && mirrorState.err
-									!= DsApiStructure.DS_ENUM_MIRRORERR.DS_MERR_PRI_MIR_NOTFOUND && !this.m_RestoreDlgShow && this.restoreHashTable[this.selectedDiskIndex])
+									!= DsApiStructure.DS_ENUM_MIRRORERR.DS_MERR_PRI_MIR_NOTFOUND && !this.m_RestoreDlgShow && this.restoringFlags[this.selectedDiskIndex])
 								{
 									this.m_RestoreDlgShow = true;
 
@@ -364,9 +364,9 @@ namespace DemoUI
 				this.getCurrentDiskInfo(ref curDisk);
 				protectedDiskCombo.Items[selectedDiskIndex] = curDisk;
 
-				if (selectedDiskIndex < this.restoreHashTable.Length)
+				if (selectedDiskIndex < this.restoringFlags.Length)
 				{
-					this.restoreHashTable[this.selectedDiskIndex] = false;
+					this.restoringFlags[this.selectedDiskIndex] = false;
 				}
 			}
 
@@ -408,9 +408,9 @@ namespace DemoUI
 					// The combo text starts with the localized "Offline", which the prefix check
 					// above looks for.
 					protectedDiskCombo.Items[selectedDiskIndex] = GlobalCaller.g_language.getValue("Offline") + "(" + diskInfoText + ")";
-					if (selectedDiskIndex < this.restoreHashTable.Length)
+					if (selectedDiskIndex < this.restoringFlags.Length)
 					{
-						this.restoreHashTable[this.selectedDiskIndex] = false;
+						this.restoringFlags[this.selectedDiskIndex] = false;
 					}
 					//this means only source disk is offline
 					if (remoteProp.isRemoteBoot == 0)
@@ -428,9 +428,9 @@ namespace DemoUI
 					diskInfoText = String.Format(diskInfoText,m_currentConfig.diskKey.diskID,m_currentConfig.diskKey.nPartitionNo);
 				
 					protectedDiskCombo.Items[selectedDiskIndex] = GlobalCaller.g_language.getValue("Offline") + "("+ diskInfoText+ ")";
-					if (selectedDiskIndex < this.restoreHashTable.Length)
+					if (selectedDiskIndex < this.restoringFlags.Length)
 					{
-						this.restoreHashTable[this.selectedDiskIndex] = false;
+						this.restoringFlags[this.selectedDiskIndex] = false;
 					}
 					serverNameLabel.Text = GlobalCaller.g_language.getValue("MirrorOffline");
 				
@@ -691,7 +691,7 @@ namespace DemoUI
 		/// Returns true when the selected snapshot's time is still present in the disk's list; a
 		/// match is by time alone.
 		/// </summary>
-		private bool getSelectedSnapshot()
+		private bool hasSelectedSnapshot()
 		{
 			if (this.checkService())
 			{
@@ -733,7 +733,7 @@ namespace DemoUI
 		/// administrator rights; any failure, including a null key, is shown as a warning and
 		/// reported as 1. On success it returns 0.
 		/// </summary>
-		int getInformationFromReg()
+		int removeStartupEntry()
 		{
 			try
 			{

@@ -111,7 +111,7 @@ namespace DemoUI
         private System.Windows.Forms.Panel panel;
         private IntPtr g_hIMACallSection;
         private int m_lastTime = 0;
-        private bool[] restoreHashTable;
+        private bool[] restoringFlags;
         private int m_currentLatestSync;
         private System.Windows.Forms.ToolTip policyToolTip;
         private string[] allMirrorServerName;
@@ -159,8 +159,8 @@ namespace DemoUI
                 //
                 // for check db failed
                 //
-                int revalue = getInformationFromReg();
-                // A return of 1 from getInformationFromReg marks a failed load. It shows no
+                int revalue = removeStartupEntry();
+                // A return of 1 from removeStartupEntry marks a failed load. It shows no
                 // message here, unlike the IMA and language checks below.
                 if (revalue == 1)
                 {

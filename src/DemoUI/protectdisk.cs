@@ -26,7 +26,7 @@ namespace DemoUI
 		private Page_Step startStepPage;
 		private bool isMirrorDiskAvailable = false;
 		private bool isNoServerAvailable = false;
-		private int isOnlyOneLocalDisk;
+		private int localDiskCount;
 		private bool isFirstLaunch;
 		private System.Windows.Forms.Label titleName;
 		private System.Windows.Forms.Panel backupLocationPage;
@@ -813,10 +813,10 @@ namespace DemoUI
 					this.summaryPicBox.Visible=false;
 					// Holds the number of eligible disks. 0 covers both an empty list and a failed
 					// query.
-					isOnlyOneLocalDisk=getLocalDiskInfo(0);
+					localDiskCount=getLocalDiskInfo(0);
 					// With a single disk the selection page is skipped: the disk is taken and the
 					// next page is chosen and drawn recursively.
-					if(isOnlyOneLocalDisk==1)
+					if(localDiskCount==1)
 					{
 						selectedLocalDisk=disks[0];
 						getServerListInfo(ref isNoServerAvailable);
@@ -834,7 +834,7 @@ namespace DemoUI
 						updatePanel();
 						break;
 					}
-					else if(isOnlyOneLocalDisk==0)
+					else if(localDiskCount==0)
 					{
 						// No eligible disk: warn and close the wizard.
 						MessageBox.Show(this,GlobalCaller.g_language.getValue("NoDiskProtect"),GlobalCaller.g_language.getValue("Warning"),
@@ -1398,7 +1398,7 @@ namespace DemoUI
 				case Page_Step.DISK_SELECTION_PAGE:
 					// A single eligible disk means this page was skipped going forward, so the
 					// panels are left as they are.
-					if(this.isOnlyOneLocalDisk==1)
+					if(this.localDiskCount==1)
 					{
 						break;
 					}
@@ -1513,12 +1513,12 @@ namespace DemoUI
 		private int getLocalDiskInfo(int forceRefresh)
 		{
 			DS_DISKLIST diskList = new DS_DISKLIST();
-			int method = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLE, 
+			int ret = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLE, 
 				System.IntPtr.Zero, 0, forceRefresh, ref  diskList);
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = "";
-				GlobalCaller.g_apiCaller.formatErrMsg(method, ref errMsg);
+				GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
 				return 0;
 			}			
 			if (diskList.nCount == 0)
@@ -1734,27 +1734,27 @@ namespace DemoUI
 					}
 					diskListPtr = new IntPtr(diskListPtr.ToInt64() + Marshal.SizeOf(disksFromDiskList[i]));
 			}
-			DS_DISK[] lisForIP = new DS_DISK[ourDiskCount];
+			DS_DISK[] nonIPStorDisks = new DS_DISK[ourDiskCount];
 			for (int j = 0; j < ourDiskCount; j++)
 			{
-				lisForIP[j] = ourDisks[j];
+				nonIPStorDisks[j] = ourDisks[j];
 			}
 			// Both branches apply the same LDM rule, so partition number does not change which
 			// disks are kept.
 			for (int k = 0; k < ourDiskCount; k++)
 			{
-				if (lisForIP[k].diskKey.nPartitionNo == 0)
+				if (nonIPStorDisks[k].diskKey.nPartitionNo == 0)
 				{
-					if (lisForIP[k].diskSpec.volType != DS_ENUM_VOLUMETYPE.DS_VOLUME_LDM)
+					if (nonIPStorDisks[k].diskSpec.volType != DS_ENUM_VOLUMETYPE.DS_VOLUME_LDM)
 					{
-						diskArr[tmpDiskCount++] = lisForIP[k];
+						diskArr[tmpDiskCount++] = nonIPStorDisks[k];
 					}
 				}
 				else
 				{
-					if (lisForIP[k].diskSpec.volType != DS_ENUM_VOLUMETYPE.DS_VOLUME_LDM)
+					if (nonIPStorDisks[k].diskSpec.volType != DS_ENUM_VOLUMETYPE.DS_VOLUME_LDM)
 					{
-						diskArr[tmpDiskCount++] = lisForIP[k];
+						diskArr[tmpDiskCount++] = nonIPStorDisks[k];
 					}
 				}
 			}
@@ -1875,13 +1875,13 @@ namespace DemoUI
 			}
 			// The 1 in the fourth position matches the argument getLocalDiskInfo fills from
 			// forceRefresh.
-			int method = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLEMIRSPART, diskKeyPtr, 1, 1, ref diskList);
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLEMIRSPART, diskKeyPtr, 1, 1, ref diskList);
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				Marshal.FreeHGlobal(diskKeyPtr);
 				string errMsg = "";
-				GlobalCaller.g_apiCaller.formatErrMsg(method, ref errMsg);
-				return method;
+				GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
+				return ret;
 			}			
 			IntPtr ptr1 = diskList.list;
 			DS_DISK[] disktemp = new DS_DISK[diskList.nCount];
@@ -1902,7 +1902,7 @@ namespace DemoUI
 			Marshal.FreeHGlobal(diskKeyPtr);
 			// The structs were copied out with PtrToStructure before the native list is freed.
 			GlobalCaller.g_apiCaller.freeDiskList(diskList,(uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
-			return method;
+			return ret;
 		}
 		public void updateUIText()
 		{
@@ -1964,13 +1964,13 @@ namespace DemoUI
 				Marshal.FreeHGlobal(diskKeyPtr);
 				return ErrorStatus.SERVICE_CRASH;
 			}
-			int method = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLEMIRSPART, diskKeyPtr, 255, 0, ref diskList);
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret = GlobalCaller.g_apiCaller.getDiskInfo(DS_ENUM_DISKSFILTER.DS_DFILTER_ELIGIBLEMIRSPART, diskKeyPtr, 255, 0, ref diskList);
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = "";
-				GlobalCaller.g_apiCaller.formatErrMsg(method, ref errMsg);
+				GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
 				Marshal.FreeHGlobal(diskKeyPtr);
-				return method;
+				return ret;
 			}			
 			IntPtr ptr1 = diskList.list;
 			DS_DISK[] disktemp = new DS_DISK[diskList.nCount];
@@ -2002,7 +2002,7 @@ namespace DemoUI
 			
 			Marshal.FreeHGlobal(diskKeyPtr);
 			GlobalCaller.g_apiCaller.freeDiskList(diskList,(uint)DS_HEAP_FLAGS.DS_HEAP_FLAG_ALL);
-			return method;
+			return ret;
 		}
 		
 		private bool includeServer(string servername,ISServerInfo[]list)
@@ -2069,17 +2069,17 @@ namespace DemoUI
 
 		private bool loginServer()
 		{
-			int method = selectedServer.loginServer();
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret = selectedServer.loginServer();
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg=string.Empty;
-				if(method==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
+				if(ret==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
 				{
 					errMsg=GlobalCaller.g_language.getValue("LOGIN_FAIL_INITIATOR_NOT_RUNNING");
 				}
 				else
 				{
-					errMsg=GlobalCaller.g_apiCaller.formatIMAErrorMessage(method);
+					errMsg=GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
 				}
 				MessageBox.Show(enableDisk, errMsg, GlobalCaller.g_language.getValue("Warning"),
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -2108,17 +2108,17 @@ namespace DemoUI
 		
 		private bool enableProtocol()
 		{
-			int method = selectedServer.enableProtocol();
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret = selectedServer.enableProtocol();
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = string.Empty;
-				if(method==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
+				if(ret==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
 				{
 					errMsg=GlobalCaller.g_language.getValue("LOGIN_FAIL_INITIATOR_NOT_RUNNING");
 				}
 				else
 				{
-					errMsg=GlobalCaller.g_apiCaller.formatIMAErrorMessage(method);
+					errMsg=GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
 				}
 				MessageBox.Show(enableDisk, errMsg, GlobalCaller.g_language.getValue("Warning"),
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -2138,17 +2138,17 @@ namespace DemoUI
 			//get server ip
 			string serverIP=selectedServer.ServerIP ;
 			nextButton.Enabled=false;
-			int method=selectedServer.allocateDisk(tempSectors,ref this.selectedMirrorDiskNum);
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret=selectedServer.allocateDisk(tempSectors,ref this.selectedMirrorDiskNum);
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = string.Empty;
-				if(method==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
+				if(ret==ErrorStatus.ERR_ISCMLIB_MS_ISCSI_SERVICE_IS_NOT_RUNNING)
 				{
 					errMsg=GlobalCaller.g_language.getValue("LOGIN_FAIL_INITIATOR_NOT_RUNNING");
 				}
 				else
 				{
-					errMsg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(method);
+					errMsg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
 				}
 				MessageBox.Show(enableDisk, errMsg, GlobalCaller.g_language.getValue("Warning"),
 							  MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -2182,23 +2182,23 @@ namespace DemoUI
 		/// </summary>
 		private bool checkConnected()
 		{
-			int method=0;
-			method=selectedServer.testConnection();
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret=0;
+			ret=selectedServer.testConnection();
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
-				if(method==-1)
+				if(ret==-1)
 				{
 					MessageBox.Show(this, GlobalCaller.g_language.getValue("IMAInvalid"), GlobalCaller.g_language.getValue("Warning"),
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return false;
 				}
-				if (method == ErrorStatus.ERR_ISCMLIB_CONNECT_FAILED)
+				if (ret == ErrorStatus.ERR_ISCMLIB_CONNECT_FAILED)
 				{
 					MessageBox.Show(this, GlobalCaller.g_language.getValue("ConnectionFail"), GlobalCaller.g_language.getValue("Warning"),
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return false;
 				}
-				if(ErrorStatus.ERR_ISCMLIB_RPC_AUTHERROR==method)
+				if(ErrorStatus.ERR_ISCMLIB_RPC_AUTHERROR==ret)
 				{
 					string serverName=selectedServer.ServerIP;
 					TAuthInfo tmpAuthInfo=new TAuthInfo();
@@ -2222,8 +2222,8 @@ namespace DemoUI
 				}
 				else
 				{
-					string method1=GlobalCaller.g_apiCaller.formatIMAErrorMessage(method);
-					MessageBox.Show(this, method1, GlobalCaller.g_language.getValue("Warning"), 
+					string errMsg=GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
+					MessageBox.Show(this, errMsg, GlobalCaller.g_language.getValue("Warning"), 
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return false;
 				}
@@ -2233,10 +2233,10 @@ namespace DemoUI
 
 		private bool setPassword()
 		{
-			int method=selectedServer.setRecoveryCDPassword(recoveryText.Text);
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret=selectedServer.setRecoveryCDPassword(recoveryText.Text);
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
-				string errMsg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(method);
+				string errMsg = GlobalCaller.g_apiCaller.formatIMAErrorMessage(ret);
 				MessageBox.Show(enableDisk, errMsg, GlobalCaller.g_language.getValue("Warning"),
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
@@ -2509,11 +2509,11 @@ namespace DemoUI
 		private bool enableMirrorDisk()
 		{
 			DS_ENABLEMIRRORPARAM param=populateEnablePara();
-			int method = GlobalCaller.g_apiCaller.enableMirrorDisk(ref param);
-			if (method != DsApiWrapper.DS_ERROR_SUCCESS)
+			int ret = GlobalCaller.g_apiCaller.enableMirrorDisk(ref param);
+			if (ret != DsApiWrapper.DS_ERROR_SUCCESS)
 			{
 				string errMsg = "";
-				GlobalCaller.g_apiCaller.formatErrMsg(method, ref errMsg);
+				GlobalCaller.g_apiCaller.formatErrMsg(ret, ref errMsg);
 				MessageBox.Show(enableDisk,errMsg, GlobalCaller.g_language.getValue("Warning"), 
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return false;
@@ -2523,11 +2523,11 @@ namespace DemoUI
 			// to now.
 			if(this.backupNowCheckBox.Checked&&param.mirrorConfig.schedule.type==DS_ENUM_SCHEDULETYPE.DS_SCHEDULE_PERIOD)
 			{
-				int takeMethod=GlobalCaller.g_apiCaller.takeSnapshot(param.mirrorConfig.diskKey);
-				if(takeMethod!=DsApiWrapper.DS_ERROR_SUCCESS)
+				int takeRet=GlobalCaller.g_apiCaller.takeSnapshot(param.mirrorConfig.diskKey);
+				if(takeRet!=DsApiWrapper.DS_ERROR_SUCCESS)
 				{
 					string errMsg = "";
-					GlobalCaller.g_apiCaller.formatErrMsg(takeMethod, ref errMsg);
+					GlobalCaller.g_apiCaller.formatErrMsg(takeRet, ref errMsg);
 					MessageBox.Show(enableDisk,errMsg, GlobalCaller.g_language.getValue("Warning"), 
 						MessageBoxButtons.OK, MessageBoxIcon.Warning);
 					return false;
