@@ -203,7 +203,7 @@ namespace DemoUI
 
             szTemp = GlobalCaller.g_language.getValue("AboutBoxLabel");
             szTemp = szTemp.Replace("\\n", "\n");
-            szTemp = String.Format(szTemp, (string)GlobalCaller.g_config.ProductName);
+            szTemp = String.Format(szTemp, GlobalCaller.g_config.ProductName);
             Text = szTemp ;
 
            aboutCopyright.Text = GlobalCaller.g_language.getValue("CopyRightReserved");

@@ -153,11 +153,6 @@ namespace DemoUI.DsApiStructure
 		public IntPtr list;
 	}
 
-	public struct DS_DISKSPARAM
-	{
-		public DS_ENUM_DISKSFILTER filter;
-	}
-
 	[StructLayout(LayoutKind.Sequential)]
 	public struct DS_SCHEDULE
 	{

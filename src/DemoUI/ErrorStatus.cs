@@ -11,33 +11,33 @@ namespace DemoUI
 		/// Zero is the only success value. EnableProgressBar.finish treats any other result as an
 		/// error.
 		/// </summary>
-		public const int DSRET_ERROR_SUCCESS = ((int)0);               ///* success */
+		public const int DSRET_ERROR_SUCCESS = ( 0 );               ///* success */
 
 		/// <summary>
 		/// Warning codes are this base OR'd with a low code. For example, DSRET_DISK_NOT_FOUND is
-		/// 0x6FFC0000 | 0x0010 = 0x6FFC0010. Every value stays below 0x7FFFFFFF, so the (int) casts
-		/// need no unchecked context.
+		/// 0x6FFC0000 | 0x0010 = 0x6FFC0010. Every value stays below 0x7FFFFFFF, so each fits an
+		/// int.
 		/// </summary>
-		public const int DSTATUS_WARNING_BASE = ( (int)0x6FFC0000 );
+		public const int DSTATUS_WARNING_BASE = ( 0x6FFC0000 );
 		/// <summary>
 		/// The RPC and session codes also set bit 0x8000, e.g. 0x6FFC0000 | 0x8004 = 0x6FFC8004.
 		/// This keeps them apart from the plain warning codes in 0x6FFC00xx.
 		/// </summary>
-		public const int DSRET_ERROR_RPC_SESSION_TIMEOUT = ((int)0x6FFC8004 );
-		public const int DSRET_ERROR_INVALID_HANDLE = ( (int ) 0x6FFC8000 );          ///* invalid handle */
-		public const int DSRET_ERROR_CLIENTCONTEXT_CREATE_FAILURE = ( (int) 0x6FFC8001 );     ///* client context creating failure */
-		public const int DSRET_ERROR_HOST_IP_RESOLVE_FAILURE = ( (int) 0x6FFC8002 );     ///* host ip resolving failure */
-		public const int DSRET_ERROR_RPCCALLERR = ( (int) 0x6FFC8005 );          ///* RPC call failure */
-		public const int DSRET_DISK_NOT_FOUND = ((int) 0x6FFC0010 );     ///* DS_STATUS_WARNING | 0x0010) */
+		public const int DSRET_ERROR_RPC_SESSION_TIMEOUT = ( 0x6FFC8004 );
+		public const int DSRET_ERROR_INVALID_HANDLE = ( 0x6FFC8000 );          ///* invalid handle */
+		public const int DSRET_ERROR_CLIENTCONTEXT_CREATE_FAILURE = ( 0x6FFC8001 );     ///* client context creating failure */
+		public const int DSRET_ERROR_HOST_IP_RESOLVE_FAILURE = ( 0x6FFC8002 );     ///* host ip resolving failure */
+		public const int DSRET_ERROR_RPCCALLERR = ( 0x6FFC8005 );          ///* RPC call failure */
+		public const int DSRET_DISK_NOT_FOUND = ( 0x6FFC0010 );     ///* DS_STATUS_WARNING | 0x0010) */
 		public const int DSRET_PARTITION_NOT_FOUND = ( 0x6FFC0011 );     ///* DS_STATUS_WARNING | 0x0011)*/
-		public const int DSRET_OTHER_TASK_RUNNING = ((int) 0x6FFC0060 );      ///* DS_STATUS_WARNING | 0x0060)  */
-		public const int DSTATUS_PRIMARY_NOT_FOUND = ((int) 0x6FFC0012 );   ///* DS_STATUS_WARNING | 0x0012)   */
+		public const int DSRET_OTHER_TASK_RUNNING = ( 0x6FFC0060 );      ///* DS_STATUS_WARNING | 0x0060)  */
+		public const int DSTATUS_PRIMARY_NOT_FOUND = ( 0x6FFC0012 );   ///* DS_STATUS_WARNING | 0x0012)   */
 		public const int DSTATUS_MIRROR_NOT_FOUND = ( 0x6FFC0013   );      ///* DS_STATUS_WARNING | 0x0013)    */
 
 		public const int DSTATUS_PRIMARY_IS_UNAVAILABLE = ( 0x6FFC0014  );///* DS_STATUS_WARNING | 0x0014)     */
 		public const int DSTATUS_MIRROR_IS_UNAVAILABLE =	( 0x6FFC0015 );    ///* DS_STATUS_WARNING | 0x0015)     */
 
-		public const int DSTATUS_NOT_BOTH_DISKS_PRESENT = ((int) 0x6FFC0030  ); ///* DS_STATUS_WARNING | 0x0030)*/
+		public const int DSTATUS_NOT_BOTH_DISKS_PRESENT = ( 0x6FFC0030  ); ///* DS_STATUS_WARNING | 0x0030)*/
 
 		public const int DSTATUS_PRIMARY_OFFLINE = ( 0x6FFC0031 );       ///* DS_STATUS_WARNING | 0x0031)    */
 		public const int DSTATUS_MIRROR_OFFLINE = ( 0x6FFC0032 );        ///* DS_STATUS_WARNING | 0x0032)     */

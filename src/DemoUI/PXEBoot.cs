@@ -62,7 +62,6 @@ namespace DemoUI
 		{   
 			IntPtr ptr = pList.nics;
 			DemoUI.DsApiStructure.NIC_INFO temp = new DemoUI.DsApiStructure.NIC_INFO();
-			int Size = System.Runtime.InteropServices.Marshal.SizeOf(temp);
 
 			for(int i = 0; i < pList.count; i++)
 			{
@@ -76,11 +75,10 @@ namespace DemoUI
 
 		public void setSelectedNIC(System.String MACAddress)
 		{
-			string orignalMACAddress = MACAddress;
 			// Joins the dash-separated parts, so "00-1A-2B-3C-4D-5E" becomes "001A2B3C4D5E", the
 			// same form built below. The match is case-sensitive, so the input must use uppercase
 			// hex.
-			string[] tempMACs = orignalMACAddress.Split(new char[]{'-'},6);
+			string[] tempMACs = MACAddress.Split(new char[]{'-'},6);
 			string macString = null;
 			foreach(string temp in tempMACs)
 			{

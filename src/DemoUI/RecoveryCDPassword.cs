@@ -261,9 +261,9 @@ namespace DemoUI
 						this.Close();
 					}
 					DsApiStructure.ISServerInfo[] serverList = ByteToStructure(struServerList);
-					foreach(DsApiStructure.ISServerInfo i in serverList)
+					foreach(DsApiStructure.ISServerInfo server in serverList)
 					{
-						if(this.serverName == i.trueName)
+						if(this.serverName == server.trueName)
 						{
 							int IPFlag = 0;
 							int ret = 0;
@@ -276,11 +276,11 @@ namespace DemoUI
 							// Flag 1 addresses the server by name, and flag 0 by its true name.
 							if(IPFlag == (int)ServerFlag.SERVER_FLAG_ENABLE_ISCSI)
 							{
-								ret = GlobalCaller.g_apiCaller.setRecoveryPwd(i.name, this.pwdText.Text);
+								ret = GlobalCaller.g_apiCaller.setRecoveryPwd(server.name, this.pwdText.Text);
 							}
 							else if(IPFlag == 0)
 							{
-								ret = GlobalCaller.g_apiCaller.setRecoveryPwd(i.trueName, this.pwdText.Text);
+								ret = GlobalCaller.g_apiCaller.setRecoveryPwd(server.trueName, this.pwdText.Text);
 							}
 							
 							if( ret == NSException.NSE_OK )

@@ -172,10 +172,8 @@ namespace DemoUI
 
 		private void getCurrentDiskInfo(ref string diskName)
 		{
-			DsApiStructure.DS_DISKSPARAM condition = new DsApiStructure.DS_DISKSPARAM();
 			IntPtr diskKeyPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
 
-			condition.filter = DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY;
 			Marshal.StructureToPtr(m_currentConfig.diskKey,diskKeyPtr,false);
 
 			DsApiStructure.DS_DISKLIST diskList = new DsApiStructure.DS_DISKLIST();
@@ -229,11 +227,9 @@ namespace DemoUI
 			lastPolicyStatus = new DsApiStructure.DS_ENUM_MIRRORSTATE[configMirrors.Length];
 			foreach (DsApiStructure.DS_MIRRORCONFIG mirrorConfig in configMirrors)
 			{
-				DsApiStructure.DS_DISKSPARAM condition = new DsApiStructure.DS_DISKSPARAM();
 				IntPtr diskKeyPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
 				IntPtr mirrorKeyPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
 
-				condition.filter = DsApiStructure.DS_ENUM_DISKSFILTER.DS_DFILTER_ONEKEY;
 				Marshal.StructureToPtr(mirrorConfig.diskKey,diskKeyPtr,false);
 				Marshal.StructureToPtr(mirrorConfig.mirrorKey,mirrorKeyPtr,false);
 				DsApiStructure.DS_DISKLIST diskList = new DsApiStructure.DS_DISKLIST();
@@ -280,11 +276,9 @@ namespace DemoUI
 				foreach (DsApiStructure.DS_DISK disk in diskListRS)
 				{
 					this.protectedDiskCombo.Items.Add(disk.diskName);
-					DsApiStructure.DS_MIRRORCONFIG currentMirror = new DsApiStructure.DS_MIRRORCONFIG();
-					// The disk belongs to the config being walked.
-					currentMirror = mirrorConfig;
 					DsApiStructure.DS_MIRRORSTAT mirrorState = new DsApiStructure.DS_MIRRORSTAT();
-					int result = GlobalCaller.g_apiCaller.getMirrorStat(currentMirror.diskKey,ref mirrorState);
+					// The disk belongs to the config being walked.
+					int result = GlobalCaller.g_apiCaller.getMirrorStat(mirrorConfig.diskKey,ref mirrorState);
 					if (result != 0)
 					{
 						String errMsg = "";
@@ -380,8 +374,7 @@ namespace DemoUI
 			{
 				DsApiStructure.DS_DISKLIST diskList= new DsApiStructure.DS_DISKLIST();
 				IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DsApiStructure.DSKEY_DISK)));
-				DsApiStructure.DSKEY_DISK diskKey = m_currentConfig.mirrorKey;
-				Marshal.StructureToPtr(diskKey,ptr,false);
+				Marshal.StructureToPtr(m_currentConfig.mirrorKey,ptr,false);
 
 				if (checkService())
 				{
@@ -457,7 +450,7 @@ namespace DemoUI
 
 			// Below 1 GB the size is shown in whole MB; 1048576 sectors of 512 bytes give 0.5 GB,
 			// shown as 512MB.
-			if (disksize < (double) 1)
+			if (disksize < 1)
 			{
 				disksize = disksize * 1024;
 				sizeString.Append( Convert.ToInt32(disksize));
@@ -542,12 +535,12 @@ namespace DemoUI
 				// before rounding.
 				float total = currentDone - startDone;
 				total +=   dirtyData;
-				float timeLeft = currentDone - startDone;
-				timeLeft *= 100;
+				float done = currentDone - startDone;
+				done *= 100;
 
 				// With nothing done and nothing dirty the work counts as complete.
 				if ( total != 0 )
-					return Convert.ToUInt32(timeLeft/total);
+					return Convert.ToUInt32(done/total);
 				else
 					return 100;
 

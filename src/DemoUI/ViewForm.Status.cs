@@ -521,7 +521,6 @@ namespace DemoUI
 				return false;
 			}
 
-			IntPtr ptr = IntPtr.Zero;
 			DsApiStructure.DS_SNAPSHOTLIST snapshotlist = new DsApiStructure.DS_SNAPSHOTLIST();
 			//get all target lists specify disk key
 			int result = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,m_currentConfig.diskKey,ref snapshotlist);
@@ -607,7 +606,6 @@ namespace DemoUI
 				enableProgress.setProgress(checkingProtectionString,processedMountSnapshotNum);
 			
 			
-				IntPtr ptr = IntPtr.Zero;
 				DsApiStructure.DS_SNAPSHOTLIST snapshotlist = new DsApiStructure.DS_SNAPSHOTLIST();
 				//get all target lists specify disk key
 				result = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,configMirror.diskKey,ref snapshotlist);
@@ -700,7 +698,6 @@ namespace DemoUI
 				return false;
 			}
 
-			IntPtr ptr = IntPtr.Zero;
 			DsApiStructure.DS_SNAPSHOTLIST snapshotlist = new DsApiStructure.DS_SNAPSHOTLIST();
 			//get all target lists specify disk key
 			int result = GlobalCaller.g_apiCaller.getSnapshotsInfo(DsApiStructure.DS_ENUM_SNAPSHOTSFILER.DS_SFILTER_DISK,m_currentConfig.diskKey,ref snapshotlist);

@@ -881,9 +881,7 @@ namespace DemoUI
 					// With no registered server, the add dialog opens at once.
 					if(isNoServerAvailable)
 					{
-						Object o=new Object();
-						System.EventArgs eArgs=new EventArgs();
-						addButton_Click(o,eArgs);
+						addButton_Click(this,EventArgs.Empty);
 					}
 					if (startStepPage == Page_Step.NONE)
 					{
@@ -996,9 +994,7 @@ namespace DemoUI
 		}
 		public DSKEY_DISK getProtectDiskKey()
 		{
-			DSKEY_DISK diskKey = new DSKEY_DISK();
-			diskKey=this.selectedLocalDisk.diskKey;
-			return diskKey;
+			return this.selectedLocalDisk.diskKey;
 		}
 
 		public void onNext()
@@ -2588,16 +2584,16 @@ namespace DemoUI
 		/// </summary>
 		private void addButton_Click(object sender, System.EventArgs e)
 		{
-			LenaDiscovery.LenaScan ls=new LenaDiscovery.LenaScan();
-			if(ls.NetworkAvailable==false)
+			LenaDiscovery.LenaScan scanner=new LenaDiscovery.LenaScan();
+			if(scanner.NetworkAvailable==false)
 			{
 				MessageBox.Show(this,GlobalCaller.g_language.getValue("ScanServerNetworkLost"),
 					GlobalCaller.g_language.getValue("Warning"),MessageBoxButtons.OK,MessageBoxIcon.Warning);
 				return;
 			}
-			AddStorageForm ol=new AddStorageForm();
-			ol.ShowDialog();
-			StorageServer serverInfo=ol.ServerInfo;
+			AddStorageForm addDlg=new AddStorageForm();
+			addDlg.ShowDialog();
+			StorageServer serverInfo=addDlg.ServerInfo;
 			string serverName=serverInfo.ServerName ;
 			// An empty name leaves the list unchanged.
 			if(serverName!=String.Empty )
@@ -2621,7 +2617,7 @@ namespace DemoUI
 			{
 				removeButton.Enabled=false;
 			}
-			ol.Dispose();
+			addDlg.Dispose();
 		}
 
 		private bool mirrorDiskInSelectServer()
