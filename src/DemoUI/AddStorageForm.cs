@@ -516,11 +516,11 @@ namespace DemoUI
 			}
 		}
 
-		private bool isExistingInList(string IPAddress)
+		private bool isExistingInList(string serverName)
 		{
 			foreach(ListViewItem item in scanList.Items)
 			{
-				if(item.SubItems[0].Text == IPAddress)
+				if(item.SubItems[0].Text == serverName)
 				{	
 
 					return true;
