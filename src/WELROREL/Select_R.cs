@@ -8,39 +8,32 @@ namespace WELROREL
 	{
 		public static double b(int intType, int intSize)
 		{
-			double result;
 			// Unknown category codes return 0.
 			switch (intType)
 			{
 			case 0:
 			case 1:
 			{
-				int num = intSize;
-				if (num <= 16)
+				if (intSize <= 16)
 				{
-					result = 3.0;
-					return result;
+					return 3.0;
 				}
 				// Sizes 17, 18, 39, 40 and anything above 41 match no range here and fall through
 				// to 0.
-				if (num >= 19 && num <= 38)
+				if (intSize >= 19 && intSize <= 38)
 				{
-					result = 4.0;
-					return result;
+					return 4.0;
 				}
-				if (num == 41)
+				if (intSize == 41)
 				{
-					result = 5.0;
-					return result;
+					return 5.0;
 				}
 				break;
 			}
 			case 2:
-				result = 5.0;
-				return result;
+				return 5.0;
 			}
-			result = 0.0;
-			return result;
+			return 0.0;
 		}
 	}
 }
