@@ -337,7 +337,7 @@ namespace DemoUI.DsApiStructure
 
 	public struct DisablePxePro
 	{
-		public DSKEY_DISK remoteBootDiskey;
+		public DSKEY_DISK remoteBootDiskKey;
 	}
 
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

@@ -213,7 +213,7 @@ namespace DemoUI
 			string action = GlobalCaller.g_language.getValue("DisableOnServer");
 			setProgress(action, 50);
 			DS_MIRRORSTAT mirrorStat = new DS_MIRRORSTAT();
-			GlobalCaller.g_apiCaller.getMirrorStat(disablePxePro.remoteBootDiskey,ref mirrorStat);
+			GlobalCaller.g_apiCaller.getMirrorStat(disablePxePro.remoteBootDiskKey,ref mirrorStat);
 			// Network boot is disabled on the server only when the mirror of the remote boot disk
 			// was found. The client step below always runs.
 			if(mirrorStat.err != DS_ENUM_MIRRORERR.DS_MERR_MIR_NOTFOUND &&

@@ -367,7 +367,7 @@ namespace DemoUI
 			else
 			{
 				EnableProgressBar progress = new EnableProgressBar();
-				progress.disablePxePro.remoteBootDiskey = getRemoteBootDiskKey();
+				progress.disablePxePro.remoteBootDiskKey = getRemoteBootDiskKey();
 				progress.setDlgTitle(GlobalCaller.g_language.getValue("PXEDlgTitle"));
 				progress.ProgressCategory = 1;
 				progress.ShowDialog(this);

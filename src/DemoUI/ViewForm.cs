@@ -159,18 +159,18 @@ namespace DemoUI
                 //
                 // for check db failed
                 //
-                int revalue = removeStartupEntry();
+                int result = removeStartupEntry();
                 // A return of 1 from removeStartupEntry marks a failed load. It shows no
                 // message here, unlike the IMA and language checks below.
-                if (revalue == 1)
+                if (result == 1)
                 {
                     isLoadConfigFail = true;                    
                 }
                 
-                // Reuses revalue for the IMA path result. A return of 1 warns the user and marks
+                // Reuses result for the IMA path check. A return of 1 warns the user and marks
                 // the load as failed, but loading carries on.
-                revalue = DsApiWrapper.getIMAPath();
-                if (revalue == 1)
+                result = DsApiWrapper.getIMAPath();
+                if (result == 1)
                 {
                     // This warning is read through g_language before setLanguage has run, so its
                     // text comes from whatever state the language table is in at that point.
